@@ -4,6 +4,7 @@ using UnityEngine;
 public class ActiveUser
 {
     public enum CoachPageTypeEnum { Coach, Video, EaseCoach }
+    public static class CoachPage { public const int PageHyper = (int)PageNav.Page.Breathing; } // coach page a breathing test returns to
     public struct BreathSessionInfo
     {
      public	float hrv;		// HRV (Root Mean Squared of Successive Differences)

@@ -7,6 +7,7 @@ public class PageNav : MonoBehaviour
 
     public enum Page
     {
+        None = -1,
         Unknown = 0 ,
         Level1Start ,
         WhatIsStress,
@@ -57,6 +58,7 @@ public class PageNav : MonoBehaviour
         RemedialClinic,
         Level1IntroVideo,
         SpoonBendingGame,
+        Q1AfterBaseline,
         Count
     }
 

@@ -159,8 +159,6 @@ public abstract class VideoPageBase : PageBase
         {
             return IsFinished;
         }
-
-        private set { }
     }
 
     public override void LayoutPage()
