@@ -1,7 +1,7 @@
 using UnityEngine;
 
-// Narration player of the coach: plays the selected entry of a playlist (the workshop narrations) or a clip on
-// the AudioSource of its GameObject, and draws a small bar with a play/pause button, a seek slider and the time.
+// Narration player of the coach: plays the selected entry of a playlist (the workshop narrations) or a clip on an
+// AudioSource it adds to its GameObject, and draws a small bar with a play/pause button, a seek slider and the time.
 public class AudioPlayer : MonoBehaviour
 {
 	private AudioSource audioSource = null;
@@ -141,7 +141,7 @@ public class AudioPlayer : MonoBehaviour
 			}
 		}
 
-		float position = audioSource.time;
+		float position = Mathf.Min(audioSource.time, clip.length);
 		float newPosition = GUI.HorizontalSlider(sliderRect, position, 0f, clip.length);
 		if (newPosition != position)
 		{

@@ -1,7 +1,7 @@
 using UnityEngine;
 
-// Heartbeat sound of the coach ("see and hear your heart rate", PageIntroECG): a beat clip played on the
-// AudioSource of its GameObject at each heart beat the server reports, or, while no beats come in, at the pace
+// Heartbeat sound of the coach ("see and hear your heart rate", PageIntroECG): a beat clip played on an
+// AudioSource it adds to its GameObject at each heart beat the server reports, or, while no beats come in, at the pace
 // of the measured heart rate. PageNav pauses and unpauses it.
 public class PulseAudio : MonoBehaviour
 {
