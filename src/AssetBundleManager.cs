@@ -18,7 +18,8 @@ public class AssetBundleManager : MonoBehaviour {
 		{
 			Invalid = 0,
 			Processing,
-			Ready
+			Ready,
+			Failed
 		}
 
 		/// <summary>

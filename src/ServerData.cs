@@ -17,7 +17,8 @@ public static class ServerData {
 		BREATH_PACER_REAL	= 10, 
 		BREATH_PACER_REAL_ERROR = 11,
 		SCL = 12,
-		MAX = 13
+		MAX = 13,
+		BREATHING_PACER_BPM = BREATH_PACER, HEART_RATE_BPM = HEART_RATE
 	}	
 	
 	public static float[]	linkProperty = new float[(int)LinkProperty.MAX];

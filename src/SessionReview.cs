@@ -4,7 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Util;
+using static Util;
 
 /* Session Overview:
  * Reviewing completed sessions can be done via BeginReview() and EndReview().  EndReview will clear
@@ -220,7 +220,8 @@ public static class SessionReview
         {
             None,
             Pending,
-            Ready
+            Ready,
+            Requested = Pending
         };
 
         public Summary() { }

@@ -63,7 +63,7 @@ public class Calc
 	}
 	
 	public static Rect SizeRectInRect(Rect referenceRect, float percentWidth, 			// Create a rect that takes up a certain percentage height/width of a reference rect and is positioned within it.
-								float percentHeight, Align theAlign, Vector2 alignMargin, float ratio, bool guiRect = true)			
+								float percentHeight, Align theAlign, Vector2 alignMargin, float ratio = 0f, bool guiRect = true)			
 	{																					// Can specify a ratio that forces the new rectangle to conform to a certain height:width ratio.
 		float myWidth = referenceRect.width * percentWidth;
 		float myHeight = referenceRect.height * percentHeight;
@@ -418,7 +418,7 @@ public class Calc
 	}
 	
 	public static GraphAxis GetGraphAxisParams(float realMin, float realMax,			// Calculate axis information given real maximum/minimum and how many lines to fit in between.
-		int numLabelsDesired, float lockToIncrement)											// lockToIncrement will enforce a label every lockToIncrement, and will resize axis to match. Set to 0 to turn off.
+		int numLabelsDesired, float lockToIncrement = 0f)											// lockToIncrement will enforce a label every lockToIncrement, and will resize axis to match. Set to 0 to turn off.
 	{
 		GraphAxis axis;
 		axis = new GraphAxis();

@@ -77,8 +77,8 @@ public class ToggleButton : PushButton
     /// <param name="iconOffImageName">OFF icon image name.</param>
     public void SetIcons(string iconOnImageName, string iconOffImageName)
     {
-        this.iconOn = ResourceLoader.Instance.Get(iconOnImageName);
-        this.iconOff = ResourceLoader.Instance.Get(iconOffImageName);
+        this.iconOn = ResourceLoader.Instance.Get(iconOnImageName) as Texture;
+        this.iconOff = ResourceLoader.Instance.Get(iconOffImageName) as Texture;
         
         SetCurrentImage();
     }
@@ -97,18 +97,18 @@ public class ToggleButton : PushButton
 			
                 if (this.kind == Kind.Bulb) 
                 {
-                    this.iconOn = ResourceLoader.Instance.Get("gui/bulb_on");
-                    this.iconOff = ResourceLoader.Instance.Get("gui/bulb_off");
+                    this.iconOn = ResourceLoader.Instance.Get("gui/bulb_on") as Texture;
+                    this.iconOff = ResourceLoader.Instance.Get("gui/bulb_off") as Texture;
                 }
                 else if (this.kind == Kind.UpDown) 
                 {
-                    this.iconOn = ResourceLoader.Instance.Get("gui/arrow_up");
-                    this.iconOff = ResourceLoader.Instance.Get("gui/arrow_down");
+                    this.iconOn = ResourceLoader.Instance.Get("gui/arrow_up") as Texture;
+                    this.iconOff = ResourceLoader.Instance.Get("gui/arrow_down") as Texture;
                 }           
                 else if(this.kind == Kind.LeftRight)
                 {
-                    this.iconOn = ResourceLoader.Instance.Get("gui/MainMenu/MMCaret");
-                    this.iconOff = ResourceLoader.Instance.Get("gui/MainMenu/MMCaretLeft");
+                    this.iconOn = ResourceLoader.Instance.Get("gui/MainMenu/MMCaret") as Texture;
+                    this.iconOff = ResourceLoader.Instance.Get("gui/MainMenu/MMCaretLeft") as Texture;
                 }
                 else 
                 {

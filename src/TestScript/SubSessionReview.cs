@@ -21,7 +21,7 @@ public abstract class SubSessionReview
 	#region SubSession Class
 	public abstract class SubSession
 	{
-		public                  enum State { None = 0, PendingPartialCompletion, PartiallyComplete, PendingCompletion, Complete	};
+		public                  enum State { None = 0, PendingPartialCompletion, PartiallyComplete, PendingCompletion, Complete, Pending = PendingCompletion	};
 
 		protected float         startTime;
 		protected float         endTime;

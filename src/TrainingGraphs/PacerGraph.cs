@@ -1,4 +1,3 @@
-using SYMENIA;
 using System;
 using UnityEngine;
 

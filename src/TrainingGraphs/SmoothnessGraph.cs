@@ -1,5 +1,3 @@
-using Symenia = SYMENIA.LogBook;
-using SYMENIA;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

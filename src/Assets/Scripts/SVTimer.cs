@@ -6,7 +6,8 @@ public class SVTimer : MonoBehaviour
 	public enum EventType
 	{
 		IntervalElapsed,
-		TimerDisabled
+		TimerDisabled,
+		OneSecond = IntervalElapsed
 	}
 	
 	public delegate bool TimerEventHandler(SVTimer sender, EventType eventType);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Util;
+using static Util;
 
 /// <summary>
 /// Utility class for allowing dialog windows to send return values to the ones who caused them to pop up.
@@ -332,6 +332,7 @@ public class GUIUtilities : MonoBehaviour
         /// Not an actual modality class, just amount of existing classes
         /// </summary>
         Count,
+        ModalToWindowAll = High, NonModal = Modeless
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Util;
+using static Util;
 
 [RequireComponent(typeof(Camera))]
 public class SRBarGraph : MonoBehaviour

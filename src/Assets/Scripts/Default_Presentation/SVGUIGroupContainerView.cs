@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Vectrosity;
 
 public class SVGUIGroupContainerView {
 	protected static readonly float contentSpacing = 15;

@@ -1,5 +1,4 @@
 using System;
-using FFSystem;
 using UnityEngine;
 
 public class GraphLayoutImpl : GraphLayoutBase

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityLibrary.Utility;
 
 public class PagePsychBetweenDuty : PageBase 
 {

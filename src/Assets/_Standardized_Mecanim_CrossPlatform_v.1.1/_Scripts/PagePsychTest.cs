@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityLibrary.Utility;
 
 public class PagePsychTest : PageBase 
 {

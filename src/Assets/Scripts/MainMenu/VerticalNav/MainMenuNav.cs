@@ -29,7 +29,8 @@ public class MainMenuNav
 		Environments, 
 		MiniGames, 
 		InnerTube, 
-		ParticleEditor
+		ParticleEditor,
+		None = Unknown
 	} 
 	
 	MMPageBase currentPageObject = null;

@@ -16,7 +16,8 @@ public class DialogWindow
         YesNo,
         CustomButtons,
         ShowAgainButtons,
-        NoButtons
+        NoButtons,
+        Message = OK, ServerQuestion = YesNo
     }
 
     public enum ButtonType
@@ -28,7 +29,8 @@ public class DialogWindow
         First,
         Second,
         Third,
-        DontShowAgain
+        DontShowAgain,
+        None = Unknown, Invalid = Unknown, Closed = Unknown
     }
 
     public enum ButtonArrangement
