@@ -81,4 +81,10 @@ public abstract class MMPageBase
 	{
 		get { return true; }
 	}
+
+	// Pages are no components; they free the objects they made through the engine.
+	protected static void Destroy(Object obj)
+	{
+		Object.Destroy(obj);
+	}
 }

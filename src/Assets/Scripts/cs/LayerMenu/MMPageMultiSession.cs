@@ -619,7 +619,7 @@ public class MMPageMultiSession : MMPageBase
 				}
 				if (SVClient.instance.IsTestReturned())
 				{
-					ActiveUser.instance.SetCoachPage((int)Coach.Page.Test);
+					ActiveUser.instance.SetCoachPage((int)PageNav.Page.PsychTest);
 					ActiveUser.instance.SetDirectedFromMMenu(true);
 					Nav.instance.OpenSection(Nav.Section.Coach);
 				}

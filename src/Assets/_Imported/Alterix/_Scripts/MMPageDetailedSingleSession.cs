@@ -253,6 +253,130 @@ public class MMPageDetailedSingleSession : MMPageBase
 
     }
     
+    bool graphsInitialized = false;
+
+    // Full-screen layout: the title, one plot per measurement (with its sub-session table below it)
+    // in a scroll view, and the back button.
+    public override void LayoutPage()
+    {
+        mainContentRect = new Rect(0f, 0f, Screen.width, Screen.height);
+
+        switch (currentSection)
+        {
+        case PageSection.Loading:
+            Vector2 v = loadingTextStyle.CalcSize(new GUIContent(loadingText));
+            loadingRect = Calc.AlignRectInRect(new Rect(0f, 0f, v.x, v.y), mainContentRect, Calc.Align.CenterCenter, new Vector2(0f, 0f));
+            break;
+
+        case PageSection.Main:
+            titleRect = Calc.SizeRectInRect(mainContentRect, 0.95f, 0.12f, Calc.Align.TopLeft, new Vector2(0f, 0f));
+            leftSideTextRect = titleRect;
+            scrollRect = Calc.SizeRectInRect(mainContentRect, 0.95f, 1.0f, Calc.Align.CenterLeft, new Vector2(0f, 0f));
+            scrollRect.y += titleRect.height;
+            scrollRect.height -= titleRect.height;
+
+            backButton.Init(RollButton.Type.Default, "back");
+            float backButtonWidth = mainContentRect.width * backButtonPercentX;
+            float backButtonHeight = backButtonWidth / backButtonRatio;
+            scrollRect.height -= backButtonHeight * 2.2f;
+            backButton.rect = new Rect(scrollRect.x + scrollRect.width - backButtonWidth, scrollRect.y + scrollRect.height + backButtonHeight,
+                                       backButtonWidth, backButtonHeight);
+            backButton.Build();
+
+            graphRectHeight = scrollRect.height / graphNumPerScroll;
+            graphMarginY = graphRectHeight * graphMarginsYPercent;
+            statTableMarginY = graphRectHeight * statTableMarginYPercent;
+            scrollAreaRect.width = scrollRect.width - 16; // the 16 is for the bar at the right
+
+            float y = 0f;
+            for (int i = 0; i < graphNum; i++)
+            {
+                graphRects[i].width = scrollAreaRect.width * graphRectXPercent;
+                graphRects[i].height = graphRectHeight;
+                graphRects[i].x = scrollAreaRect.width * (1.0f - graphMarginRight) - graphRects[i].width;
+                graphRects[i].y = y;
+                graphTitleRect[i] = new Rect(0f, y, graphRects[i].x * 0.95f, graphRectHeight * 0.2f);
+                graphStatsRect[i] = new Rect(0f, y + graphTitleRect[i].height, graphTitleRect[i].width, graphRectHeight - graphTitleRect[i].height);
+
+                plotGraph[i].measureType = GetMeasurementType(measurementIDs[i]);
+                plotGraph[i].typeAxisX = PlotGraph.AxisXLabelType.AutoTimeStamps;
+                if (!graphsInitialized)
+                {
+                    plotGraph[i].init(session);
+                }
+                plotGraph[i].mainRect = Calc.SizeRectInRect(graphRects[i], 0.9f, 0.8f, Calc.Align.CenterCenter, new Vector2(0f, 0f));
+                plotGraph[i].layout();
+
+                graphLegend[0, i] = GetGraphTitle(measurementIDs[i]);
+                graphLegend[1, i] = String.Format("Average: {0}\r\nMinimum: {1}\r\nMaximum: {2}", FormatTrend(measurementIDs[i], "Avg"),
+                                                  FormatTrend(measurementIDs[i], "Min"), FormatTrend(measurementIDs[i], "Max"));
+
+                if (!plotGraph[i].Empty)
+                {
+                    graphStatusRect[i].height = 0;
+                }
+                else
+                {
+                    graphStatus[i] = "No data were recorded for this channel";
+                    graphStatusRect[i] = plotGraph[i].mainRect;
+                }
+
+                y += graphRectHeight;
+                if (subSessionStatTables != null && subSessionStatTables[i] != null)
+                {
+                    subSessionStatTables[i].Frame = new Rect(graphRects[i].x, y + statTableMarginY, graphRects[i].width, graphRectHeight);
+                    y += statTableMarginY + subSessionStatTables[i].Bounds.height;
+                }
+                y += graphMarginY;
+            }
+            graphsInitialized = true;
+            scrollAreaRect.height = y - graphMarginY;
+            break;
+        }
+    }
+
+    private static PlotGraph.MeasurementsType GetMeasurementType(string measurementID)
+    {
+        switch (measurementID)
+        {
+            case "WDHRVLFP": return PlotGraph.MeasurementsType.AverageSmoothness;
+            case "WDHRS": return PlotGraph.MeasurementsType.HeartRate;
+            case "WDZ00SECONDSPERBREATH": return PlotGraph.MeasurementsType.SecondsPerBreath;
+            case "WDZ17": return PlotGraph.MeasurementsType.BVPAmplitude;
+            case "WDSCL": return PlotGraph.MeasurementsType.SCL;
+            case "WDSCLST": return PlotGraph.MeasurementsType.SCLST;
+        }
+        return PlotGraph.MeasurementsType.AverageHeartRate;
+    }
+
+    private static string GetGraphTitle(string measurementID)
+    {
+        switch (measurementID)
+        {
+            case "WDHRVLFP": return "Heart Rate " + ProjectSettings.Instance.SmoothnessWordCapital + ", %";
+            case "WDHRS": return "Heart Rate, bpm";
+            case "WDZ00SECONDSPERBREATH": return "Breath Time, seconds per breath";
+            case "WDZ17": return "Pulse Amplitude";
+            case "WDSCL": return "Skin Conductance Level, uSiemens";
+            case "WDSCLST": return "Sweat Stability, %";
+        }
+        return "Average Heart Rate, bpm";
+    }
+
+    // One trend of a measurement of the session, as a percent for percent measurements.
+    private string FormatTrend(string measurementID, string trendID)
+    {
+        float value = session.GetTrendValue(measurementID, trendID);
+        foreach (SVSession.SessionMeasurement measurement in session.GetMeasurements())
+        {
+            if (measurement.ID == measurementID && measurement.IsPercent)
+            {
+                return String.Format("{0:0}%", value * 100f);
+            }
+        }
+        return value.ToString("0.##");
+    }
+
     public override void PassOnGUIPage()
     {
 	
