@@ -342,7 +342,7 @@ public class SpectralGraph : GraphBase
 
 							for (int i = 0; i < vector.spectral.Count; i++)
 							{
-								originalData[i] = vector.spectral[i];
+								originalData[i] = (Vector2)vector.spectral[i];
 							}
 
 							calcFlags |= CalcFlags.RangedData;

@@ -1,4 +1,3 @@
-using SYMENIA;
 using System;
 using UnityEngine;
 
@@ -21,7 +20,7 @@ public class PacerGraph : AdvancedLineGraph
         AxisLabelInterval = new UnityEngine.Vector2(5.0f, 0.25f);
         AxisLabelPrecision = new Vector2(2, 1); // how many numbers after decimal place are NOT rounded off on the x-axis and y-axis 
 
-        LineGraphTraining.CustomGraphLine hrGraphLine = LineGraphTraining.CreateLine("BREATHPACER");
+        LineGraphTraining.CustomGraphLine hrGraphLine = (LineGraphTraining.CustomGraphLine)LineGraphTraining.CreateLine("BREATHPACER");
         hrGraphLine.PreRangedY = false;
         hrGraphLine.LineWidth = 3;
         hrGraphLine.DisabledLineTintColor = DisabledGUITintColor;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Symenia = SYMENIA.LogBook;
 
 public class QuadrantGraph
 {

@@ -1,4 +1,3 @@
-using Symenia = SYMENIA.LogBook;
 
 public class QuadrantGraphEmotionNoDots : QuadrantGraphEmotion
 {

@@ -1,5 +1,3 @@
-using Symenia = SYMENIA.LogBook;
-using SYMENIA;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -51,7 +49,7 @@ public class SmoothnessGraph : AdvancedLineGraph
         AxisLabelInterval = new Vector2(15f, 0.25f);
         AxisLabelPrecision = new Vector2(2, 2); // how many numbers after decimal place are NOT rounded off on the x-axis and y-axis 
 
-        LineGraphTraining.CustomGraphLine hrGraphLine = LineGraphTraining.CreateLine("WDHRVLFP");
+        LineGraphTraining.CustomGraphLine hrGraphLine = (LineGraphTraining.CustomGraphLine)LineGraphTraining.CreateLine("WDHRVLFP");
         hrGraphLine.PreRangedY = false;
         hrGraphLine.LineWidth = 3;
         hrGraphLine.DisabledLineTintColor = DisabledGUITintColor;

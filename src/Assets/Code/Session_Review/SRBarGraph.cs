@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Util;
+using static Util;
 
 [RequireComponent(typeof(Camera))]
 public class SRBarGraph : MonoBehaviour
@@ -170,7 +170,7 @@ public class SRBarGraph : MonoBehaviour
 	public void init()
 	{
 		textureStyle = new GUIStyle();
-		textureStyle.normal.background = PlotGraph.BackgroundTexture;
+		textureStyle.normal.background = (Texture2D)PlotGraph.BackgroundTexture;
 		axisLabelStyleY = new GUIStyle();
 		axisLabelStyleY.font = (Font)Resources.Load("Fonts/DIN 10");
 		axisLabelStyleY.wordWrap = false;
@@ -701,7 +701,7 @@ public class SRBarGraph : MonoBehaviour
 			needsLayout = false;
 		}
 
-		textureStyle.normal.background = PlotGraph.BackgroundTexture;
+		textureStyle.normal.background = (Texture2D)PlotGraph.BackgroundTexture;
 
 		// draw background
 		GUI.Label(new Rect(graphRect.x, graphRect.y, graphRect.width, graphRect.height - graphHeightScrollDelta), string.Empty, textureStyle);

@@ -2569,7 +2569,6 @@ public class AdvancedLineGraph : LineGraphTraining {
 
             return baseSum;
         }
-        private set { ; }
     }
 
     public override Vector2 FrameOrigin

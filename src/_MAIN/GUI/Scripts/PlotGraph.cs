@@ -479,7 +479,7 @@ public class PlotGraph : MonoBehaviour
                                 }
                             }
 
-                            Calc.GraphAxis axisParams = Calc.GetGraphAxisParams(minValue, maxValue, 5);
+                            Calc.GraphAxis axisParams = Calc.GetGraphAxisParams(minValue, maxValue, 5, 0f);
                             minValue = axisParams.min;
                             maxValue = axisParams.max;
                             numLabelsAxisY = axisParams.numLabels;
