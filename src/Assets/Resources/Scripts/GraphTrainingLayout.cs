@@ -23,6 +23,7 @@ public class GraphTrainingLayout : MonoBehaviour
 	protected int screenHeight;
 	protected float barHeight;
 	protected GUIStyle labelStyle;
+	protected int framesToStart = 2;
 
 	private void Awake()
 	{
@@ -44,8 +45,6 @@ public class GraphTrainingLayout : MonoBehaviour
 			page = CreatePage(GetDefaultScreenName());
 		page.CameraDepth = GetComponent<Camera>().depth + 1f;
 		Layout();
-		page.Start();
-		StartRecording();
 	}
 
 	// The graphing screen the server set for the user, or the one the section implies.
@@ -113,6 +112,12 @@ public class GraphTrainingLayout : MonoBehaviour
 	{
 		if (screenWidth != Screen.width || screenHeight != Screen.height)
 			Layout();
+		// the graphs reset themselves in their own Start, so the page starts once they have started
+		if (framesToStart > 0 && --framesToStart == 0)
+		{
+			page.Start();
+			StartRecording();
+		}
 		CheckStatus();
 		page.Enabled = !GUIUtilities.Instance.IsModal;
 		page.PassUpdate();
