@@ -283,7 +283,7 @@ public class ServerConnect : MonoBehaviour {
 	{
 		bool bAuthenticated	=	false;
 		
-		while(!bAuthenticated)
+		while(!bAuthenticated && svClient.IsConnected())
 		{
 			//note we are receiving fresh data here!
 			int	bytesReceived	=	svClient.Receive(this.lastReceivedChars);

@@ -19,7 +19,7 @@ public partial class SVClient : MonoBehaviour
 
 	public delegate void UserSystemEventDelegate(string briefDescription, string detailedDescription);		//volani delegatu po udalosti
 
-	public enum SuggestionType { OK, YesNo, NoButtons }
+	public enum SuggestionType { OK, YesNo, NoButtons, FYI, On, ResScore }
 
 	/// <summary>
 	/// Encapsulates a return value which might require some time to acquire.
@@ -134,6 +134,7 @@ public partial class SVClient : MonoBehaviour
 	    Games = 3,
 		BaseLine = 4,
 		SpoonBending = 5,
+		NULL = -1,
 	}
 
 	public enum RunMode
@@ -154,6 +155,7 @@ public partial class SVClient : MonoBehaviour
 		PARSE_KEY = 1004,
 		FIND_VALUE = 1005,
 		PARSE_VALUE = 1006,
+		Waiting = 1007,
 	}
 
     public enum Display
