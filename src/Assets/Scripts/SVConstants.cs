@@ -4,6 +4,6 @@ namespace SVConstants
 	public static class SuggestionType
 	{
 		// A coaching suggestion only informs: it is answered with OK.
-		public const SVClient.SuggestionType Coaching = SVClient.SuggestionType.OK;
+		public const SVClient.SuggestionType Coaching = SVClient.SuggestionType.FYI;
 	}
 }

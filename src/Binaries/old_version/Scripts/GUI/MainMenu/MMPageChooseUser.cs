@@ -756,7 +756,7 @@ public class MMPageChooseUser : MMPageBase
             if (!statusDialog.IsShown() && SVClient.instance != null && SVClient.instance.IsSuggestionReceived())
             {
                 DialogWindow.Type dialogType = DialogWindow.Type.YesNo;
-                if (SVClient.instance.GetSuggestionType() == DialogWindow.Type.OK) dialogType = DialogWindow.Type.OK; // if OK only then only one answer
+                if (SVClient.instance.GetSuggestionType() == SVClient.SuggestionType.OK) dialogType = DialogWindow.Type.OK; // if OK only then only one answer
 
                 suggestionReceived = true;
 
