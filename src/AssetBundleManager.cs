@@ -515,6 +515,16 @@ public class AssetBundleManager : MonoBehaviour {
 			this.loadedBundles[md.bundleDownLoad.url] = md;
 			Debug.LogError("URL does not address an asset bundle!");
 		}
+
+		if (md.state == AssetBundleMetaData.State.Invalid)
+		{
+			// Nothing will come from this bundle: let the waiting content requests know.
+			for (int i = 0; i < md.pendingContentRequests.Count; ++i)
+			{
+				md.pendingContentRequests[i].SetState(AssetBundleRequest.AssetBundleRequestState.Failed);
+			}
+			md.pendingContentRequests.Clear();
+		}
 	}
 
 

@@ -57,8 +57,8 @@ public class Nav
 	}
 
 	// The scene each section lives in. The main menu scene starts on the page of its section
-	// (MainMenuNav.Init reads the current section); the graph training scene shows the page
-	// that ActiveUser's graphing screen names.
+	// (MainMenuNav.Init reads the current section); so does the graph training scene
+	// (GraphTrainingLayout: the SCL settings and emotion detection pages).
 	public static string GetSceneName(Section section)
 	{
 		switch (section)
@@ -89,14 +89,6 @@ public class Nav
 			return;
 		}
 		SetCurrentSection(section);
-		if (section == Section.SCLSettings)
-		{
-			ActiveUser.instance.SetGraphingScreen("PageSkinConductance");
-		}
-		else if (section == Section.EmotionDetection)
-		{
-			ActiveUser.instance.SetGraphingScreen("PageEmotion");
-		}
 		Debug.Log("Nav: opening " + section.ToString() + " (scene " + scene + ")");
 		Application.LoadLevel(scene);
 	}
