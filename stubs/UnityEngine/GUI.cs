@@ -55,25 +55,25 @@ namespace UnityEngine
 		public static Matrix4x4 matrix { get { return Imgui.matrix; } set { Imgui.matrix = value; } }
 
 		public static void Label(Rect position, string text) { Label(position, text, skin.label); }
-		public static void Label(Rect position, string text, GUIStyle style) { Imgui.Draw("Label", position, text); }
+		public static void Label(Rect position, string text, GUIStyle style) { Imgui.Draw("Label", position, text, style); }
 
 		public static void Box(Rect position, string text) { Box(position, text, skin.box); }
-		public static void Box(Rect position, string text, GUIStyle style) { Imgui.Draw("Box", position, text); }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { Imgui.Draw("Box", position, Imgui.Text(content)); }
-		public static void Box(Rect position, Texture image, GUIStyle style) { Imgui.Draw("Box", position, Imgui.Text(image)); }
+		public static void Box(Rect position, string text, GUIStyle style) { Imgui.Draw("Box", position, text, style); }
+		public static void Box(Rect position, GUIContent content, GUIStyle style) { Imgui.Draw("Box", position, Imgui.Text(content), style); }
+		public static void Box(Rect position, Texture image, GUIStyle style) { Imgui.Draw("Box", position, Imgui.Text(image), style); }
 
-		public static void DrawTexture(Rect position, Texture image) { Imgui.Draw("Texture", position, Imgui.Text(image)); }
+		public static void DrawTexture(Rect position, Texture image) { Imgui.Draw("Texture", position, Imgui.Text(image), null); }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { DrawTexture(position, image); }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { DrawTexture(position, image); }
 
-		public static bool Button(Rect position, string text) { return Imgui.Button("Button", position, text); }
-		public static bool Button(Rect position, string text, GUIStyle style) { return Imgui.Button("Button", position, text); }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Imgui.Button("Button", position, Imgui.Text(content)); }
-		public static bool RepeatButton(Rect position, string text, GUIStyle style) { return Imgui.RepeatButton(position, text); }
+		public static bool Button(Rect position, string text) { return Button(position, text, skin.button); }
+		public static bool Button(Rect position, string text, GUIStyle style) { return Imgui.Button("Button", position, text, style); }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Imgui.Button("Button", position, Imgui.Text(content), style); }
+		public static bool RepeatButton(Rect position, string text, GUIStyle style) { return Imgui.RepeatButton(position, text, style); }
 
 		public static bool Toggle(Rect position, bool value, string text, GUIStyle style)
 		{
-			return Imgui.Button("Toggle", position, text) ? !value : value;
+			return Imgui.Button("Toggle", position, text, style) ? !value : value;
 		}
 
 		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount)
@@ -81,15 +81,15 @@ namespace UnityEngine
 			int n = texts.Length, cols = Math.Max(1, xCount), rows = (n + cols - 1) / cols;
 			float w = position.width / cols, h = rows > 0 ? position.height / rows : 0f;
 			for (int i = 0; i < n; i++)
-				if (Imgui.Button("Button", new Rect(position.x + (i % cols) * w, position.y + (i / cols) * h, w, h), texts[i]))
+				if (Imgui.Button("Button", new Rect(position.x + (i % cols) * w, position.y + (i / cols) * h, w, h), texts[i], skin.button))
 					selected = i;
 			return selected;
 		}
 
-		public static string TextField(Rect position, string text) { return Imgui.TextField("TextField", position, text, -1); }
-		public static string TextField(Rect position, string text, GUIStyle style) { return Imgui.TextField("TextField", position, text, -1); }
-		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return Imgui.TextField("TextField", position, text, maxLength); }
-		public static string TextArea(Rect position, string text, GUIStyle style) { return Imgui.TextField("TextArea", position, text, -1); }
+		public static string TextField(Rect position, string text) { return TextField(position, text, -1, skin.textField); }
+		public static string TextField(Rect position, string text, GUIStyle style) { return TextField(position, text, -1, style); }
+		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return Imgui.TextField("TextField", position, text, maxLength, style); }
+		public static string TextArea(Rect position, string text, GUIStyle style) { return Imgui.TextField("TextArea", position, text, -1, style); }
 
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return Imgui.Slider("Slider", position, value, 0f, leftValue, rightValue, true); }
 		public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) { return Imgui.Slider("Slider", position, value, 0f, topValue, bottomValue, false); }
@@ -113,7 +113,7 @@ namespace UnityEngine
 
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
 		{
-			Imgui.Draw("Window", clientRect, text);
+			Imgui.Draw("Window", clientRect, text, style);
 			Imgui.BeginGroup(clientRect, Vector2.zero);
 			try
 			{

@@ -10,7 +10,7 @@ namespace UnityEngine
 
 	public class Object
 	{
-		internal bool destroyed;
+		internal bool destroyed, destroyPending;
 		string m_name = "";
 
 		public string name { get { return m_name; } set { m_name = value; } }
@@ -36,6 +36,8 @@ namespace UnityEngine
 		public override bool Equals(object other) { return other is Object ? this == (Object)other : (other == null && destroyed); }
 		public override int GetHashCode() { return base.GetHashCode(); }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
+
+		internal Object CloneShallow() { return (Object)MemberwiseClone(); }
 
 		public static void Destroy(Object obj) { Engine.Destroy(obj, false); }
 		public static void DestroyImmediate(Object obj) { Engine.Destroy(obj, true); }
@@ -68,6 +70,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		internal GameObject go;
+		internal bool awoken;
 
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go != null ? go.transform : null; } }
@@ -87,7 +90,7 @@ namespace UnityEngine
 				if (m_enabled == value)
 					return;
 				m_enabled = value;
-				if (go != null && go.activeInHierarchy && !destroyed)
+				if (go != null && go.activeInHierarchy && awoken && !destroyed)
 					Engine.Send(this, value ? "OnEnable" : "OnDisable");
 			}
 		}
@@ -96,6 +99,7 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool started;
+		internal int guiDepth, guiSort;
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -338,6 +342,7 @@ namespace UnityEngine
 		internal IEnumerator routine;
 		internal object waiting;
 		internal float resumeTime;
+		internal int resumeFrame;
 		internal bool done;
 	}
 
