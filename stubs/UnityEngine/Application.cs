@@ -107,16 +107,21 @@ namespace UnityEngine
 	{
 		static readonly object gate = new object();
 
+		// One line a message, safe from any thread.
 		static void Write(string prefix, object message)
 		{
+			string text = (message == null ? "Null" : message.ToString()).Replace("\r", "").Replace('\n', ' ');
 			lock (gate)
-				Console.Error.WriteLine(prefix + (message == null ? "Null" : message.ToString()));
+				Console.Error.WriteLine(prefix + text);
 		}
 
 		public static void Log(object message) { Write("", message); }
 		public static void LogWarning(object message) { Write("Warning: ", message); }
 		public static void LogError(object message) { Write("Error: ", message); }
-		public static void LogException(Exception exception) { Write("Exception: ", exception); }
+		public static void LogException(Exception exception)
+		{
+			Write("Exception: ", exception.GetType().FullName + ": " + exception.Message + (exception.TargetSite != null ? " (at " + exception.TargetSite.DeclaringType + "." + exception.TargetSite.Name + ")" : ""));
+		}
 	}
 
 	public static class Security

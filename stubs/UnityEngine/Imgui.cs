@@ -49,6 +49,13 @@ namespace UnityEngine
 			set { if (current != null) current.guiDepth = value; }
 		}
 
+		internal static void Reset()
+		{
+			lastFrame = new List<Control>();
+			nextName = focusName = wantFocus = hot = focus = typing = null;
+			evt = Idle();
+		}
+
 		static Event Idle()
 		{
 			return new Event { type = EventType.Ignore, screenMouse = Engine.mouse };

@@ -167,6 +167,8 @@ namespace UnityEngine
 
 		public Vector3 MultiplyPoint3x4(Vector3 p)
 		{
+			if (m == null)
+				return p;
 			return new Vector3(this[0, 0] * p.x + this[0, 1] * p.y + this[0, 2] * p.z + this[0, 3],
 				this[1, 0] * p.x + this[1, 1] * p.y + this[1, 2] * p.z + this[1, 3],
 				this[2, 0] * p.x + this[2, 1] * p.y + this[2, 2] * p.z + this[2, 3]);
@@ -192,6 +194,8 @@ namespace UnityEngine
 		{
 			get
 			{
+				if (m == null)
+					return this;
 				// Gauss-Jordan on a 4x8 block.
 				float[,] a = new float[4, 8];
 				for (int i = 0; i < 4; i++)

@@ -13,7 +13,12 @@ namespace UnityEngine
 		internal bool destroyed, destroyPending;
 		string m_name = "";
 
-		public string name { get { return m_name; } set { m_name = value; } }
+		// A component's name is its GameObject's.
+		public string name
+		{
+			get { Component c = this as Component; return c != null && c.go != null ? c.go.name : m_name; }
+			set { Component c = this as Component; if (c != null && c.go != null) c.go.name = value; else m_name = value; }
+		}
 		public HideFlags hideFlags { get; set; }
 
 		// Unity's "fake null": a destroyed object equals null.
@@ -75,7 +80,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go != null ? go.transform : null; } }
 		public Renderer renderer { get { return go != null ? (Renderer)go.GetComponent(typeof(Renderer)) : null; } }
-		public new string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
 	}
 
 	public class Behaviour : Component

@@ -44,7 +44,7 @@ namespace UnityEngine
 			reader.IsBackground = true;
 			reader.Start();
 
-			Engine.quitRequested = false;
+			Engine.Reset();
 			Engine.LoadLevel(firstScene);
 			Console console = new Console(screen);
 			double next = Engine.clock.Elapsed.TotalSeconds;
@@ -167,7 +167,7 @@ namespace UnityEngine
 				case "screen":
 					foreach (Imgui.Control c in Imgui.lastFrame)
 						screen.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4} {5}", c.kind, Mathf.RoundToInt(c.rect.x), Mathf.RoundToInt(c.rect.y),
-							Mathf.RoundToInt(c.rect.width), Mathf.RoundToInt(c.rect.height), c.text.Replace("\r", "").Replace('\n', ' ')));
+							Mathf.RoundToInt(c.rect.width), Mathf.RoundToInt(c.rect.height), c.text.Replace("\r", "").Replace('\n', ' ')).TrimEnd());
 					Print("--");
 					break;
 				default:
@@ -201,6 +201,23 @@ namespace UnityEngine
 		static double lastFrameTime;
 
 		internal static void Register(GameObject go) { objects.Add(go); }
+
+		// A fresh player for each run (tests run the player more than once in a process).
+		internal static void Reset()
+		{
+			objects.Clear();
+			toDestroy.Clear();
+			coroutines.Clear();
+			levelName = "";
+			pendingLevel = null;
+			quitRequested = false;
+			time = deltaTime = levelLoadTime = 0f;
+			frameCount = 0;
+			keyDown = KeyCode.None;
+			mousePressed = mouseDownFrame = mouseUpFrame = false;
+			mouse = new Vector2(-1f, -1f);
+			Imgui.Reset();
+		}
 
 		// All live components of active objects, in creation order.
 		static List<Component> Live()
