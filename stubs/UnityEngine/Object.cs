@@ -10,10 +10,15 @@ namespace UnityEngine
 
 	public class Object
 	{
-		internal bool destroyed;
+		internal bool destroyed, destroyPending;
 		string m_name = "";
 
-		public string name { get { return m_name; } set { m_name = value; } }
+		// A component's name is its GameObject's.
+		public string name
+		{
+			get { Component c = this as Component; return c != null && c.go != null ? c.go.name : m_name; }
+			set { Component c = this as Component; if (c != null && c.go != null) c.go.name = value; else m_name = value; }
+		}
 		public HideFlags hideFlags { get; set; }
 
 		// Unity's "fake null": a destroyed object equals null.
@@ -36,6 +41,8 @@ namespace UnityEngine
 		public override bool Equals(object other) { return other is Object ? this == (Object)other : (other == null && destroyed); }
 		public override int GetHashCode() { return base.GetHashCode(); }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
+
+		internal Object CloneShallow() { return (Object)MemberwiseClone(); }
 
 		public static void Destroy(Object obj) { Engine.Destroy(obj, false); }
 		public static void DestroyImmediate(Object obj) { Engine.Destroy(obj, true); }
@@ -68,11 +75,11 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		internal GameObject go;
+		internal bool awoken;
 
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go != null ? go.transform : null; } }
 		public Renderer renderer { get { return go != null ? (Renderer)go.GetComponent(typeof(Renderer)) : null; } }
-		public new string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
 	}
 
 	public class Behaviour : Component
@@ -87,7 +94,7 @@ namespace UnityEngine
 				if (m_enabled == value)
 					return;
 				m_enabled = value;
-				if (go != null && go.activeInHierarchy && !destroyed)
+				if (go != null && go.activeInHierarchy && awoken && !destroyed)
 					Engine.Send(this, value ? "OnEnable" : "OnDisable");
 			}
 		}
@@ -96,6 +103,7 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool started;
+		internal int guiDepth, guiSort;
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -338,6 +346,7 @@ namespace UnityEngine
 		internal IEnumerator routine;
 		internal object waiting;
 		internal float resumeTime;
+		internal int resumeFrame;
 		internal bool done;
 	}
 
