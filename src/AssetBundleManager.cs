@@ -18,7 +18,8 @@ public class AssetBundleManager : MonoBehaviour {
 		{
 			Invalid = 0,
 			Processing,
-			Ready
+			Ready,
+			Failed
 		}
 
 		/// <summary>
@@ -513,6 +514,16 @@ public class AssetBundleManager : MonoBehaviour {
 			md.state = AssetBundleMetaData.State.Invalid;
 			this.loadedBundles[md.bundleDownLoad.url] = md;
 			Debug.LogError("URL does not address an asset bundle!");
+		}
+
+		if (md.state == AssetBundleMetaData.State.Invalid)
+		{
+			// Nothing will come from this bundle: let the waiting content requests know.
+			for (int i = 0; i < md.pendingContentRequests.Count; ++i)
+			{
+				md.pendingContentRequests[i].SetState(AssetBundleRequest.AssetBundleRequestState.Failed);
+			}
+			md.pendingContentRequests.Clear();
 		}
 	}
 
