@@ -43,7 +43,7 @@ public class GraphTrainingLayout : MonoBehaviour
 		page = CreatePage(GetScreenName());
 		if (page == null)
 			page = CreatePage(GetDefaultScreenName());
-		page.CameraDepth = GetComponent<Camera>().depth + 1f;
+		page.CameraDepth = gameObject.GetComponent<Camera>().depth + 1f;
 		Layout();
 	}
 
