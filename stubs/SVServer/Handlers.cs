@@ -553,6 +553,10 @@ namespace SVServer
 			if (int.TryParse(At(e, SVXml.ATT_VALUE), NumberStyles.Integer, Inv, out level) && level >= 0 && level < Catalog.DifficultyLevels.Length)
 			{
 				device.Difficulty = level;
+				if (recording != null && !recording.Data.Levels.Contains(level))
+				{
+					recording.Data.Levels.Add(level);
+				}
 				if (user != null)
 				{
 					user.Set("DifficultyLevel", level);

@@ -47,10 +47,9 @@ namespace SVServer
 				Display = At(e, SVXml.ATT_DISPLAY),
 				Feedback = feedback,
 				FeedbackText = Catalog.FeedbackText(feedback),
-				DifficultyLevel = level,
-				DifficultyLevels = "Difficulty: " + Catalog.DifficultyLevels[level],
 				Interval = recordInterval,
 			};
+			data.Levels.Add(level);
 			data.FileName = date.ToString(SessionData.FileDateFormat, Inv) + ".xml";
 			if (user != null)
 			{

@@ -2,29 +2,24 @@
 // and statistics it computes from them.
 //
 // A session is one file, <data>/Users/<user>/Sessions/<yyyy-MM-dd HH-mm-ss>.xml, and SESSION_OPEN sends
-// that same XML back (root element SVXml.TYPE_SESSION, "E"). Shape (the client's SVSession parses it):
+// that same XML back (root element SVXml.TYPE_SESSION, "E"); the client's SVSession parses it:
 //
-//   <E Type='Session' FileName='2024-05-01 10-00-00.xml' UserName='Ann' Date='2024-05-01 10:00:00'
-//      Duration='125.5' SessionType='Techniques' SessionSubType='Body Scan' Display='Limbus'
-//      Feedback='HRV' FeedbackText='Heart Rate Smoothness' DifficultyLevel='1'
-//      DifficultyLevels='Difficulty: Standard' RecordInterval='0.5' Device='Simulated Measurements'>
-//     <TimeStamps>0 0.5 1 1.5 ...</TimeStamps>          seconds of recording (pauses left out), one per sample
-//     <Measurement ID='WDHRS' Name='Heart Rate' Units='Beats / Min.' ShortUnits='bpm' IsPercent='0' Low='40' High='120'>
-//       <Trend ID='Avg' Value='67.1'/>                   also Min, Max, Start, End, Change
-//       <Samples>68.2 68.9 ...</Samples>                 one value per time stamp, space-separated
-//     </Measurement>
-//     ...                                               WDHRS, WDHRA, WDHRR, WDHRVLFP (fraction 0..1, IsPercent='1'),
-//                                                       WDHRVLFPABS, WDZ42, BREATHPACER, WDZ00SECONDSPERBREATH,
-//                                                       WDZ17, WDSCL, WDSCLST
-//     <Marker Name='comment text' TimeStamp='12.5'/>     the session's comments, at their recording time
-//     <SubSession Index='0' Name='Part 1' StartTime='0' EndTime='60.5'/>   the parts between pauses
+//   <E SessionType='Techniques' SessionSubType='Body Scan' FileName='2024-05-01 10-00-00.xml' UserName='Ann'
+//      Feedback='HRV' Date='2024-05-01 10:00:00' Duration='125.5' Level='1' Display='Limbus'
+//      RecordInterval='0.5' ValueList='0;0.5;1;...'>          sample times, seconds of recording (pauses left out)
+//     <L Type='Measurement' Text='WDHRS' IsPercent='0' ValueList='68.2;68.9;...'>   one value a sample time
+//       <D Text='Avg' Value='67.1'/><D Text='Min' .../><D Text='Max' .../>           also Start, End, Change
+//     </L>
+//     ...                              WDHRS, WDHRA, WDHRR, WDHRVLFP (fraction 0..1, IsPercent='1'), WDHRVLFPABS,
+//                                      WDZ42, BREATHPACER, WDZ00SECONDSPERBREATH, WDZ17, WDSCL, WDSCLST
+//     <J T='12.5' Text='a comment made 12.5 s into the session'/>
+//     <L Type='SubSession' Index='0' Text='Part 1' StartTime='0' EndTime='60.5'/>   the parts between pauses
 //   </E>
 //
-// Numbers use '.' as the decimal separator; Date is "yyyy-MM-dd HH:mm:ss".
-// The answer to a last-session request (REQ with REQ=ATT_USERNAME) is the root element alone, without
-// children: <E Type='LastSession' SessionType='BaseLine' SessionSubType='' FileName='...'/> (FileName empty
-// when there is none). SVSession.ParseXML accepts only Type='Session', so the client reads the short form
-// as the last session.
+// Numbers use '.'; Date is "yyyy-MM-dd HH:mm:ss"; Level lists the difficulty levels used (';'-separated).
+// The answer to a last-session request (REQ with REQ=ATT_USERNAME) is the root alone, without measurement
+// lists: <E Type='LastSession' SessionType='BaseLine' SessionSubType='' FileName='...'/> (FileName empty when
+// there is none), which SVSession.ParseXML declines and SVClient.ParseSession reads.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,8 +39,8 @@ namespace SVServer
 		public string FileName = string.Empty, Path = string.Empty, UserName = string.Empty;
 		public DateTime Date;
 		public string SessionType = string.Empty, SessionSubType = string.Empty, Display = string.Empty;
-		public string Feedback = string.Empty, FeedbackText = string.Empty, DifficultyLevels = string.Empty;
-		public int DifficultyLevel = 1;
+		public string Feedback = string.Empty, FeedbackText = string.Empty;
+		public readonly List<int> Levels = new List<int>();
 		public float Interval = 0.5f;
 		public readonly List<float> Times = new List<float>();
 		public readonly Dictionary<string, List<float>> Samples = new Dictionary<string, List<float>>();
@@ -179,43 +174,39 @@ namespace SVServer
 
 		static string Join(IEnumerable<float> values)
 		{
-			return string.Join(" ", values.Select(v => Protocol.F(v, 4)));
+			return string.Join(";", values.Select(v => Protocol.F(v, 4)));
 		}
 
 		static List<float> Split(string text)
 		{
-			return (text ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, Inv)).ToList();
+			return (text ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, Inv)).ToList();
 		}
 
 		public XElement ToXml()
 		{
 			XElement root = Protocol.X(SVXml.TYPE_SESSION,
-				Protocol.A("Type", "Session"), Protocol.A(SVXml.ATT_FILENAME, FileName), Protocol.A(SVXml.ATT_USERNAME, UserName),
-				Protocol.A("Date", Date.ToString(DateFormat, Inv)), Protocol.A("Duration", Duration),
 				Protocol.A(SVXml.ATT_SESSION_TYPE, SessionType), Protocol.A(SVXml.ATT_SESSION_SUBTYPE, SessionSubType),
-				Protocol.A(SVXml.ATT_DISPLAY, Display), Protocol.A("Feedback", Feedback), Protocol.A("FeedbackText", FeedbackText),
-				Protocol.A("DifficultyLevel", DifficultyLevel), Protocol.A("DifficultyLevels", DifficultyLevels),
-				Protocol.A("RecordInterval", Interval), Protocol.A(SVXml.ATT_DEVICE, "Simulated Measurements"));
-			root.Add(new XElement("TimeStamps", Join(Times)));
+				Protocol.A(SVXml.ATT_FILENAME, FileName), Protocol.A(SVXml.ATT_USERNAME, UserName), Protocol.A(SVXml.ATT_FEEDBACK, Feedback),
+				Protocol.A("Date", Date.ToString(DateFormat, Inv)), Protocol.A("Duration", Duration), Protocol.A(SVXml.ATT_LEVEL, string.Join(";", Levels)),
+				Protocol.A(SVXml.ATT_DISPLAY, Display), Protocol.A("RecordInterval", Interval), Protocol.A(SVXml.ATT_SEMICOLON_SEPARATED_VALUELIST, Join(Times)));
 			foreach (KeyValuePair<string, List<float>> kv in Samples)
 			{
 				MeasurementInfo info = MeasurementInfo.Find(kv.Key);
-				XElement m = new XElement("Measurement", Protocol.A("ID", kv.Key), Protocol.A("Name", info.Name), Protocol.A("Units", info.Units),
-					Protocol.A("ShortUnits", info.ShortUnits), Protocol.A("IsPercent", info.IsPercent ? 1 : 0), Protocol.A("Low", info.Low), Protocol.A("High", info.High));
+				XElement m = Protocol.X(SVXml.TYPE_LIST, Protocol.A(SVXml.ATT_TYPE, SVXml.VAL_MEASUREMENT), Protocol.A(SVXml.ATT_TEXT, kv.Key),
+					Protocol.A("IsPercent", info != null && info.IsPercent ? 1 : 0), Protocol.A(SVXml.ATT_SEMICOLON_SEPARATED_VALUELIST, Join(kv.Value)));
 				foreach (string trend in new[] { "Avg", "Min", "Max", "Start", "End", "Change" })
 				{
-					m.Add(new XElement("Trend", Protocol.A("ID", trend), Protocol.A("Value", Statistic(kv.Key, trend == "Avg" ? "Average" : trend))));
+					m.Add(Protocol.X(SVXml.TYPE_DATA, Protocol.A(SVXml.ATT_TEXT, trend), Protocol.A(SVXml.ATT_VALUE, Statistic(kv.Key, trend == "Avg" ? "Average" : trend))));
 				}
-				m.Add(new XElement("Samples", Join(kv.Value)));
 				root.Add(m);
 			}
 			foreach (KeyValuePair<float, string> marker in Markers)
 			{
-				root.Add(new XElement("Marker", Protocol.A("Name", marker.Value), Protocol.A("TimeStamp", marker.Key)));
+				root.Add(Protocol.X(SVXml.TYPE_SESSION_COMMENT, Protocol.A(SVXml.ATT_TIME, marker.Key), Protocol.A(SVXml.ATT_TEXT, marker.Value)));
 			}
 			for (int i = 0; i < SubSessions.Count; i++)
 			{
-				root.Add(new XElement("SubSession", Protocol.A("Index", i), Protocol.A("Name", "Part " + (i + 1)),
+				root.Add(Protocol.X(SVXml.TYPE_LIST, Protocol.A(SVXml.ATT_TYPE, SVXml.VAL_SUBSESSION), Protocol.A("Index", i), Protocol.A(SVXml.ATT_TEXT, "Part " + (i + 1)),
 					Protocol.A("StartTime", SubSessions[i][0]), Protocol.A("EndTime", SubSessions[i][1])));
 			}
 			return root;
@@ -223,31 +214,37 @@ namespace SVServer
 
 		public static SessionData FromXml(XElement root, string path)
 		{
+			Func<XElement, object, string> at = (e, name) => (string)e.Attribute(name.ToString()) ?? string.Empty;
 			SessionData s = new SessionData();
 			s.Path = path;
-			s.FileName = (string)root.Attribute(SVXml.ATT_FILENAME) ?? System.IO.Path.GetFileName(path);
-			s.UserName = (string)root.Attribute(SVXml.ATT_USERNAME) ?? string.Empty;
-			s.Date = DateTime.ParseExact((string)root.Attribute("Date"), DateFormat, Inv);
-			s.SessionType = (string)root.Attribute(SVXml.ATT_SESSION_TYPE) ?? string.Empty;
-			s.SessionSubType = (string)root.Attribute(SVXml.ATT_SESSION_SUBTYPE) ?? string.Empty;
-			s.Display = (string)root.Attribute(SVXml.ATT_DISPLAY) ?? string.Empty;
-			s.Feedback = (string)root.Attribute("Feedback") ?? string.Empty;
-			s.FeedbackText = (string)root.Attribute("FeedbackText") ?? string.Empty;
-			s.DifficultyLevel = (int?)root.Attribute("DifficultyLevel") ?? 1;
-			s.DifficultyLevels = (string)root.Attribute("DifficultyLevels") ?? string.Empty;
+			s.FileName = at(root, SVXml.ATT_FILENAME) != string.Empty ? at(root, SVXml.ATT_FILENAME) : System.IO.Path.GetFileName(path);
+			s.UserName = at(root, SVXml.ATT_USERNAME);
+			s.Date = DateTime.ParseExact(at(root, "Date"), DateFormat, Inv);
+			s.SessionType = at(root, SVXml.ATT_SESSION_TYPE);
+			s.SessionSubType = at(root, SVXml.ATT_SESSION_SUBTYPE);
+			s.Display = at(root, SVXml.ATT_DISPLAY);
+			s.Feedback = at(root, SVXml.ATT_FEEDBACK);
+			s.FeedbackText = Catalog.FeedbackText(s.Feedback);
+			foreach (string level in at(root, SVXml.ATT_LEVEL).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				s.Levels.Add(int.Parse(level, Inv));
+			}
 			s.Interval = (float?)root.Attribute("RecordInterval") ?? 0.5f;
-			s.Times.AddRange(Split((string)root.Element("TimeStamps")));
-			foreach (XElement m in root.Elements("Measurement"))
+			s.Times.AddRange(Split(at(root, SVXml.ATT_SEMICOLON_SEPARATED_VALUELIST)));
+			foreach (XElement m in root.Elements(SVXml.TYPE_LIST.ToString()))
 			{
-				s.Samples[(string)m.Attribute("ID")] = Split((string)m.Element("Samples"));
+				if (at(m, SVXml.ATT_TYPE) == SVXml.VAL_MEASUREMENT)
+				{
+					s.Samples[at(m, SVXml.ATT_TEXT)] = Split(at(m, SVXml.ATT_SEMICOLON_SEPARATED_VALUELIST));
+				}
+				else if (at(m, SVXml.ATT_TYPE) == SVXml.VAL_SUBSESSION)
+				{
+					s.SubSessions.Add(new float[] { (float)m.Attribute("StartTime"), (float)m.Attribute("EndTime") });
+				}
 			}
-			foreach (XElement m in root.Elements("Marker"))
+			foreach (XElement m in root.Elements(SVXml.TYPE_SESSION_COMMENT.ToString()))
 			{
-				s.Markers.Add(new KeyValuePair<float, string>((float)m.Attribute("TimeStamp"), (string)m.Attribute("Name")));
-			}
-			foreach (XElement m in root.Elements("SubSession"))
-			{
-				s.SubSessions.Add(new float[] { (float)m.Attribute("StartTime"), (float)m.Attribute("EndTime") });
+				s.Markers.Add(new KeyValuePair<float, string>(float.Parse(at(m, SVXml.ATT_TIME), Inv), at(m, SVXml.ATT_TEXT)));
 			}
 			return s;
 		}
