@@ -28,6 +28,8 @@ public static class Program
 		}
 		Player.AddScene("Connect", Connect);
 		Player.AddScene("MainMenu", MainMenu);
+		Player.AddScene("Coach", Coach);
+		Player.AddScene("GraphTraining", GraphTraining);
 		return Player.Run(firstScene, commands, Console.Out);
 	}
 
@@ -52,5 +54,13 @@ public static class Program
 	{
 		new GameObject("Main Menu Layout").AddComponent<MainMenuLayout>();
 		MainCamera();
+	}
+
+	static void Coach()
+	{
+	}
+
+	static void GraphTraining()
+	{
 	}
 }
