@@ -30,6 +30,7 @@ public static class Program
 		Player.AddScene("MainMenu", MainMenu);
 		Player.AddScene("Coach", Coach);
 		Player.AddScene("GraphTraining", GraphTraining);
+		AddToolScenes();
 		return Player.Run(firstScene, commands, Console.Out);
 	}
 
@@ -62,5 +63,36 @@ public static class Program
 
 	static void GraphTraining()
 	{
+	}
+
+	// The tool and test scenes the code holds (and the mini game's), opened by name with --scene NAME.
+	static void AddToolScenes()
+	{
+		Player.AddScene("TestSWindow", () => { new GameObject("Test Window").AddComponent<TestSWindow>(); MainCamera(); });
+		Player.AddScene("AudioBundlesTest", () => MainCamera().AddComponent<AudioBundlesTest>());
+		Player.AddScene("TestGuiScript", () =>
+		{
+			GameObject test = new GameObject("Test GUI");
+			test.AddComponent<SVClient>().sServer = server;
+			test.AddComponent<TestGuiScript>();
+			MainCamera();
+		});
+		Player.AddScene("UserSelect", () =>
+		{
+			GameObject users = new GameObject("User Select");
+			users.AddComponent<UserSelect>();
+			users.AddComponent<UserManagement>();
+			ServerConnection();
+			MainCamera();
+		});
+		Player.AddScene("FilmStripTest", () => { new GameObject("Film Strip Test").AddComponent<FilmStripTest>(); MainCamera(); });
+	}
+
+	// The connection a scene opened by name needs (a duplicate destroys itself when it comes from "Connect").
+	static void ServerConnection()
+	{
+		GameObject connection = new GameObject("ServerConnection");
+		connection.AddComponent<SVClient>().sServer = server;
+		connection.AddComponent<ServerConnect>();
 	}
 }

@@ -347,6 +347,21 @@ namespace UnityEngine
 		public Material material { get { if (m_material == null) m_material = new Material(""); return m_material; } set { m_material = value; } }
 	}
 
+	// A box of `size` scaled by its object's scale; when two boxes, one a trigger, begin to overlap, both objects get
+	// OnTriggerEnter (the whole of the physics the scripts use).
+	public class Collider : Component
+	{
+		public bool isTrigger;
+		public Vector3 size = Vector3.one;
+
+		internal bool Overlaps(Collider other)
+		{
+			Vector3 d = transform.position - other.transform.position;
+			Vector3 e = (Vector3.Scale(transform.lossyScale, size) + Vector3.Scale(other.transform.lossyScale, other.size)) * 0.5f;
+			return Mathf.Abs(d.x) < Mathf.Abs(e.x) && Mathf.Abs(d.y) < Mathf.Abs(e.y) && Mathf.Abs(d.z) < Mathf.Abs(e.z);
+		}
+	}
+
 	public sealed class LineRenderer : Renderer
 	{
 		Vector3[] positions = new Vector3[0];

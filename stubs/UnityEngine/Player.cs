@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -208,6 +209,7 @@ namespace UnityEngine
 			objects.Clear();
 			toDestroy.Clear();
 			coroutines.Clear();
+			touching.Clear();
 			levelName = "";
 			pendingLevel = null;
 			quitRequested = false;
@@ -253,6 +255,7 @@ namespace UnityEngine
 			foreach (Component c in Live())
 				if (c is MonoBehaviour && ((MonoBehaviour)c).started && Runs(c))
 					Send(c, "FixedUpdate");
+			Triggers();
 			foreach (Component c in Live())
 				if (c is MonoBehaviour && ((MonoBehaviour)c).started && Runs(c))
 					Send(c, "Update");
@@ -282,6 +285,22 @@ namespace UnityEngine
 
 			RunCoroutines(true);
 			EndOfFrame();
+		}
+
+		// OnTriggerEnter to both objects of a collider pair (one a trigger) that has begun to overlap.
+		static readonly HashSet<Tuple<Collider, Collider>> touching = new HashSet<Tuple<Collider, Collider>>();
+
+		static void Triggers()
+		{
+			List<Collider> all = Live().FindAll(c => c is Collider).ConvertAll(c => (Collider)c);
+			HashSet<Tuple<Collider, Collider>> now = new HashSet<Tuple<Collider, Collider>>();
+			for (int i = 0; i < all.Count; i++)
+				for (int j = i + 1; j < all.Count; j++)
+					if ((all[i].isTrigger || all[j].isTrigger) && all[i].Overlaps(all[j]) && now.Add(Tuple.Create(all[i], all[j])) && !touching.Contains(Tuple.Create(all[i], all[j])))
+						foreach (Component m in all[i].go.components.ToArray().Concat(all[j].go.components.ToArray()))
+							Send(m, "OnTriggerEnter");
+			touching.Clear();
+			touching.UnionWith(now);
 		}
 
 		static void RunStarts()
