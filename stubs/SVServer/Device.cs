@@ -65,6 +65,7 @@ namespace SVServer
 
 	sealed class Device
 	{
+		static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
 		// The emotion areas of the client's quadrant graph (centre x = valence, y = arousal).
 		static readonly double[,] EmotionCentres = new double[,]
 		{
@@ -349,7 +350,8 @@ namespace SVServer
 			return 0;
 		}
 
-		// A spectral measurement as the client's ParseSpectrum reads it: "x:y|x:y|".
+		// A spectral measurement as the client's ParseSpectrum reads it: "x:y|x:y|", every x and every y of one
+		// width (the client reuses its buffers and keeps a longer number's tail).
 		public string SpectralValue(string id)
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
@@ -357,14 +359,14 @@ namespace SVServer
 			{
 				foreach (KeyValuePair<double, double> kv in Spectrum)
 				{
-					sb.Append(Protocol.F(kv.Key, 4)).Append(':').Append(Protocol.F(kv.Value, 2)).Append('|');
+					sb.Append(kv.Key.ToString("0.0000", Inv)).Append(':').Append(Clamp(kv.Value, 0, 999).ToString("000.000", Inv)).Append('|');
 				}
 			}
 			else if (id == "WDZ36")
 			{
 				for (int i = 0; i < EmotionStrengths.Count; i++)
 				{
-					sb.Append(i).Append(':').Append(Protocol.F(EmotionStrengths[i], 3)).Append('|');
+					sb.Append(i.ToString("00", Inv)).Append(':').Append(EmotionStrengths[i].ToString("0.000", Inv)).Append('|');
 				}
 			}
 			return sb.ToString();

@@ -296,7 +296,7 @@ namespace SVServer
 			{
 				int spoonTries = server.Sessions.Of(user).Count(s => s.SessionType == "SpoonBending");
 				section = Catalog.NextSection(user.GetInt("CoachCompleted", 0) == 1 || server.RunMode == 3, user.Get("CoachSection"),
-					user.GetFloat("OptimalSecondsPerBreath", 0) > 0, spoonTries);
+					user.Flags.ContainsKey("OptimalRateFound") || server.Sessions.Of(user).Any(s => s.SessionSubType == "OptimalBreathing"), spoonTries);
 			}
 			Send(Cmd(SVXml.VAL_COACH_SECTION, A(SVXml.ATT_VALUE, section)));
 		}

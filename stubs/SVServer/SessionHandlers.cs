@@ -250,11 +250,9 @@ namespace SVServer
 				{
 					child.Add(A(SVXml.ATT_VALUE_2, stat));
 				}
-				if (sessions.Count > 0)
-				{
-					List<float> values = sessions.Select(s => s.StatisticFor(measurement[0], stat)).ToList();
-					child.Add(A(SessionStore.CombinationAttribute(combination), SessionStore.Combine(values, combination)));
-				}
+				// no sessions: 0 (the client reads a value for every statistic it asked for)
+				List<float> values = sessions.Select(s => s.StatisticFor(measurement[0], stat)).ToList();
+				child.Add(A(SessionStore.CombinationAttribute(combination), SessionStore.Combine(values, combination)));
 				reply.Add(child);
 			}
 			Send(reply);
