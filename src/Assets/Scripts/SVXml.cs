@@ -6,6 +6,8 @@
 // Measurement attributes (data packets, statistics) are one character: the fast parser of the
 // data packet reads a single-character key, and the statistics carry the character as a value.
 #if SVSERVER
+namespace SVServer
+{
 internal
 #else
 public
@@ -137,3 +139,6 @@ static class SVXml
 	public const string VAL_USERIMPORTLIST = "UserImportList";
 	public const string VAL_USERLIST = "UserList";
 }
+#if SVSERVER
+}
+#endif
