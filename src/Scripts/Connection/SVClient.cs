@@ -297,7 +297,7 @@ continue;
                 {	
                     value[j] = '\0'; //terminate
                     j = 0;
-                    Vector2 newPair = new Vector2(Convert.ToSingle(new String(key).Split('\0')[0]), Convert.ToSingle(new String(value).Split('\0')[0]));
+                    Vector2 newPair = new Vector2(Convert.ToSingle(new String(key)), Convert.ToSingle(new String(value)));
                     meas.spectral.Add(newPair);
                     mParseState = ParseState.FIND_KEY;
                 }
