@@ -1,0 +1,97 @@
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+// The other parts: the mini game, the tool and test scenes opened by name, the dialog toolkit through its callers.
+[Collection("server")]
+public class OthersTests
+{
+	// The mini game as a display of its own (the server's single-level run mode): coins thrown along the breath
+	// pacer fall onto the collector that the heart rate moves; its +/- buttons set the user's breath time.
+	[Fact]
+	public void MiniGameCollectsCoinsAndSetsTheBreathTime()
+	{
+		using (App app = new App())
+		{
+			app.Server.RunMode = 4;
+			app.AddUser("Ann");
+			App.Output run = App.Run("until 00 25\nscreen\nclick +\nwait 2\nscreen\nquit\n", "--scene", "MiniGame");
+			Assert.Contains("Label 10 10 100 20 Points ", run.Screen);
+			Assert.DoesNotContain("Points 0\n", run.Screen);
+			Assert.Contains("SessionStarted: True", run.Log);
+			Assert.DoesNotContain("Change HRV", run.Screen);	// the simulator leaves when connected
+			Assert.Contains("8 sec", run.Screen);
+			Assert.Equal("8", app.Server.UserSetting("Ann", "SecondsPerBreath"));
+		}
+	}
+
+	// The tool scenes: a bundle's audio clip played, the breathing film strip's pace changed, a user added and set.
+	[Fact]
+	public void ToolScenesRunByName()
+	{
+		using (App app = new App())
+		{
+			string bundle = "file://" + Path.Combine(app.Server.DataDirectory, "Packages", "Default.unity3d");
+			App.Output run = App.Run("wait 1\nclick 300 200\ntype " + bundle + "\nclick Next\nwait 1.5\nscreen\nclick audio/BodyScan\nclick Next\nwait 1.5\nscreen\nquit\n", "--scene", "AudioBundlesTest");
+			Assert.Contains("This bundle contains 236 assets.", run.Screen);
+			Assert.Contains("/ 15:00", run.Screen);
+
+			run = App.Run("wait 0.5\nclick Change Speed\nwait 0.5\nclick Change Speed\nwait 0.5\nquit\n", "--scene", "FilmStripTest");
+			Assert.Contains("frameRate to: 6.2", run.Log);	// 12 s a breath, 40% of it breathing in
+			Assert.Contains("frameRate to: 9.3", run.Log);	// then 8 s
+
+			run = App.Run("wait 3\nclick 500 360\ntype Ann\nclick Add\nwait 1\nclick Ann\nclick Set\nwait 2\nquit\n", "--scene", "UserSelect");
+			Assert.Equal("Ann", app.Server.CurrentUser);
+			Assert.Contains("Nav: opening Coach", run.Log);
+		}
+	}
+
+	// The prompt's answer is polled from Render and sticks until it is shown again; the plain DialogWindow draws
+	// only once the device status is known.
+	[Fact]
+	public void PromptAnswersByPolling()
+	{
+		App.Output run = App.Run("wait 0.5\nclick Open it!\nwait 0.5\nscreen\nclick Eat me!\nwait 0.5\nscreen\nquit\n", "--scene", "TestSWindow");
+		string[] screens = run.Screen.Split("--\n");
+		Assert.Contains("Window", screens[0]);
+		Assert.Contains("Button 410 434 461 77 Eat me!", screens[0]);
+		Assert.DoesNotContain("Window", screens[1]);
+		Assert.Contains("Open it Again!", screens[1]);
+	}
+
+	// GUIUtilities' message box through the graph layout's device alert: drawn with the server's text, closed by
+	// its caller when the status is good again; an alert with no text is queued but never drawn. Each click on the
+	// game's "+" (a new breath time on the server) tells the test to change the status.
+	[Fact]
+	public void DeviceAlertBoxOpensAndClosesWithTheStatus()
+	{
+		using (App app = new App())
+		{
+			app.Server.RunMode = 4;
+			app.AddUser("Ann");
+			app.Server.SetDeviceStatus(-1, "Check the finger sensor");
+			Task<App.Output> running = Task.Run(() => App.Run("until Check the finger 20\nscreen\nclick +\nwait 3\nscreen\nclick +\nwait 3\nscreen\nquit\n", "--scene", "MiniGame"));
+			string time = WaitForNewBreathTime(app, "7.50");
+			app.Server.SetDeviceStatus(1, "Connected");
+			WaitForNewBreathTime(app, time);
+			app.Server.SetDeviceStatus(-1, string.Empty);
+			string[] screens = running.Result.Screen.Split("--\n");
+			Assert.Contains("Window 513 332 254 135 Simulated Measurements", screens[0]);
+			Assert.Contains("Check the finger sensor", screens[0]);
+			Assert.DoesNotContain("Window", screens[1]);
+			Assert.DoesNotContain("Window", screens[2]);
+		}
+	}
+
+	static string WaitForNewBreathTime(App app, string old)
+	{
+		for (int i = 0; i < 300; i++, Thread.Sleep(100))
+		{
+			string time = app.Server.UserSetting("Ann", "SecondsPerBreath");
+			if (time != null && time != old)
+				return time;
+		}
+		return old;
+	}
+}
