@@ -297,7 +297,7 @@ continue;
                 {	
                     value[j] = '\0'; //terminate
                     j = 0;
-                    Vector2 newPair = new Vector2(Convert.ToSingle(new String(key)), Convert.ToSingle(new String(value)));
+                    Vector2 newPair = new Vector2(Convert.ToSingle(new String(key, 0, Array.IndexOf(key, '\0'))), Convert.ToSingle(new String(value, 0, Array.IndexOf(value, '\0'))));
                     meas.spectral.Add(newPair);
                     mParseState = ParseState.FIND_KEY;
                 }
