@@ -135,7 +135,8 @@ public class GraphTrainingLayout : MonoBehaviour
 				statusAlertWnd = null;
 			}
 			statusPaused = (StatusAlert.GetStatusAsPausing() == -1);
-			if (statusPaused)
+			// a pause the user asked for is shown by the Resume button, not by an alert that would lock it
+			if (statusPaused && !(userPaused && StatusAlert.IsSessionStatus()))
 			{
 				statusAlertWnd = GUIUtilities.Instance.MessageBox(
 					StatusAlert.GetDeviceString(),
