@@ -142,7 +142,7 @@ public class GraphTrainingLayout : MonoBehaviour
 					StatusAlert.GetDeviceString(),
 					StatusAlert.GetStatusString(),
 					DialogWindow.Type.NoButtons,
-					StatusAlert.IsSessionStatus() ? GUIUtilities.DialogWindowModalityClass.Normal : GUIUtilities.DialogWindowModalityClass.Modeless,
+					StatusAlert.IsSessionStatus() ? GUIUtilities.DialogWindowModalityClass.ModalToWindowAll : GUIUtilities.DialogWindowModalityClass.NonModal,
 					false);
 			}
 			lastStatus = StatusAlert.GetStatusAsPausing();
