@@ -166,8 +166,8 @@ namespace SVServer
 				A("CoachCompleted", user.GetInt("CoachCompleted", 0)),
 				A("CoachPageNum", user.GetInt("CoachPageNum", 0)),
 				A("OptimalSecondsPerBreath", Protocol.F(user.GetFloat("OptimalSecondsPerBreath", 0), 2)),
-				A("Sex", test != null && At(test, SVXml.ATT_SEX) != string.Empty ? At(test, SVXml.ATT_SEX) : "f"),
-				A("Age", test != null ? At(test, SVXml.ATT_AGE) : "0"),
+				A("Sex", test != null ? At(test, SVXml.ATT_SEX) : string.Empty),	// none before the questionnaire: the client
+				A("Age", test != null ? At(test, SVXml.ATT_AGE) : string.Empty),	// takes an age or a sex as the test taken
 				A("BaseLine", sessions.Any(s => s.SessionType == "BaseLine") ? "True" : "False"),
 				A("Level", user.GetInt("Level", 1)),
 				A("Points", user.GetInt("Points", 0)),
