@@ -106,6 +106,7 @@ public static class Program
 		layout.sclSlider = Slider("SCL Slider", ServerData.LinkProperty.SCL, cover);
 		layout.opacityCover = cover;
 		layoutObject.SetActive(true);
+		new GameObject("Server Simulator").AddComponent<ServerSimulator>();	// feeds the dashboard when opened with no connection
 	}
 
 	static SliderGraph Slider(string name, ServerData.LinkProperty linkProp, Texture cover)
@@ -174,12 +175,11 @@ public static class Program
 
 	// The coin collector mini game, a display of its own: the connection, the HR/pacer graphs and HRV slider
 	// (GraphLayoutBase) it shows in full, the collector (moved by the heart rate, sized by HRV, lit by heartbeats),
-	// the thrower of coins along the breath pacer, the coin (under an inactive folder, as a prefab is not in the
-	// scene), and the simulator that feeds the data when no server is connected.
+	// the thrower of coins along the breath pacer, and the coin (under an inactive folder, as a prefab is not in
+	// the scene).
 	static void MiniGame()
 	{
 		ServerConnection();
-		new GameObject("Server Simulator").AddComponent<ServerSimulator>();
 		GameObject camera = MainCamera();
 		camera.transform.position = new Vector3(2.5f, 2f, -14f);
 		camera.AddComponent<MiniGameCamera>();
@@ -188,28 +188,17 @@ public static class Program
 		GameObject graphs = new GameObject("Graphs");
 		graphs.SetActive(false);	// the layout's inspector values go in before it wakes
 		GraphLayoutBase layout = graphs.AddComponent<GraphLayoutBase>();
-		layout.graphBackground = Part<GUITexture>("Graph Background", graphs);
-		layout.numbersBackground = Part<GUITexture>("Numbers Background", graphs);
-		layout.numbersHRUnitsText = Part<GUIText>("HR Units", graphs);
-		layout.numbersPacerUnitsText = Part<GUIText>("Pacer Units", graphs);
-		layout.graphGrid = Part<LineGraphGrid>("Line Graph Grid", graphs);
-		layout.graphHR = Part<LineGraph>("HR Line Graph", graphs);
+		layout.graphBackground = Child<GUITexture>("Graph Background", graphs);
+		layout.numbersBackground = Child<GUITexture>("Numbers Background", graphs);
+		layout.numbersHRUnitsText = Child<GUIText>("HR Units", graphs);
+		layout.numbersPacerUnitsText = Child<GUIText>("Pacer Units", graphs);
+		layout.graphGrid = Child<LineGraphGrid>("Line Graph Grid", graphs);
+		layout.graphHR = Child<LineGraph>("HR Line Graph", graphs);
 		layout.graphHR.linkProp = ServerData.LinkProperty.HEART_RATE;
-		layout.graphPacer = Part<LineGraph>("Pacer Line Graph", graphs);
+		layout.graphPacer = Child<LineGraph>("Pacer Line Graph", graphs);
 		layout.graphPacer.linkProp = ServerData.LinkProperty.BREATH_PACER;
-		SliderGraph slider = layout.hrvSlider = Part<SliderGraph>("HRV Slider", graphs);
-		slider.linkProp = ServerData.LinkProperty.HRV;
-		slider.hrvBackground = Part<GUITexture>("Background", slider.gameObject);
-		slider.hrvBar = Part<GUITexture>("Bar", slider.gameObject);
-		slider.hrvBar.texture = new Texture2D(400, 40);
-		slider.hrvDot = Part<GUITexture>("Dot", slider.gameObject);
-		slider.hrvDot.texture = new Texture2D(40, 40);
-		slider.hrvMin = Part<GUIText>("Min", slider.gameObject);
-		slider.hrvMax = Part<GUIText>("Max", slider.gameObject);
-		slider.hrvAverage = Part<GUIText>("Average", slider.gameObject);
-		slider.hrvSessionTime = Part<GUIText>("Session Time", slider.gameObject);
-		slider.sessionTimeRemain = Part<GUIText>("Session Time Remain", slider.gameObject);
-		layout.opacityCover = layout.graphGrid.opacityCover = layout.graphHR.opacityCover = layout.graphPacer.opacityCover = slider.opacityCover = cover;
+		layout.hrvSlider = Slider("HRV Slider", ServerData.LinkProperty.HRV, cover);
+		layout.opacityCover = layout.graphGrid.opacityCover = layout.graphHR.opacityCover = layout.graphPacer.opacityCover = cover;
 		graphs.SetActive(true);
 
 		GameObject game = new GameObject("Mini Game");
@@ -226,7 +215,7 @@ public static class Program
 
 		GameObject prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
-		Transform coin = Part<Transform>("Coin", prefabs);
+		Transform coin = Child<Transform>("Coin", prefabs);
 		coin.gameObject.tag = "Coin";
 		coin.localScale = new Vector3(0.5f, 0.05f, 0.5f);
 		coin.gameObject.AddComponent<Renderer>();
@@ -236,12 +225,5 @@ public static class Program
 		ObjectThrower thrower = new GameObject("Object Thrower").AddComponent<ObjectThrower>();
 		thrower.objectThrow = coin;
 		thrower.objectCollector = collector.transform;
-	}
-
-	static T Part<T>(string name, GameObject parent) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return typeof(T) == typeof(Transform) ? (T)(Component)go.transform : go.AddComponent<T>();
 	}
 }

@@ -26,6 +26,18 @@ public class OthersTests
 		}
 	}
 
+	// The coach's scene opened with no server: the simulator feeds the dashboard, its slider sets the HRV.
+	[Fact]
+	public void SimulatorFeedsTheDashboardWithNoServer()
+	{
+		App.Output run = App.Run("wait 1\nscreen\nclick 1185 10\nwait 0.5\nscreen\nquit\n", "--scene", "Coach");
+		string[] screens = run.Screen.Split("--\n");
+		Assert.Contains("Slider 1180 0 100 20 1\n", screens[0]);
+		Assert.Contains("Slider 1180 0 100 20 0.05\n", screens[1]);
+		int hr = int.Parse(System.Text.RegularExpressions.Regex.Match(screens[1], "Label 111 702 0 0 (\\d+)").Groups[1].Value);
+		Assert.InRange(hr, 50, 80);
+	}
+
 	// The tool scenes: a bundle's audio clip played, the breathing film strip's pace changed, a user added and set.
 	[Fact]
 	public void ToolScenesRunByName()
