@@ -64,6 +64,8 @@ namespace UnityEngine
 			}
 			Engine.Quit();
 			screen.Flush();
+			// Like a player, the process ends with it: the scripts' own threads (a socket read) do not keep it alive.
+			Environment.Exit(0);
 			return 0;
 		}
 

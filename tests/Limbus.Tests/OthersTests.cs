@@ -38,7 +38,8 @@ public class OthersTests
 		Assert.InRange(hr, 50, 80);
 	}
 
-	// The tool scenes: a bundle's audio clip played, the breathing film strip's pace changed, a user added and set.
+	// The tool scenes: a bundle's audio clip played, the breathing film strip's pace changed, a user added and set,
+	// a session recorded from the test harness (its own connection, kept by the single-level run mode).
 	[Fact]
 	public void ToolScenesRunByName()
 	{
@@ -56,6 +57,13 @@ public class OthersTests
 			run = App.Run("wait 3\nclick 500 360\ntype Ann\nclick Add\nwait 1\nclick Ann\nclick Set\nwait 2\nquit\n", "--scene", "UserSelect");
 			Assert.Equal("Ann", app.Server.CurrentUser);
 			Assert.Contains("Nav: opening Coach", run.Log);
+
+			app.Server.RunMode = 4;
+			int sessions = app.Server.SessionFiles("Ann").Count;
+			run = App.Run("wait 2\nclick 500 360\ntype Bob\nclick Add\nwait 1\nclick Set\nwait 1\nclick Start\nwait 1.5\nclick Stop\nwait 1\nscreen\nquit\n", "--scene", "TestGuiScript");
+			Assert.Contains("Label 20 70 140 20 Connected", run.Screen);
+			Assert.Contains("Box 440 100 210 280 Sessions", run.Screen);
+			Assert.Equal(sessions + 1, app.Server.SessionFiles("Ann").Count);
 		}
 	}
 
