@@ -173,10 +173,12 @@ public static class Program
 		connection.AddComponent<ServerConnect>();
 	}
 
-	// The coin collector mini game, a display of its own: the connection, the HR/pacer graphs and HRV slider
-	// (GraphLayoutBase) it shows in full, the collector (moved by the heart rate, sized by HRV, lit by heartbeats),
-	// the thrower of coins along the breath pacer, and the coin (under an inactive folder, as a prefab is not in
-	// the scene).
+	// The coin collector mini game (the main menu's "Coin Collector", which the server runs as its display
+	// MiniGames): a display of its own, so it connects by itself and stays on its scene when the server runs it in
+	// the single-level run mode (in the normal one the client's flow goes on to the user's section). The HR/pacer
+	// graphs and HRV slider (GraphLayoutBase) it shows in full, the collector (moved by the heart rate, sized by
+	// HRV, lit by heartbeats), the thrower of coins along the breath pacer, and the coin (under an inactive
+	// folder, as a prefab is not in the scene).
 	static void MiniGame()
 	{
 		ServerConnection();
