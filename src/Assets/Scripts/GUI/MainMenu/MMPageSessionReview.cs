@@ -420,7 +420,7 @@ public class MMPageSessionReview : MMPageBase
 
 	public override void PassUpdate() 
 	{
-        if (currentPage == Page.Main) {
+        if (currentPage == Page.Loading) {
             SessionReview.Summary summary = SessionReview.GetCurrentSummary();
             if (
                 requestSessionFromServer && 
