@@ -1105,6 +1105,10 @@ public static class SessionReview
                         if (allSummariesArray == null || (sessionIndex >= allSummariesArray.Length))
                         {
                             Array.Resize<MutableSummary>(ref allSummariesArray, sessionIndex + 1);
+                            if (currentCategory == "All" && currentSessionSummaries != null)
+                            {
+                                currentSessionSummaries = allSummariesArray;
+                            }
                         }
                     }
 

@@ -524,7 +524,7 @@ public partial class SVClient : MonoBehaviour
 	{
 		string msg = string.Format("<{0} {1}='{2}' {3}='{4}' {5}='{6}'><{7} {8}='Range' {5}='{9}' {10}='{11}' /></{0}>", SVXml.TYPE_REQ, SVXml.ATT_REQ, SVXml.VAL_SUBSESSION_REVIEW_DATA,
 		                           SVXml.ATT_FILENAME, XmlAttributeValue(sessionFileName), SVXml.ATT_VALUE, XmlAttributeValue(measurementID),
-		                           SVXml.TYPE_DATA, fromSubSession, SVXml.ATT_VALUE_2, subSessionCount);
+		                           SVXml.TYPE_DATA, SVXml.ATT_TYPE, fromSubSession, SVXml.ATT_VALUE_2, subSessionCount);
 		Send(msg);
 	}
 

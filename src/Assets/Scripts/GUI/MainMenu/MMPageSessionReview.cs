@@ -498,7 +498,7 @@ public class MMPageSessionReview : MMPageBase
                     SectionButtonClicked(historySection.popUp.LastSelectedItemIndex);
                 } else {
                     if (!wasButtonClicked)
-                        historySection.popUp.Visible = popUpState == SVGUIElement.State.Hover;
+                        historySection.popUp.Visible = popUpState == SVGUIElement.State.Hover || popUpState == SVGUIElement.State.Active;
                 }
 
                 if (!historySection.popUp.Visible) {

@@ -561,7 +561,7 @@ public class MMPageMultiSession : MMPageBase
 			}
 			else if (overHistoryButton == false)
 			{
-				historySection.popUp.Visible = buttonState == SVGUIElement.State.Hover;
+				historySection.popUp.Visible = buttonState == SVGUIElement.State.Hover || buttonState == SVGUIElement.State.Active;
 			}
 
 			if (!historySection.popUp.Visible)

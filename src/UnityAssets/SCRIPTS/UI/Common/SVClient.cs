@@ -331,6 +331,7 @@ public partial class SVClient : MonoBehaviour
                             {
                                 int measIndex = subSession.GetMeasurementIndex(typedResultSet.MeasurementID);
                                 typedResultSet.MeasurementIndex = measIndex;
+                                typedResultSet.SubSessionIndex = 0;
                                 typedResultSet.Statistic = SubSessionReview.SubSession.Measurement.Statistic.Average;
                                 typedResultSet.Initialized = true;
                                 result = true;
