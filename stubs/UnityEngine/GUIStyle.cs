@@ -255,6 +255,8 @@ namespace UnityEngine
 			styles["window"].padding = new RectOffset(8, 8, 20, 8);
 			styles["label"].wordWrap = true;
 			styles["textArea"].wordWrap = true;
+			styles["horizontalScrollbar"].fixedHeight = 15f;
+			styles["verticalScrollbar"].fixedWidth = 15f;
 		}
 
 		public Font font { get; set; }
