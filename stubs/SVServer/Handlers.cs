@@ -166,8 +166,8 @@ namespace SVServer
 				A("CoachCompleted", user.GetInt("CoachCompleted", 0)),
 				A("CoachPageNum", user.GetInt("CoachPageNum", 0)),
 				A("OptimalSecondsPerBreath", Protocol.F(user.GetFloat("OptimalSecondsPerBreath", 0), 2)),
-				A("Sex", test != null && At(test, SVXml.ATT_SEX) != string.Empty ? At(test, SVXml.ATT_SEX) : "f"),
-				A("Age", test != null ? At(test, SVXml.ATT_AGE) : "0"),
+				A("Sex", test != null ? At(test, SVXml.ATT_SEX) : string.Empty),	// none before the questionnaire: the client
+				A("Age", test != null ? At(test, SVXml.ATT_AGE) : string.Empty),	// takes an age or a sex as the test taken
 				A("BaseLine", sessions.Any(s => s.SessionType == "BaseLine") ? "True" : "False"),
 				A("Level", user.GetInt("Level", 1)),
 				A("Points", user.GetInt("Points", 0)),
@@ -296,7 +296,7 @@ namespace SVServer
 			{
 				int spoonTries = server.Sessions.Of(user).Count(s => s.SessionType == "SpoonBending");
 				section = Catalog.NextSection(user.GetInt("CoachCompleted", 0) == 1 || server.RunMode == 3, user.Get("CoachSection"),
-					user.GetFloat("OptimalSecondsPerBreath", 0) > 0, spoonTries);
+					user.Flags.ContainsKey("OptimalRateFound") || server.Sessions.Of(user).Any(s => s.SessionSubType == "OptimalBreathing"), spoonTries);
 			}
 			Send(Cmd(SVXml.VAL_COACH_SECTION, A(SVXml.ATT_VALUE, section)));
 		}
