@@ -53,4 +53,15 @@ public class CoreRulesTests
 		// The older short reply names the session only: it is left to SVClient.ParseSession.
 		Assert.False(new SVSession().ParseXML("<E SessionType='Techniques' SessionSubType='Breathing' FileName='s1.xml'/>"));
 	}
+
+	[Fact]
+	public void MeasurementRangesItsValueBetweenLowAndHigh()
+	{
+		Measurement m = new Measurement { low = 10f, high = 30f, val = 15f };
+		Assert.Equal(0.25f, m.GetRangedValue());
+		m.val = 50f;
+		Assert.Equal(1f, m.GetRangedValue());
+		m.val = 0f;
+		Assert.Equal(0f, m.GetRangedValue());
+	}
 }
