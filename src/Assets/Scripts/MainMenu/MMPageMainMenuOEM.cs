@@ -858,7 +858,7 @@ public partial class MMPageMainMenuOEM : MMPageBase
 					Event.current.type = currentEventType;
 
 				difficultyLevelsButton.AcceptsUserInput = true;
-				int DifficultyItem = (int)difficultyLevelsButton.Render();
+				int DifficultyItem = (ActiveUser.DifficultyLevel)difficultyLevelsButton.Render();
 
 				if(DifficultyItem != (int)ActiveUser.DifficultyLevel.Count && DifficultyItem != (int)ActiveUser.instance.CurrentDifficultyLevel)
 				{
