@@ -17,8 +17,8 @@ public class EaseTests
 				"until This heart rate number 15\nclick Next\nuntil variability graph 5\nclick Next\n" +
 				"until slider shows 5\nclick Next\nuntil pacer can help 5\nclick Next\nuntil Next video 5\nclick Next video\n" +
 				"until video/Video2 15\nuntil spoon will bend 15\nscreen\n" +
-				// below 50% coherence the test asks to try again; No goes on to the last video
-				"until Spoon bending test 30\nclick No\nuntil Next Video 20\nscreen\nquit\n", "--product", "Ease");
+				// the test takes 9 s; below 50% coherence it asks to try again, and No goes on to the last video
+				"wait 13\nclick No\nuntil Next Video 20\nscreen\nquit\n", "--product", "Ease");
 			string[] screens = run.Screen.Split("--\n");
 			Assert.Contains("video/Intro", screens[0]);
 			Assert.Contains("If you maintain breath coherence long enough the spoon will bend", screens[1]);
@@ -40,7 +40,7 @@ public class EaseTests
 			user.Set("DifficultyLevel", 2);
 			user.Videos.Add(new XElement("Video", new XAttribute("SessionType", "Know How"), new XAttribute("SessionSubType", "Intro")));
 			App.Output run = App.Run(
-				"until 1 of 3 completed 30\nscreen\nclick Know How\nwait 0.3\nclick Your Heart Rate\nwait 0.5\n" +
+				"until 1 of 3 completed 30\nscreen\nclick watch intro\nwait 0.3\nclick Know How\nwait 0.3\nclick Your Heart Rate\nwait 0.5\n" +
 				"click Techniques\nwait 0.3\nclick Imagery\nwait 0.5\nclick Techniques\nwait 0.3\nclick Know Your Balance\n" +
 				"until video/Intro 10\nscreen\nquit\n", "--product", "Ease");
 			string[] screens = run.Screen.Split("--\n");
@@ -48,6 +48,7 @@ public class EaseTests
 			// the difficulty keeps the user's level while nothing is chosen
 			Assert.Contains("Coherence Difficulty: Challenging", screens[0]);
 			string events = File.ReadAllText(Path.Combine(app.Server.DataDirectory, "Events.log"));
+			Assert.Contains("play video Know How / Introduction", events);
 			Assert.Contains("play video Know How / Heart Rate", events);
 			// Know Your Balance sits before Imagery: the items after it are shifted back by one
 			Assert.Contains("play video Techniques / Imagery Video", events);
