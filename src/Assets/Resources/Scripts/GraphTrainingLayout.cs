@@ -135,13 +135,14 @@ public class GraphTrainingLayout : MonoBehaviour
 				statusAlertWnd = null;
 			}
 			statusPaused = (StatusAlert.GetStatusAsPausing() == -1);
-			if (statusPaused)
+			// a pause the user asked for is shown by the Resume button, not by an alert that would lock it
+			if (statusPaused && !(userPaused && StatusAlert.IsSessionStatus()))
 			{
 				statusAlertWnd = GUIUtilities.Instance.MessageBox(
 					StatusAlert.GetDeviceString(),
 					StatusAlert.GetStatusString(),
 					DialogWindow.Type.NoButtons,
-					StatusAlert.IsSessionStatus() ? GUIUtilities.DialogWindowModalityClass.Normal : GUIUtilities.DialogWindowModalityClass.Modeless,
+					StatusAlert.IsSessionStatus() ? GUIUtilities.DialogWindowModalityClass.ModalToWindowAll : GUIUtilities.DialogWindowModalityClass.NonModal,
 					false);
 			}
 			lastStatus = StatusAlert.GetStatusAsPausing();
