@@ -90,7 +90,7 @@ public class MMPageEnvironments : MMPageBase
 				cat.GetItem(i).SessionSubType,
 				tooltip);
 		}
-		thumbnailContainer.AddElements(thumbnails);
+		thumbnailContainer.AddGroup(new SVGUIElementGroup(string.Empty, thumbnails));
 		thumbnailContainer.InterElementSpacing = new Vector2(10, 18);
 		thumbnailContainer.ElementHoverCallback = OnThumbnailHover;
 		thumbnailContainer.ElementSelectionCallback = OnThumbnailSelected;

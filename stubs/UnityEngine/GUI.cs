@@ -115,12 +115,14 @@ namespace UnityEngine
 		{
 			Imgui.Draw("Window", clientRect, text, style);
 			Imgui.BeginGroup(clientRect, Vector2.zero);
+			Imgui.windowLevel++;
 			try
 			{
 				func(id);
 			}
 			finally
 			{
+				Imgui.windowLevel--;
 				Imgui.EndGroup();
 			}
 			return clientRect;

@@ -42,6 +42,9 @@ namespace UnityEngine
 		static Rect clip = NoClip;
 		static readonly Stack<KeyValuePair<Vector2, Rect>> groups = new Stack<KeyValuePair<Vector2, Rect>>();
 		static readonly Stack<Layout> layouts = new Stack<Layout>();
+		// Windows lie on top and take the input over them: inside a window function windowLevel > 0.
+		internal static int windowLevel;
+		static bool overWindow;
 
 		internal static int depth
 		{
@@ -94,6 +97,7 @@ namespace UnityEngine
 				if (e.type == EventType.Repaint)
 					drawing = new List<Control>();
 				bool isInput = e.type != EventType.Layout && e.type != EventType.Repaint;
+				overWindow = isInput && lastFrame.Exists(c => c.kind == "Window" && c.rect.Contains(e.screenMouse));
 				for (int i = 0; i < order.Count; i++)
 				{
 					MonoBehaviour m = order[isInput ? order.Count - 1 - i : i];
@@ -160,6 +164,8 @@ namespace UnityEngine
 
 		static bool Inside(Rect r)
 		{
+			if (overWindow && windowLevel == 0)
+				return false;
 			Vector2 p = matrix.inverse.MultiplyPoint3x4(evt.screenMouse);
 			return Unclipped(r).Contains(p) && clip.Contains(p);
 		}

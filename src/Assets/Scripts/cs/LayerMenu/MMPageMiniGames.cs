@@ -42,7 +42,7 @@ public class MMPageMiniGames : MMPageBase
 		{
 			thumbnailsArray[i] = new MediaThumbnail(miniGames.GetItem(i).UserFriendlyName, miniGames.DefaultSessionType, thumbsTextures[i], miniGames.GetItem(i).SessionSubType, toolTipText[i]);
 		}
-		thumbnailContainer.AddElements(thumbnailsArray);
+		thumbnailContainer.AddGroup(new SVGUIElementGroup(string.Empty, thumbnailsArray));
 		
 		thumbnailContainer.InterElementSpacing = new Vector2(10f, 18f);
 		thumbnailContainer.ElementHoverCallback	   = OnThumbnailHover;
