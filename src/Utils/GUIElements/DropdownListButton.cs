@@ -63,7 +63,7 @@ public class DropdownListButton
 			{
 				if( button.AcceptsUserInput )
 				{
-					dropdownList.Visible 	= ( dropdownListState == SVGUIElement.State.Hover) 
+					dropdownList.Visible 	= ( dropdownListState == SVGUIElement.State.Hover) || ( dropdownListState == SVGUIElement.State.Active )
 												|| ( state == SVGUIElement.State.Hover );
 				}
 			}
