@@ -96,7 +96,8 @@ public class MenuTests
 			App.Output run = App.Run("until Don't Show Next Time 30\nclick Don't Show Next Time\nwait 1\n" +
 				"click Limbus Environments\nwait 0.5\nclick Zen Garden\nwait 0.5\n" +
 				"click Limbus Environments\nwait 0.5\nclick Particle Editor (purchase)\nuntil Would you like to purchase Particle Editor? 10\nclick Yes\nwait 0.5\n" +
-				"click Smoothness Difficulty: Standard\nwait 0.5\nclick Challenging\nwait 1\nscreen\n");
+				"click Smoothness Difficulty: Standard\nwait 0.5\nclick Challenging\nwait 1\nscreen\n" +
+				"click Limbus Games\nwait 0.5\nclick Dual Drive Autopilot\nwait 0.5\nclick 580 427\nwait 0.5\nclick Body Scan\nwait 2\n");
 			Assert.Equal(1, app.Server.UserFlag("Alice", "FirstMainMenu"));
 			Assert.Contains("0% smoothness", run.Screen);
 			Assert.Contains("used 0 times for 0 seconds", run.Screen);
@@ -105,6 +106,9 @@ public class MenuTests
 			string events = Events(app);
 			Assert.Contains("switch to the display Alive (Garden.xml)", events);
 			Assert.Contains("open the link http://www.teldetix.com/", events);
+			Assert.Contains("display DualDrive: AutoPilot = 1", events);
+			Assert.Contains("switch to the display DualDrive (DualDrive.xml)", events);
+			Assert.Contains("Nav: opening Coach", run.Log);
 		}
 	}
 
