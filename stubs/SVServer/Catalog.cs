@@ -110,6 +110,7 @@ namespace SVServer
 				new[] { "BreathingVideo", "Techniques", "Breathing Video", "Breathing", "Ease", "", "1" },
 				new[] { "RelaxationVideo", "Techniques", "Relaxation Video", "Relaxation", "Ease", "", "1" },
 				new[] { "ImageryVideo", "Techniques", "Imagery Video", "Imagery", "Ease", "", "1" },
+				new[] { "EmotionShiftAndResetOverview", "Techniques", "Emotion Shift and Reset", "Emotion Shift and Reset", "Ease", "", "1" },
 			},
 		};
 

@@ -18,7 +18,7 @@ public class EaseTests
 				"until slider shows 5\nclick Next\nuntil pacer can help 5\nclick Next\nuntil Next video 5\nclick Next video\n" +
 				"until video/Video2 15\nuntil spoon will bend 15\nscreen\n" +
 				// the test takes 9 s; below 50% coherence it asks to try again, and No goes on to the last video
-				"wait 13\nclick No\nuntil Next Video 20\nscreen\nquit\n", "--product", "Ease");
+				"wait 13\nclick No\nuntil Next Video 20\nscreen\nclick Next Video\nwait 0.5\nquit\n", "--product", "Ease");
 			string[] screens = run.Screen.Split("--\n");
 			Assert.Contains("video/Intro", screens[0]);
 			Assert.Contains("If you maintain breath coherence long enough the spoon will bend", screens[1]);
@@ -27,6 +27,7 @@ public class EaseTests
 			Assert.Contains("Open EndSequence", run.Log);
 			Assert.Equal(1, app.Server.UserFlag("Ann", "SequenceCompleted"));
 			Assert.Contains(app.Server.SessionFiles("Ann"), f => XElement.Load(f).ToString().Contains("SpoonBending"));
+			Assert.Contains("play video Techniques / Emotion Shift and Reset", File.ReadAllText(Path.Combine(app.Server.DataDirectory, "Events.log")));
 		}
 	}
 
@@ -44,7 +45,7 @@ public class EaseTests
 				"click Techniques\nwait 0.3\nclick Imagery\nwait 0.5\nclick Techniques\nwait 0.3\nclick Know Your Balance\n" +
 				"until video/Intro 10\nscreen\nquit\n", "--product", "Ease");
 			string[] screens = run.Screen.Split("--\n");
-			Assert.Contains("0 of 4 completed", screens[0]);
+			Assert.Contains("0 of 5 completed", screens[0]);
 			// the difficulty keeps the user's level while nothing is chosen
 			Assert.Contains("Coherence Difficulty: Challenging", screens[0]);
 			string events = File.ReadAllText(Path.Combine(app.Server.DataDirectory, "Events.log"));
