@@ -58,7 +58,7 @@ public static class Program
 
 	// The Coach scene: "GUI Layout" with the coach's layout (GraphLayout, or GraphLayoutEase with EaseSequenceNav for
 	// Ease), PageNav, PulseAudio and AudioPlayer; the dashboard objects GraphLayoutBase's inspector points at; the main
-	// background; the spoon the spoon pages show. SingleLevelCoach opens the same scene in single-section mode.
+	// background; the spoon the spoon pages show; the status message and screenshot objects. SingleLevelCoach opens the same scene in single-section mode.
 	static void Coach()
 	{
 		MainCamera();
@@ -67,7 +67,9 @@ public static class Program
 
 		GameObject spoonFolder = new GameObject("Spoon Folder");
 		GameObject spoonVisibility = Child<Transform>("SpoonVisibility", spoonFolder).gameObject;
-		Child<Animation>("Spoon", spoonVisibility);
+		Child<Animation>("Spoon", spoonVisibility).AddClip(new AnimationClip { length = 5f }, "Bend");
+		new GameObject("Status Message").AddComponent<StatusMessage>();
+		new GameObject("Screen Capture").AddComponent<ScreenCapture>();
 
 		Texture cover = (Texture)Resources.Load("gui/white");
 		GameObject graphs = new GameObject("Graphs");

@@ -373,8 +373,9 @@ namespace SVServer
 			}
 		}
 
-		// A suggestion from the user's recent sessions; "yes" is followed by a choice of workshops.
-		void Suggestion()
+		// A suggestion from the user's recent sessions; "yes" is followed by a choice of workshops. Asked for by the
+		// client, or pushed by the clinician at the server's console ("suggest").
+		public void Suggestion()
 		{
 			User user = CurrentUser;
 			List<SessionData> sessions = user != null ? server.Sessions.Of(user) : new List<SessionData>();

@@ -146,6 +146,15 @@ namespace SVServer
 			}
 		}
 
+		// The clinician pushes a coach suggestion to every client.
+		public void Suggest()
+		{
+			foreach (Connection c in ConnectionsCopy())
+			{
+				c.Suggestion();
+			}
+		}
+
 		public string CurrentUser
 		{
 			get { return Users.CurrentName; }

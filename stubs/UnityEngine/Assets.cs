@@ -355,21 +355,47 @@ namespace UnityEngine
 		public void SetPosition(int index, Vector3 position) { positions[index] = position; }
 	}
 
+	// A clip asset: here only its length, which the scene that holds it gives.
+	public sealed class AnimationClip : Object
+	{
+		public float length { get; set; }
+	}
+
 	public sealed class AnimationState
 	{
 		public string name { get; set; }
 		public float speed { get; set; }
+		public float time { get; set; }
+		public float length { get; internal set; }
 	}
 
+	// Plays its clips once, each at its state's speed; the time played is counted from Time.time when asked.
 	public sealed class Animation : Behaviour, IEnumerable
 	{
-		readonly AnimationState[] states = new AnimationState[0];
+		readonly System.Collections.Generic.List<AnimationState> states = new System.Collections.Generic.List<AnimationState>();
 		bool playing;
+		float last;
 
-		public bool isPlaying { get { return playing; } }
-		public bool Play() { playing = true; return true; }
-		public void Stop() { playing = false; }
-		public void Rewind() { }
-		public IEnumerator GetEnumerator() { return states.GetEnumerator(); }
+		public void AddClip(AnimationClip clip, string newName) { states.Add(new AnimationState { name = newName, speed = 1f, length = clip.length }); }
+		public bool isPlaying { get { Advance(); return playing; } }
+		public bool Play() { Advance(); playing = true; return true; }
+		public void Stop() { Advance(); playing = false; }
+		public void Rewind() { foreach (AnimationState s in states) s.time = 0f; }
+		public IEnumerator GetEnumerator() { Advance(); return states.ToArray().GetEnumerator(); }
+
+		void Advance()
+		{
+			if (playing && states.Count > 0)
+			{
+				bool done = true;
+				foreach (AnimationState s in states)
+				{
+					s.time += (Time.time - last) * s.speed;
+					done &= s.time >= s.length;
+				}
+				playing = !done;
+			}
+			last = Time.time;
+		}
 	}
 }

@@ -337,6 +337,12 @@ public class PageNav : MonoBehaviour
                 nextPage = Page.IntroHRV1;
                 break ;
 
+            case (Page.MeaningHRV) :
+                currentPageObject = new PageMeaningHRV();
+                prevPage = Page.IntroHRV;
+                nextPage = Page.IntroHRV1;
+                break ;
+
             case (Page.IntroHRV1) :
                 currentPageObject = new PageIntroHRV1();
                 prevPage = Page.IntroHRV;

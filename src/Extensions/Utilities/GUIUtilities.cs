@@ -332,7 +332,7 @@ public class GUIUtilities : MonoBehaviour
         /// Not an actual modality class, just amount of existing classes
         /// </summary>
         Count,
-        ModalToWindowAll = High, NonModal = Modeless
+        ModalToWindowAll = Low, NonModal = Modeless
     }
 
     /// <summary>
