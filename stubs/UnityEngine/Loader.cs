@@ -1,7 +1,8 @@
 // Stand-in for Unity's engine (UnityEngine): Resources, WWW and AssetBundle.
 // Resources reads the app's Resources folders copied to the output; WWW reads file:// URLs;
 // AssetBundle reads the stand-in's own plain format (line 1 the bundle's name, then one asset path a line,
-// optionally a TAB and "WxH" for textures or seconds for audio/video).
+// optionally a TAB and "WxH" for textures or seconds for audio/video; the type from the extension, else from
+// the folder: audio/ and video/ hold clips).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -160,7 +161,10 @@ namespace UnityEngine
 			float seconds;
 			if (!float.TryParse(attr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
 				seconds = 10f;
-			switch (Path.GetExtension(path).ToLowerInvariant())
+			string ext = Path.GetExtension(path).ToLowerInvariant();
+			if (ext == "")
+				ext = path.StartsWith("video/") ? ".ogv" : path.StartsWith("audio/") ? ".wav" : ext;
+			switch (ext)
 			{
 			case ".wav":
 			case ".ogg":
