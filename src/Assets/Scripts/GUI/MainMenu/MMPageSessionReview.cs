@@ -420,7 +420,7 @@ public class MMPageSessionReview : MMPageBase
 
 	public override void PassUpdate() 
 	{
-        if (currentPage == Page.Main) {
+        if (currentPage == Page.Loading) {
             SessionReview.Summary summary = SessionReview.GetCurrentSummary();
             if (
                 requestSessionFromServer && 
@@ -498,7 +498,7 @@ public class MMPageSessionReview : MMPageBase
                     SectionButtonClicked(historySection.popUp.LastSelectedItemIndex);
                 } else {
                     if (!wasButtonClicked)
-                        historySection.popUp.Visible = popUpState == SVGUIElement.State.Hover;
+                        historySection.popUp.Visible = popUpState == SVGUIElement.State.Hover || popUpState == SVGUIElement.State.Active;
                 }
 
                 if (!historySection.popUp.Visible) {
