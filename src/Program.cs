@@ -58,7 +58,8 @@ public static class Program
 
 	// The Coach scene: "GUI Layout" with the coach's layout (GraphLayout, or GraphLayoutEase with EaseSequenceNav for
 	// Ease), PageNav, PulseAudio and AudioPlayer; the dashboard objects GraphLayoutBase's inspector points at; the main
-	// background; the spoon the spoon pages show; the status message and screenshot objects. SingleLevelCoach opens the same scene in single-section mode.
+	// background; the spoon the spoon pages show; the status message and screenshot objects. SingleLevelCoach opens
+	// the same scene in single-section mode.
 	static void Coach()
 	{
 		MainCamera();
