@@ -140,8 +140,15 @@ public static class Program
 		return typeof(T) == typeof(Transform) ? (T)(Component)go.transform : go.AddComponent<T>();
 	}
 
+	// The graph-training scene: its layout on the camera object "GUI Layout", drawn after the main camera, whose
+	// child "Line Graphs" receives the page's graphs.
 	static void GraphTraining()
 	{
+		MainCamera();
+		GameObject layout = new GameObject("GUI Layout");
+		layout.AddComponent<Camera>().depth = 1f;
+		Child<Transform>("Line Graphs", layout);
+		layout.AddComponent<GraphTrainingLayout>();
 	}
 
 	// The tool and test scenes the code holds (and the mini game's), opened by name with --scene NAME.

@@ -257,6 +257,8 @@ namespace UnityEngine
 			styles["textArea"].wordWrap = true;
 			styles["horizontalScrollbar"].fixedHeight = 15f;
 			styles["verticalScrollbar"].fixedWidth = 15f;
+			styles["horizontalSlider"].fixedHeight = 12f;
+			styles["verticalSlider"].fixedWidth = 12f;
 		}
 
 		public Font font { get; set; }

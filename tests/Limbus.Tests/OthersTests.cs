@@ -7,6 +7,35 @@ using Xunit;
 [Collection("server")]
 public class OthersTests
 {
+	// The audio options of the skin conductance training page (the user's graphing screen, set on the server),
+	// opened from the main menu's Graph Training: the server's music list, a piece chosen, the volume at target
+	// set with its slider, the dialog closed.
+	[Fact]
+	public void AudioOptionsChooseTheServersMusicAndVolume()
+	{
+		using (App app = new App())
+		{
+			SVServer.User user = app.AddUser("Ann");
+			user.Set("CoachCompleted", 1);
+			user.Set("GraphingScreen", "PageSkinConductance");
+			user.Flags["FirstMainMenu"] = 1;
+			user.Save();
+			App.Output run = App.Run("wait 4\nclick 590 427\nwait 0.5\nclick Graph Training\nuntil Audio Options 10\nclick Audio Options\nwait 1\nscreen\n" +
+				"click Morning Light\nclick 466 476\nwait 1\nclick Close\nwait 0.5\nscreen\nquit\n");
+			string[] screens = run.Screen.Split("--\n");
+			Assert.Contains("Window 398 276 485 248 Audio Options", screens[0]);
+			Assert.Contains("Slow Tide", screens[0]);
+			Assert.Contains("Slider 410 470 224 12 0.75", screens[0]);
+			Assert.DoesNotContain("Window", screens[1]);
+			lock (app.Server.Audio)
+			{
+				Assert.Equal("Morning Light.wav", app.Server.Audio["CurrentAudioFile"]);
+				Assert.Equal("WDSCLR", app.Server.Audio["LinkedMeasurement"]);
+				Assert.Equal(0.25, double.Parse(app.Server.Audio["MaximalVolume"], System.Globalization.CultureInfo.InvariantCulture), 2);
+			}
+		}
+	}
+
 	// The mini game as a display of its own (the server's single-level run mode): coins thrown along the breath
 	// pacer fall onto the collector that the heart rate moves; its +/- buttons set the user's breath time.
 	[Fact]
@@ -81,8 +110,9 @@ public class OthersTests
 	}
 
 	// GUIUtilities' message box through the graph layout's device alert: drawn with the server's text, closed by
-	// its caller when the status is good again; an alert with no text is queued but never drawn. Each click on the
-	// game's "+" (a new breath time on the server) tells the test to change the status.
+	// its caller when the status is good again; an alert with no text is queued but never drawn. The device alert
+	// is modeless: the game's "+" still works under it, and each click (a new breath time on the server) tells the
+	// test to change the status.
 	[Fact]
 	public void DeviceAlertBoxOpensAndClosesWithTheStatus()
 	{
