@@ -135,7 +135,13 @@ public static class Program
 		return typeof(T) == typeof(Transform) ? (T)(Component)go.transform : go.AddComponent<T>();
 	}
 
+	// The GraphTraining scene (also SCLSettings and EmotionDetection): "GUI Layout", the main camera carrying
+	// GraphTrainingLayout, with the child "Line Graphs" under which the pages put their graphs.
 	static void GraphTraining()
 	{
+		GameObject layout = MainCamera();
+		layout.name = "GUI Layout";
+		new GameObject("Line Graphs").transform.parent = layout.transform;
+		layout.AddComponent<GraphTrainingLayout>();
 	}
 }

@@ -212,8 +212,13 @@ namespace SVServer
 		// The next coach section for a user, from the user's stored progress: the orientation is resumed where
 		// it was left; after the breathing course the spoon bending test follows; a failed test sends the user to
 		// a relaxation workshop (alternating) and back to the test; a completed coach goes to the main menu.
+		// A user whose stored section is graph training (raw pulse or skin conductance) is sent there.
 		public static string NextSection(bool coachCompleted, string lastSection, bool optimalBreathFound, int spoonBendingTries)
 		{
+			if (lastSection == "GraphTrainingBVP" || lastSection == "GraphTrainingSCL")
+			{
+				return lastSection;
+			}
 			if (coachCompleted)
 			{
 				return "MainMenu";

@@ -136,6 +136,22 @@ namespace SVServer
 			}
 		}
 
+		// A comment the server's operator adds to the session being recorded: kept with it and shown on the client's graphs.
+		public bool SendComment(string text)
+		{
+			XElement comment = Protocol.X(SVXml.TYPE_SESSION_COMMENT, A(SVXml.ATT_TEXT, text));
+			lock (gate)
+			{
+				if (recording == null)
+				{
+					return false;
+				}
+				SessionComment(comment);
+			}
+			Send(comment);
+			return true;
+		}
+
 		#endregion
 
 		#region Receiving
@@ -349,7 +365,7 @@ namespace SVServer
 					}
 					foreach (double ibi in device.Beats)
 					{
-						messages.Add(Protocol.ToText(Cmd("HeartBeat", A(SVXml.ATT_VALUE, Protocol.F(ibi, 1)), A(SVXml.ATT_TIME, Protocol.F(device.Time, 3)))));
+						messages.Add(Protocol.ToText(Cmd("HeartBeat", A(SVXml.ATT_VALUE, Protocol.F(ibi, 3)), A(SVXml.ATT_TIME, Protocol.F(device.Time, 3)))));
 					}
 					device.Beats.Clear();
 					if (server.DeviceStatus != -1 && server.DeviceStatus != -2)

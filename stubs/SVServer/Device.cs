@@ -177,7 +177,7 @@ namespace SVServer
 			if (BeatPhase >= 1)
 			{
 				BeatPhase -= 1;
-				Beats.Add(60000.0 / HeartRate);
+				Beats.Add(60.0 / HeartRate);	// the inter-beat interval in seconds
 			}
 			double p = BeatPhase;
 			Ecg = Clamp(0.3 + 0.08 * G(p, 0.12, 0.025) - 0.08 * G(p, 0.25, 0.008) + 0.62 * G(p, 0.28, 0.01) - 0.12 * G(p, 0.31, 0.01) + 0.16 * G(p, 0.56, 0.05), 0, 1);

@@ -298,6 +298,13 @@ namespace SVServer
 				section = Catalog.NextSection(user.GetInt("CoachCompleted", 0) == 1 || server.RunMode == 3, user.Get("CoachSection"),
 					user.Flags.ContainsKey("OptimalRateFound") || server.Sessions.Of(user).Any(s => s.SessionSubType == "OptimalBreathing"), spoonTries);
 			}
+			// a custom SCL session: the category and item the client launches once the SCL is set
+			if (section == "GraphTrainingSCL" && user.Get("SessionCategory") != string.Empty)
+			{
+				Send(Cmd(SVXml.VAL_COACH_SECTION, A(SVXml.ATT_VALUE, section), A(SVXml.ATT_SESSION_CATEGORY, user.Get("SessionCategory")),
+					A(SVXml.ATT_SESSION_SUBCATEGORY, user.Get("SessionSubCategory"))));
+				return;
+			}
 			Send(Cmd(SVXml.VAL_COACH_SECTION, A(SVXml.ATT_VALUE, section)));
 		}
 

@@ -2,7 +2,8 @@
 // ./svserver-data), --edition EmotionDetection, --run-mode Normal|EnvironmentsChooser|MiniGamesChooser|Review|
 // SingleLevel, --level SpoonBending|Breathing (the level of the SingleLevel run mode).
 // Standard input takes lines that act on the simulated sensor: "status N [text]" (1 valid, -1 no signal,
-// -2 no device, -4 heart-rate error, 10 a message to the user) and "quit".
+// -2 no device, -4 heart-rate error, 10 a message to the user), "comment TEXT" (a comment on the session being
+// recorded, shown on the client's graphs) and "quit".
 using System;
 using System.Threading;
 
@@ -45,6 +46,10 @@ namespace SVServer
 					if (words[0] == "quit")
 					{
 						return 0;
+					}
+					if (words[0] == "comment" && line.Trim().Length > 8)
+					{
+						server.AddComment(line.Trim().Substring(8));
 					}
 					if (words[0] == "status" && words.Length > 1 && int.TryParse(words[1], out status))
 					{

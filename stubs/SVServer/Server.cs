@@ -146,6 +146,12 @@ namespace SVServer
 			}
 		}
 
+		// A comment added at the server to the sessions being recorded; the number of sessions it went to.
+		public int AddComment(string text)
+		{
+			return ConnectionsCopy().Count(c => c.SendComment(text));
+		}
+
 		public string CurrentUser
 		{
 			get { return Users.CurrentName; }
