@@ -291,6 +291,11 @@ namespace SVServer
 
 		void SendNextSection(User user)
 		{
+			// the EmotionDetection edition has no coach: the client stays in emotion detection
+			if (server.Edition == "EmotionDetection")
+			{
+				return;
+			}
 			string section = "Level1IntroVideo";
 			if (user != null)
 			{
