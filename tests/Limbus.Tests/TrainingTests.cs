@@ -109,16 +109,19 @@ public class TrainingTests
 	{
 		using (App app = WithAnn("EmotionDetection", false, "GraphingScreen", "PageEmotionQuadrantsWithHistory"))
 		{
-			App.Output run = App.Run("until Ann 20\nclick Ann\nuntil Include Weak Emotions 10\nwait 4\nscreen\nquit\n");
+			App.Output run = App.Run("until Ann 20\nclick Ann\nuntil Include Weak Emotions 10\nwait 6\nscreen\nquit\n");
 			Assert.Contains("Nav: opening EmotionDetection", run.Log);
 			Assert.DoesNotContain("Nav: opening MainMenu", run.Log);
 			foreach (string area in new[] { "Pleasant", "Calm", "Deeply Relaxed", "Anxious", "Very Excited" })
 				Assert.Matches("Box .* " + area + "\n", run.Screen);
-			SVServer.SessionData session = Sessions(app).Single();
-			Assert.NotEmpty(session.Markers);
-			// the most active emotion, each time it changes: shown on the history graph and sent to the server
-			Assert.All(session.Markers, m => Assert.Matches("Box .* " + m.Value + "\n", run.Screen));
-			Assert.Matches("Label \\d+ \\d+ \\d+ 20 " + session.Markers[0].Value + "\n", run.Screen);
+			// the most active emotion, each time it changes, is sent to the server, which keeps those sent once the
+			// session has started; the graphs, reset as the session starts, show those
+			string[] sent = Regex.Matches(run.Log, "Sent: <J Text='(.*)' />").Select(m => m.Groups[1].Value).ToArray();
+			string[] recorded = Regex.Matches(run.Log.Substring(run.Log.IndexOf("SVSessionStart")), "Sent: <J Text='(.*)' />").Select(m => m.Groups[1].Value).ToArray();
+			Assert.NotEmpty(sent);
+			Assert.All(sent, area => Assert.Matches("Box .* " + area + "\n", run.Screen));
+			Assert.All(recorded, area => Assert.Matches("Label \\d+ \\d+ \\d+ 20 " + area + "\n", run.Screen));
+			Assert.Equal(recorded, Sessions(app).Single().Markers.Select(m => m.Value));
 		}
 	}
 
