@@ -146,6 +146,15 @@ namespace SVServer
 			}
 		}
 
+		// The clinician pushes a coach suggestion to every client.
+		public void Suggest()
+		{
+			foreach (Connection c in ConnectionsCopy())
+			{
+				c.Suggestion();
+			}
+		}
+
 		// A comment added at the server to the sessions being recorded; the number of sessions it went to.
 		public int AddComment(string text)
 		{
