@@ -21,7 +21,8 @@ namespace SVServer
 			switch (req)
 			{
 				case "GetProperty": GetProperty(e); break;
-				case "GetUser": Send(Cmd("SetUser", A(SVXml.ATT_USERNAME, user != null ? user.Name : string.Empty))); break;
+				// the EmotionDetection edition starts at the choice of user, which opens emotion detection
+				case "GetUser": Send(Cmd("SetUser", A(SVXml.ATT_USERNAME, user != null && server.Edition != "EmotionDetection" ? user.Name : string.Empty))); break;
 				case SVXml.VAL_USERLIST: SendUserList(); break;
 				case SVXml.VAL_USERIMPORTLIST: SendUserList(server.Users.ImportNames(), true); break;
 				case "GetUserData": SendUserData(At(e, SVXml.ATT_USERNAME) != string.Empty ? server.Users.Find(At(e, SVXml.ATT_USERNAME)) : user); break;

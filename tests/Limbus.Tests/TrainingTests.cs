@@ -13,11 +13,11 @@ using Xunit;
 [Collection("server")]
 public class TrainingTests
 {
-	// Ann, coach done, with her stored settings.
-	static App WithAnn(string edition = null, bool current = true, params string[] settings)
+	// Ann, the current user, coach done, with her stored settings.
+	static App WithAnn(string edition, params string[] settings)
 	{
 		App app = new App(edition);
-		SVServer.User ann = app.AddUser("Ann", current);
+		SVServer.User ann = app.AddUser("Ann");
 		ann.Set("CoachCompleted", 1);
 		for (int i = 0; i < settings.Length; i += 2)
 			ann.Set(settings[i], settings[i + 1]);
@@ -44,7 +44,7 @@ public class TrainingTests
 	[Fact]
 	public void G1AccumulatedScoreCountsTheTimeInTheSmoothnessZones()
 	{
-		using (App app = WithAnn(null, true, "SecondsPerBreath", "9.7", "DifficultyLevel", "0"))
+		using (App app = WithAnn(null, "SecondsPerBreath", "9.7", "DifficultyLevel", "0"))
 		{
 			App.Output run = App.Run(GraphTraining + "until Accumulated Smoothness 10\nwait 8\nscreen\nquit\n");
 			Assert.Contains("Nav: opening GraphTraining", run.Log);
@@ -64,7 +64,7 @@ public class TrainingTests
 	{
 		foreach (string[] page in new[] { new[] { "PageHRAbsolute", "Heart Rate" }, new[] { "PageSmoothness", "Smoothness" }, new[] { "PagePacer", "Pacer" } })
 		{
-			using (WithAnn(null, true, "GraphingScreen", page[0]))
+			using (WithAnn(null, "GraphingScreen", page[0]))
 			{
 				App.Output run = App.Run(GraphTraining + "until Pause 10\nwait 3\nscreen\nquit\n");
 				Assert.Matches("Label \\d+ \\d+ \\d+ 25 " + page[1] + "\n", run.Screen);
@@ -80,7 +80,7 @@ public class TrainingTests
 	[Fact]
 	public void G3TheServersCustomSCLSessionSetsTheTargetThenLaunchesItsDisplay()
 	{
-		using (App app = WithAnn(null, true, "CoachSection", "GraphTrainingSCL", "SessionCategory", "Environments", "SessionSubCategory", "Beach"))
+		using (App app = WithAnn(null, "CoachSection", "GraphTrainingSCL", "SessionCategory", "Environments", "SessionSubCategory", "Beach"))
 		{
 			App.Output run = App.Run("until Continue 20\nwait 2\nclick 946 667\ntype 5\nkey Return\nwait 1\nscreen\nclick Continue\nuntil Limbus Workshops 10\nquit\n");
 			Assert.Contains("Nav: opening SCLSettings", run.Log);
@@ -95,7 +95,7 @@ public class TrainingTests
 	[Fact]
 	public void G4TheServersBVPSectionShowsThePulseWithTheRateOfEachBeat()
 	{
-		using (WithAnn(null, true, "CoachSection", "GraphTrainingBVP"))
+		using (WithAnn(null, "CoachSection", "GraphTrainingBVP"))
 		{
 			App.Output run = App.Run("until Blood Volume Pulse 20\nwait 5\nscreen\nquit\n");
 			int[] beats = Regex.Matches(run.Screen, "Label \\d+ \\d+ 18 20 (\\d+)\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
@@ -107,7 +107,7 @@ public class TrainingTests
 	[Fact]
 	public void G5TheEmotionDetectionEditionOpensTheQuadrantsAndRecordsTheEmotionsAsComments()
 	{
-		using (App app = WithAnn("EmotionDetection", false, "GraphingScreen", "PageEmotionQuadrantsWithHistory"))
+		using (App app = WithAnn("EmotionDetection", "GraphingScreen", "PageEmotionQuadrantsWithHistory"))
 		{
 			App.Output run = App.Run("until Ann 20\nclick Ann\nuntil Include Weak Emotions 10\nwait 6\nscreen\nquit\n");
 			Assert.Contains("Nav: opening EmotionDetection", run.Log);
@@ -128,7 +128,7 @@ public class TrainingTests
 	[Fact]
 	public void G6AServerCommentShowsOnTheGraphWithTheSessionTimeAndHRVAverage()
 	{
-		using (App app = WithAnn(null, true, "CoachSection", "GraphTrainingBVP"))
+		using (App app = WithAnn(null, "CoachSection", "GraphTrainingBVP"))
 		{
 			Task comment = Task.Run(() =>
 			{
