@@ -140,14 +140,13 @@ public static class Program
 		return typeof(T) == typeof(Transform) ? (T)(Component)go.transform : go.AddComponent<T>();
 	}
 
-	// The graph-training scene: its layout on the camera object "GUI Layout", drawn after the main camera, whose
-	// child "Line Graphs" receives the page's graphs.
+	// The GraphTraining scene (also SCLSettings and EmotionDetection): "GUI Layout", the main camera carrying
+	// GraphTrainingLayout, with the child "Line Graphs" under which the pages put their graphs.
 	static void GraphTraining()
 	{
-		MainCamera();
-		GameObject layout = new GameObject("GUI Layout");
-		layout.AddComponent<Camera>().depth = 1f;
-		Child<Transform>("Line Graphs", layout);
+		GameObject layout = MainCamera();
+		layout.name = "GUI Layout";
+		new GameObject("Line Graphs").transform.parent = layout.transform;
 		layout.AddComponent<GraphTrainingLayout>();
 	}
 

@@ -21,7 +21,8 @@ namespace SVServer
 			switch (req)
 			{
 				case "GetProperty": GetProperty(e); break;
-				case "GetUser": Send(Cmd("SetUser", A(SVXml.ATT_USERNAME, user != null ? user.Name : string.Empty))); break;
+				// the EmotionDetection edition starts at the choice of user, which opens emotion detection
+				case "GetUser": Send(Cmd("SetUser", A(SVXml.ATT_USERNAME, user != null && server.Edition != "EmotionDetection" ? user.Name : string.Empty))); break;
 				case SVXml.VAL_USERLIST: SendUserList(); break;
 				case SVXml.VAL_USERIMPORTLIST: SendUserList(server.Users.ImportNames(), true); break;
 				case "GetUserData": SendUserData(At(e, SVXml.ATT_USERNAME) != string.Empty ? server.Users.Find(At(e, SVXml.ATT_USERNAME)) : user); break;
@@ -291,12 +292,24 @@ namespace SVServer
 
 		void SendNextSection(User user)
 		{
+			// the EmotionDetection edition has no coach: the client stays in emotion detection
+			if (server.Edition == "EmotionDetection")
+			{
+				return;
+			}
 			string section = "Level1IntroVideo";
 			if (user != null)
 			{
 				int spoonTries = server.Sessions.Of(user).Count(s => s.SessionType == "SpoonBending");
 				section = Catalog.NextSection(user.GetInt("CoachCompleted", 0) == 1 || server.RunMode == 3, user.Get("CoachSection"),
 					user.Flags.ContainsKey("OptimalRateFound") || server.Sessions.Of(user).Any(s => s.SessionSubType == "OptimalBreathing"), spoonTries);
+			}
+			// a custom SCL session: the category and item the client launches once the SCL is set
+			if (section == "GraphTrainingSCL" && user.Get("SessionCategory") != string.Empty)
+			{
+				Send(Cmd(SVXml.VAL_COACH_SECTION, A(SVXml.ATT_VALUE, section), A(SVXml.ATT_SESSION_CATEGORY, user.Get("SessionCategory")),
+					A(SVXml.ATT_SESSION_SUBCATEGORY, user.Get("SessionSubCategory"))));
+				return;
 			}
 			Send(Cmd(SVXml.VAL_COACH_SECTION, A(SVXml.ATT_VALUE, section)));
 		}
