@@ -64,8 +64,10 @@ namespace UnityEngine
 			}
 			Engine.Quit();
 			screen.Flush();
-			// Like a player, the process ends with it: the scripts' own threads (a socket read) do not keep it alive.
-			Environment.Exit(0);
+			// Like a player, the process ends with it: a script's own thread (a socket read) keeps it alive a moment only.
+			Thread end = new Thread(() => { Thread.Sleep(2000); Environment.Exit(0); });
+			end.IsBackground = true;
+			end.Start();
 			return 0;
 		}
 
