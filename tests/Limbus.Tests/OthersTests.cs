@@ -20,7 +20,7 @@ public class OthersTests
 			user.Set("GraphingScreen", "PageSkinConductance");
 			user.Flags["FirstMainMenu"] = 1;
 			user.Save();
-			App.Output run = App.Run("wait 4\nclick 590 427\nwait 0.5\nclick Graph Training\nuntil Audio Options 10\nclick Audio Options\nwait 1\nscreen\n" +
+			App.Output run = App.Run("until Limbus Workshops 30\nclick 590 427\nwait 0.5\nclick Graph Training\nuntil Audio Options 10\nclick Audio Options\nwait 1\nscreen\n" +
 				"click Morning Light\nclick 466 476\nwait 1\nclick Close\nwait 0.5\nscreen\nquit\n");
 			string[] screens = run.Screen.Split("--\n");
 			Assert.Contains("Window 398 276 485 248 Audio Options", screens[0]);
@@ -107,6 +107,7 @@ public class OthersTests
 		Assert.Contains("Button 410 434 461 77 Eat me!", screens[0]);
 		Assert.DoesNotContain("Window", screens[1]);
 		Assert.Contains("Open it Again!", screens[1]);
+		Assert.DoesNotContain("MainMenu", run.Screen);	// the OK window waits for a device status
 	}
 
 	// GUIUtilities' message box through the graph layout's device alert: drawn with the server's text, closed by
@@ -122,7 +123,7 @@ public class OthersTests
 			app.AddUser("Ann");
 			app.Server.SetDeviceStatus(-1, "Check the finger sensor");
 			Task<App.Output> running = Task.Run(() => App.Run("until Check the finger 20\nscreen\nclick +\nwait 3\nscreen\nclick +\nwait 3\nscreen\nquit\n", "--scene", "MiniGame"));
-			string time = WaitForNewBreathTime(app, "7.50");
+			string time = WaitForNewBreathTime(app, "7.5", "7.50");
 			app.Server.SetDeviceStatus(1, "Connected");
 			WaitForNewBreathTime(app, time);
 			app.Server.SetDeviceStatus(-1, string.Empty);
@@ -134,14 +135,12 @@ public class OthersTests
 		}
 	}
 
-	static string WaitForNewBreathTime(App app, string old)
+	// The user's breath time once it is none of the old values (the one the user's data brings is not a click).
+	static string WaitForNewBreathTime(App app, params string[] old)
 	{
-		for (int i = 0; i < 300; i++, Thread.Sleep(100))
-		{
-			string time = app.Server.UserSetting("Ann", "SecondsPerBreath");
-			if (time != null && time != old)
-				return time;
-		}
-		return old;
+		string time = null;
+		for (int i = 0; i < 300 && (time == null || System.Array.IndexOf(old, time) >= 0); i++, Thread.Sleep(100))
+			time = app.Server.UserSetting("Ann", "SecondsPerBreath");
+		return time;
 	}
 }
