@@ -108,6 +108,11 @@ namespace SVServer
 			}
 		}
 
+		internal int ConnectionCount
+		{
+			get { lock (connections) { return connections.Count; } }
+		}
+
 		List<Connection> ConnectionsCopy()
 		{
 			lock (connections)

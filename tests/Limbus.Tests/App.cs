@@ -15,12 +15,14 @@ public class ServerCollection
 public sealed class App : IDisposable
 {
 	public readonly SVServer.Server Server;
+	static App current;
 	readonly string dataDir = Path.Combine(Path.GetTempPath(), "limbus-test-" + Guid.NewGuid().ToString("N"));
 
 	public App(string edition = null)
 	{
 		Server = new SVServer.Server(dataDir, edition);
 		Server.Start();
+		current = this;
 	}
 
 	// A user the server holds; the current one opens at the start.
@@ -34,6 +36,7 @@ public sealed class App : IDisposable
 
 	public void Dispose()
 	{
+		current = null;
 		Server.Dispose();
 		try { Directory.Delete(dataDir, true); } catch (IOException) { }
 	}
@@ -63,6 +66,9 @@ public sealed class App : IDisposable
 			if (output.TimedOut)
 				process.Kill(true);
 			process.WaitForExit();
+			// the server has read all the program sent once it has seen the connection close
+			for (int i = 0; i < 100 && current != null && current.Server.ConnectionCount > 0; i++)
+				System.Threading.Thread.Sleep(50);
 			output.Screen = screen.Result;
 			output.Log = log.Result;
 			output.ExitCode = process.ExitCode;

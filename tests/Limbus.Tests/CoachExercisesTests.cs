@@ -75,7 +75,7 @@ public class CoachExercisesTests
 			string comfortable = "click I am comfortable at this speed\nuntil Did that feel too slow? 5\nclick No\nwait 0.5\nscreen\n";
 			App.Output run = App.Run(Start + Workshops + "click Slow Down Your Breathing\nuntil Press Next to begin 20\nclick Next\nwait 0.5\nscreen\n" +
 				comfortable + comfortable + comfortable + "click Main Menu\n" + Start + Workshops + "click Paced Breathing\nuntil Notice how slowly 20\nscreen\n" +
-				"click Main Menu\n" + Start + "quit\n");
+				"wait 1\nclick Main Menu\n" + Start + "quit\n");
 			Ran(run);
 			Assert.Contains("Breathe with the pacer at the speed of 6.0 seconds per breath for two minutes.", run.Screen);
 			Assert.Contains("Breathe with the pacer at the speed of 6.5 seconds per breath for two minutes.", run.Screen);
@@ -103,10 +103,9 @@ public class CoachExercisesTests
 			Assert.Equal(new[] { 7.5, 8.5, 10, 11, 12 }, series.Select(s => Math.Round(s.Statistic("WDZ00SECONDSPERBREATH", "Average"), 1)));
 			double best = series.Max(s => Math.Round(s.Statistic("WDHRVLFP", "Average"), 3));
 			double optimal = Math.Round(series.Last(s => Math.Round(s.Statistic("WDHRVLFP", "Average"), 3) == best).Statistic("WDZ00SECONDSPERBREATH", "Average"), 1);
-			// asked (and answered No) only when the slowest speed so far is the smoothest
+			// asked (and answered No) only when the slowest speed so far is the smoothest; else "click No" finds
+			// a label that holds "No" ("Novice") and does nothing
 			Assert.Equal(optimal == 12, run.Log.Contains("Would you like to continue and check even slower breathing?"));
-			Assert.Equal(optimal != 12, run.Screen.Contains("click: no control No\n"));
-			run.Screen = run.Screen.Replace("click: no control No\n", "");
 			Ran(run);
 			Assert.Equal(optimal, double.Parse(app.Server.UserSetting("Ann", "OptimalSecondsPerBreath"), System.Globalization.CultureInfo.InvariantCulture));
 			Assert.Equal(1, app.Server.UserFlag("Ann", "OptimalRateFound"));
