@@ -45,7 +45,7 @@ public class OthersTests
 		{
 			app.Server.RunMode = 4;
 			app.AddUser("Ann");
-			App.Output run = App.Run("until 00 25\nscreen\nclick +\nwait 2\nscreen\nquit\n", "--scene", "MiniGame");
+			App.Output run = App.Run("until 00 25\nscreen\nclick 40 70\nwait 2\nscreen\nquit\n", "--scene", "MiniGame");
 			Assert.Contains("Label 10 10 100 20 Points ", run.Screen);
 			Assert.DoesNotContain("Points 0\n", run.Screen);
 			Assert.Contains("SessionStarted: True", run.Log);
@@ -122,10 +122,10 @@ public class OthersTests
 			app.Server.RunMode = 4;
 			app.AddUser("Ann");
 			app.Server.SetDeviceStatus(-1, "Check the finger sensor");
-			Task<App.Output> running = Task.Run(() => App.Run("until Check the finger 20\nscreen\nclick +\nwait 3\nscreen\nclick +\nwait 3\nscreen\nquit\n", "--scene", "MiniGame"));
+			Task<App.Output> running = Task.Run(() => App.Run("until Check the finger 20\nwait 1\nscreen\nclick 40 70\nwait 3\nscreen\nclick 40 70\nwait 3\nscreen\nquit\n", "--scene", "MiniGame"));
 			string time = WaitForNewBreathTime(app, "7.5", "7.50");
 			app.Server.SetDeviceStatus(1, "Connected");
-			WaitForNewBreathTime(app, time);
+			WaitForNewBreathTime(app, time, "7.5", "7.50");
 			app.Server.SetDeviceStatus(-1, string.Empty);
 			string[] screens = running.Result.Screen.Split("--\n");
 			Assert.Contains("Window 513 332 254 135 Simulated Measurements", screens[0]);
