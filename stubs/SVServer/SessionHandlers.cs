@@ -56,6 +56,8 @@ namespace SVServer
 				data.Path = Path.Combine(user.SessionsFolder, data.FileName);
 			}
 			recording = new Recording(data);
+			// the recording starts with the device's values at the start
+			recording.Advance(0f, device);
 			Send(Cmd("SessionStart"));
 		}
 
