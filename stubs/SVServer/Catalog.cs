@@ -246,7 +246,7 @@ namespace SVServer
 					return "SpoonBending";
 				case "SpoonBending":
 				case "SpoonBendingGame":
-					return spoonBendingTries % 2 == 1 ? "MuscleRelaxation" : "TryingTooHard";
+					return spoonBendingTries % 3 == 1 ? "MuscleRelaxation" : spoonBendingTries % 3 == 2 ? "TryingTooHard" : "Grounding";
 				case "Grounding":
 					return "Breathing";
 				case "BaselineAndPostMiniGame":

@@ -152,6 +152,21 @@ public class CoachExercisesTests
 		}
 	}
 
+	// After a third spoon bending test the server directs the user to the grounding workshop.
+	[Fact]
+	public void C9_GroundingAfterTheThirdSpoonBendingTest()
+	{
+		using (App app = new App())
+		{
+			SVServer.User user = User(app, "SpoonBending");
+			for (int i = 0; i < 3; i++)
+				app.Server.Sessions.Saved(new SVServer.SessionData { SessionType = "SpoonBending", Date = DateTime.Now.AddHours(i - 5), Path = System.IO.Path.Combine(user.SessionsFolder, "spoon" + i + ".xml") });
+			App.Output run = App.Run("until Grounding and Melting 30\nscreen\nquit\n");
+			Ran(run);
+			Assert.Contains("melt", run.Screen);
+		}
+	}
+
 	// The rates of the pacer series and the slow-breathing ladder, shown and set in breaths per minute when the
 	// user counts that way: a rate is rounded to half breaths per minute and set back in seconds per breath.
 	[Fact]
