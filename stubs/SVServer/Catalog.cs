@@ -246,7 +246,7 @@ namespace SVServer
 					return "SpoonBending";
 				case "SpoonBending":
 				case "SpoonBendingGame":
-					return spoonBendingTries % 3 == 1 ? "MuscleRelaxation" : spoonBendingTries % 3 == 2 ? "TryingTooHard" : "Grounding";
+					return spoonBendingTries % 3 == 1 ? "MuscleRelaxation" : spoonBendingTries % 3 == 2 ? "Grounding" : "TryingTooHard";
 				case "Grounding":
 					return "Breathing";
 				case "BaselineAndPostMiniGame":

@@ -152,14 +152,14 @@ public class CoachExercisesTests
 		}
 	}
 
-	// After a third spoon bending test the server directs the user to the grounding workshop.
+	// After a second spoon bending test the server directs the user to the grounding workshop.
 	[Fact]
-	public void C9_GroundingAfterTheThirdSpoonBendingTest()
+	public void C9_GroundingAfterTheSecondSpoonBendingTest()
 	{
 		using (App app = new App())
 		{
 			SVServer.User user = User(app, "SpoonBending");
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < 2; i++)
 				app.Server.Sessions.Saved(new SVServer.SessionData { SessionType = "SpoonBending", Date = DateTime.Now.AddHours(i - 5), Path = System.IO.Path.Combine(user.SessionsFolder, "spoon" + i + ".xml") });
 			App.Output run = App.Run("until Grounding and Melting 30\nscreen\nquit\n");
 			Ran(run);
