@@ -144,10 +144,38 @@ namespace UnityEngine
 		public bool isReadyToPlay { get { return true; } }
 	}
 
-	public sealed class AudioSource : Behaviour
+	// The play position of a clip or movie: started, paused at a time, or stopped.
+	internal sealed class PlayClock
 	{
 		float startTime, pausedAt;
-		bool playing, paused;
+		internal bool playing, paused;
+
+		internal float Elapsed { get { return paused ? pausedAt : Time.time - startTime; } }
+
+		internal void Seek(float t) { startTime = Time.time - t; pausedAt = t; }
+
+		internal void Play()
+		{
+			startTime = Time.time - (paused ? pausedAt : 0f);
+			playing = true;
+			paused = false;
+		}
+
+		internal void Pause()
+		{
+			if (!playing)
+				return;
+			pausedAt = Time.time - startTime;
+			playing = false;
+			paused = true;
+		}
+
+		internal void Stop() { playing = paused = false; }
+	}
+
+	public sealed class AudioSource : Behaviour
+	{
+		readonly PlayClock clock = new PlayClock();
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; }
@@ -167,69 +195,38 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (!playing && !paused)
+				if (!clock.playing && !clock.paused)
 					return 0f;
-				float t = paused ? pausedAt : Time.time - startTime;
+				float t = clock.Elapsed;
 				return loop && clip != null && clip.length > 0f ? t % clip.length : t;
 			}
-			set { startTime = Time.time - value; pausedAt = value; }
+			set { clock.Seek(value); }
 		}
 
-		public bool isPlaying { get { return playing && clip != null && (loop || Time.time - startTime < clip.length); } }
+		public bool isPlaying { get { return clock.playing && clip != null && (loop || clock.Elapsed < clip.length); } }
 
-		public void Play()
-		{
-			startTime = Time.time - (paused ? pausedAt : 0f);
-			playing = true;
-			paused = false;
-		}
+		public void Play() { clock.Play(); }
 
-		public void Pause()
-		{
-			if (!playing)
-				return;
-			pausedAt = Time.time - startTime;
-			playing = false;
-			paused = true;
-		}
+		public void Pause() { clock.Pause(); }
 
-		public void Stop()
-		{
-			playing = paused = false;
-		}
+		public void Stop() { clock.Stop(); }
 	}
 
 	public sealed class MovieTexture : Texture
 	{
-		float startTime, pausedAt;
-		bool playing, paused;
+		readonly PlayClock clock = new PlayClock();
 
 		public AudioClip audioClip { get; internal set; }
 		public float duration { get; internal set; }
 		public bool loop { get; set; }
 		public bool isReadyToPlay { get { return true; } }
-		public bool isPlaying { get { return playing && (loop || Time.time - startTime < duration); } }
+		public bool isPlaying { get { return clock.playing && (loop || clock.Elapsed < duration); } }
 
-		public void Play()
-		{
-			startTime = Time.time - (paused ? pausedAt : 0f);
-			playing = true;
-			paused = false;
-		}
+		public void Play() { clock.Play(); }
 
-		public void Pause()
-		{
-			if (!playing)
-				return;
-			pausedAt = Time.time - startTime;
-			playing = false;
-			paused = true;
-		}
+		public void Pause() { clock.Pause(); }
 
-		public void Stop()
-		{
-			playing = paused = false;
-		}
+		public void Stop() { clock.Stop(); }
 	}
 
 	public sealed class TextAsset : Object
