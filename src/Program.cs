@@ -171,7 +171,13 @@ public static class Program
 			MainCamera();
 		});
 		Player.AddScene("MiniGame", MiniGame);
-		Player.AddScene("FilmStripTest", () => { new GameObject("Film Strip Test").AddComponent<FilmStripTest>(); MainCamera(); });
+		Player.AddScene("FilmStripTest", () =>
+		{
+			ServerConnection();	// the frames come from the server's resource bundle
+			new GameObject("Film Strip Test").AddComponent<FilmStripTest>();
+			BreathingDemo.Instance().SetRect(new Rect(0f, 10f, 252f, 200f));
+			MainCamera();
+		});
 	}
 
 	// The connection a scene opened by name needs (a duplicate destroys itself when it comes from "Connect").

@@ -74,6 +74,7 @@ namespace SVServer
 		};
 		static readonly double[] DifficultyExponent = { 0.7, 1.0, 1.4 };
 		const double HistoryRate = 4.0;
+		const double WeakEmotion = 0.5;	// an emotion below this strength is weak: sent as 0 unless weak emotions are included
 
 		readonly Random rng;
 		readonly List<double> hrHistory = new List<double>();
@@ -87,6 +88,7 @@ namespace SVServer
 		public int Difficulty = 1;
 		public double SclHigh, SclLow;
 		public bool AutoCalibrate = true;
+		public bool IncludeWeakEmotions;
 
 		// state and outputs
 		public double Time, PacerPhase, BreathPhase, BeatPhase, Relax = 0.4;
@@ -302,7 +304,8 @@ namespace SVServer
 			for (int i = 0; i < EmotionCentres.GetLength(0); i++)
 			{
 				double dx = valence - EmotionCentres[i, 0], dy = arousal - EmotionCentres[i, 1];
-				EmotionStrengths.Add(Clamp(1 - Math.Sqrt(dx * dx + dy * dy) / 1.2, 0, 1));
+				double strength = Clamp(1 - Math.Sqrt(dx * dx + dy * dy) / 1.2, 0, 1);
+				EmotionStrengths.Add(IncludeWeakEmotions || strength >= WeakEmotion ? strength : 0);
 			}
 		}
 

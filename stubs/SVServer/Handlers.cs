@@ -190,6 +190,7 @@ namespace SVServer
 			device.HoldIn = user.GetFloat("HoldInPercent", 0.1f);
 			device.HoldOut = user.GetFloat("HoldOutPercent", 0.1f);
 			device.Difficulty = user.GetInt("DifficultyLevel", Catalog.DefaultDifficultyLevel);
+			device.IncludeWeakEmotions = user.Get("EmoOption", "0") == "1";
 			// every person breathes best at a rate of their own (here 8 to 11 seconds a breath)
 			int hash = user.Name.Aggregate(17, (h, c) => h * 31 + c);
 			device.ResonanceBreathTime = 8.0 + (hash & 0x7fffffff) % 31 / 10.0;
@@ -413,7 +414,7 @@ namespace SVServer
 			if (lastSuggestion == "Workshop" && answer == "1")
 			{
 				XElement prompt = Protocol.X(SVXml.TYPE_LIST, A(SVXml.ATT_TYPE, SVXml.VAL_PROMPT_USER), A(SVXml.ATT_TEXT, "Which workshop would you like to do?"));
-				foreach (string[] w in new[] { new[] { "Breathing", "Three-Step Breathing" }, new[] { "MuscleRelaxation", "Muscle Relaxation" }, new[] { "BodyScan", "Body Scan" }, new[] { "SafePlace", "Safe Place" } })
+				foreach (string[] w in new[] { new[] { "Breathing", "Three-Step Breathing" }, new[] { "MuscleRelaxation", "Muscle Relaxation" }, new[] { "BodyScan", "Body Scan" }, new[] { "SafePlace", "Safe Place" }, new[] { "ExtendedMindfulness", "Extended Mindfulness" } })
 				{
 					prompt.Add(Protocol.X(SVXml.TYPE_DATA, A(SVXml.ATT_VALUE, w[0]), A(SVXml.ATT_TEXT, w[1])));
 				}
@@ -489,6 +490,7 @@ namespace SVServer
 			if (type == "Emotion" && cmd == "SetEmoOption")
 			{
 				server.Record("emotion option " + At(e, SVXml.ATT_VALUE));
+				device.IncludeWeakEmotions = At(e, SVXml.ATT_VALUE) == "1";
 				if (user != null)
 				{
 					user.Set("EmoOption", At(e, SVXml.ATT_VALUE));

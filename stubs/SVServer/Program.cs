@@ -5,6 +5,7 @@
 // -2 no device, -4 heart-rate error, 10 a message to the user), "suggest" (a coach suggestion), "comment TEXT"
 // (a comment on the session being recorded, shown on the client's graphs) and "quit".
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace SVServer
@@ -12,6 +13,11 @@ namespace SVServer
 	public static class Program
 	{
 		static readonly string[] RunModes = { "Normal", "EnvironmentsChooser", "MiniGamesChooser", "Review", "SingleLevel" };
+		// What the device's state says when no text is typed with a status.
+		static readonly Dictionary<int, string> StatusDescriptions = new Dictionary<int, string>
+		{
+			{ 1, "Connected" }, { -1, "No signal" }, { -2, "No device connected" }, { -4, "Heart rate error" }, { 10, "A message from the measurement server" }
+		};
 
 		public static int Main(string[] args)
 		{
@@ -57,7 +63,7 @@ namespace SVServer
 					}
 					if (words[0] == "status" && words.Length > 1 && int.TryParse(words[1], out status))
 					{
-						server.SetDeviceStatus(status, words.Length > 2 ? words[2] : string.Empty);
+						server.SetDeviceStatus(status, words.Length > 2 ? words[2] : StatusDescriptions.GetValueOrDefault(status, string.Empty));
 					}
 				}
 				Thread.Sleep(Timeout.Infinite);

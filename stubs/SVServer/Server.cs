@@ -28,7 +28,7 @@ namespace SVServer
 		internal readonly SortedSet<string> Displays = new SortedSet<string> { "Limbus" };
 		internal readonly Dictionary<string, string> Audio = new Dictionary<string, string>();
 		internal bool CoachSuggestionsEnabled = true;
-		internal bool AlwaysUnlockMainMenu = true;
+		internal bool AlwaysUnlockMainMenu = false;
 		internal int DeviceStatus = 1;
 		internal string DeviceStatusText = "Connected";
 

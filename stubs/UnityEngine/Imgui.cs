@@ -37,6 +37,7 @@ namespace UnityEngine
 		internal static Matrix4x4 matrix = Matrix4x4.identity;
 		internal static string nextName, focusName;
 		static string wantFocus, hot, focus, typing;
+		static string selected;	// a single-line field given focus through FocusControl: its text is all selected
 		static MonoBehaviour current;
 		static Vector2 origin;
 		static Rect clip = NoClip;
@@ -55,7 +56,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			lastFrame = new List<Control>();
-			nextName = focusName = wantFocus = hot = focus = typing = null;
+			nextName = focusName = wantFocus = hot = focus = typing = selected = null;
 			evt = Idle();
 		}
 
@@ -264,6 +265,8 @@ namespace UnityEngine
 			string name = TakeName(), key = Key(kind, r);
 			if (name != null && name == wantFocus)
 			{
+				if (kind == "TextField")
+					selected = key;
 				focus = key;
 				focusName = name;
 				wantFocus = null;
@@ -275,6 +278,7 @@ namespace UnityEngine
 				{
 					focus = key;
 					focusName = name;
+					selected = null;
 					evt.Use();
 				}
 				else if (focus == key)
@@ -285,8 +289,9 @@ namespace UnityEngine
 					break;
 				if (typing != null)
 				{
-					text = (text ?? "") + typing;
+					text = (selected == key ? "" : text ?? "") + typing;
 					typing = null;
+					selected = null;
 				}
 				else if (evt.keyCode == KeyCode.Backspace && !string.IsNullOrEmpty(text))
 					text = text.Substring(0, text.Length - 1);

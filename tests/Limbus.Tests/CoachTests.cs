@@ -14,7 +14,7 @@ using Xunit;
 public class CoachTests
 {
 	const string Questionnaire = "<Test TestName='Stress and Performance: Self-Assessment' T='1/1/2026' Age='35' Sex='F' Q1='4' Q2='3' " +
-		"Q3='2' Q4='1' Q5='4' Q6='3' Q7='2' Q8='1' Q9='4' Q10='3' Q11='2' Q12='1' COG='12' SOM='18' />";
+		"Q3='2' Q4='1' Q5='4' Q6='3' Q7='2' Q8='1' Q9='4' Q10='3' Q11='2' Q12='1' COG='18' SOM='12' />";
 
 	// A user of the server in a coach section, with a baseline recorded and the questionnaire taken if asked.
 	static SVServer.User User(App app, string name, string section, bool baseline, bool tested, bool current = true)
@@ -57,8 +57,8 @@ public class CoachTests
 	{
 		using (App app = new App())
 		{
-			User(app, "Ann", null, false, false);
-			App.Output run = App.Run("until Welcome to Limbus 20\n" + Next(2) + "click Prev\nwait 0.3\n" + Next(5) + "screen\nquit\n");
+			// the README's start: a new user added and chosen
+			App.Output run = App.Run("until new user 20\nclick 700 352\ntype Ann\nclick ok\nuntil Ann 10\nclick Ann\nuntil Welcome to Limbus 20\n" + Next(2) + "click Prev\nwait 0.3\n" + Next(5) + "screen\nquit\n");
 			Assert.Matches("Open Level1IntroVideo(.|\n)*Open Level1Start(.|\n)*Open WhatIsStress(.|\n)*Open Level1Start(.|\n)*Open AmIStressed", run.Log);
 			Assert.Contains("Label 432 0 827 107 How do you know when you're stressed?", run.Screen);
 			Assert.Contains("Sent: <G Display='Limbus' SessionType='BaseLine' />", run.Log);
@@ -81,7 +81,7 @@ public class CoachTests
 			App.Output run = App.Run(script + "click Next\nuntil You have completed 10\nscreen\nquit\n");
 			Assert.Contains("You have completed the first Coach section on stress", run.Screen);
 			string test = app.Server.Tests("Ann").Single();
-			Assert.Contains("Age=\"35\" Sex=\"F\" Q1=\"4\" Q2=\"3\" Q3=\"2\" Q4=\"1\" Q5=\"4\" Q6=\"3\" Q7=\"2\" Q8=\"1\" Q9=\"4\" Q10=\"3\" Q11=\"2\" Q12=\"1\" COG=\"12\" SOM=\"18\"", test);
+			Assert.Contains("Age=\"35\" Sex=\"F\" Q1=\"4\" Q2=\"3\" Q3=\"2\" Q4=\"1\" Q5=\"4\" Q6=\"3\" Q7=\"2\" Q8=\"1\" Q9=\"4\" Q10=\"3\" Q11=\"2\" Q12=\"1\" COG=\"18\" SOM=\"12\"", test);
 			Assert.Equal("100", app.Server.UserSetting("Ann", "Points"));
 		}
 	}

@@ -40,12 +40,16 @@ public class EaseTests
 			user.Set("CoachCompleted", 1);
 			user.Set("DifficultyLevel", 2);
 			user.Videos.Add(new XElement("Video", new XAttribute("SessionType", "Know How"), new XAttribute("SessionSubType", "Intro")));
+			// every Techniques video watched and the coach sequence (Know Your Balance) done
+			foreach (string video in new[] { "Breathing Video", "Relaxation Video", "Imagery Video", "Emotion Shift and Reset" })
+				user.Videos.Add(new XElement("Video", new XAttribute("SessionType", "Techniques"), new XAttribute("SessionSubType", video)));
+			user.Flags["SequenceCompleted"] = 1;
 			App.Output run = App.Run(
 				"until 1 of 3 completed 30\nscreen\nclick watch intro\nwait 0.3\nclick Know How\nwait 0.3\nclick Your Heart Rate\nwait 0.5\n" +
 				"click Techniques\nwait 0.3\nclick Imagery\nwait 0.5\nclick Techniques\nwait 0.3\nclick Know Your Balance\n" +
 				"until video/Intro 10\nscreen\nquit\n", "--product", "Ease");
 			string[] screens = run.Screen.Split("--\n");
-			Assert.Contains("0 of 5 completed", screens[0]);
+			Assert.Contains("5 of 5 completed", screens[0]);
 			// the difficulty keeps the user's level while nothing is chosen
 			Assert.Contains("Coherence Difficulty: Challenging", screens[0]);
 			string events = File.ReadAllText(Path.Combine(app.Server.DataDirectory, "Events.log"));

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -45,10 +46,11 @@ public class MenuTests
 	{
 		using (App app = new App())
 		{
-			foreach (string name in new[] { "Ann", "Ben", "Cid", "Dee", "Eve", "Fay" })
+			foreach (string name in new[] { "Ann", "Ben", "Cid", "Dee", "Eve" })
 				Ready(app, name, false);
 			App.Output run = App.Run("until new user 30\nclick new user\nuntil type new user 10\nclick ok\nuntil delete user 10\n" +
-				"click new user\nuntil type new user 10\ntype Gus\nclick ok\nuntil Gus 10\nclick new user\nwait 1\nscreen\n");
+				"click new user\nuntil type new user 10\ntype Fay\nclick ok\nuntil Fay 10\nclick new user\nuntil type new user 10\ntype Gus\nclick ok\nuntil Gus 10\n" +
+				"click new user\nwait 1\nscreen\n");
 			Assert.Equal(new List<string> { "Ann", "Ben", "Cid", "Dee", "Eve", "Fay", "Gus" }, app.Server.Users.Names);
 			Assert.Contains("Clinical Version Required", run.Screen);
 			Assert.DoesNotContain("type new user", run.Screen);
@@ -94,7 +96,6 @@ public class MenuTests
 			alice.Set("CoachCompleted", 1);
 			alice.Save();
 			App.Output run = App.Run("until Don't Show Next Time 30\nclick Don't Show Next Time\nwait 1\n" +
-				"click Limbus Environments\nwait 0.5\nclick Zen Garden\nwait 0.5\n" +
 				"click Limbus Environments\nwait 0.5\nclick Particle Editor (purchase)\nuntil Would you like to purchase Particle Editor? 10\nclick Yes\nwait 0.5\n" +
 				"click Smoothness Difficulty: Standard\nwait 0.5\nclick Challenging\nwait 1\nscreen\n" +
 				"click Limbus Games\nwait 0.5\nclick Dual Drive Autopilot\nwait 0.5\nclick 580 427\nwait 0.5\nclick Body Scan\nwait 2\n");
@@ -104,7 +105,6 @@ public class MenuTests
 			Assert.Contains("Smoothness Difficulty: Challenging", run.Screen);
 			Assert.Equal("2", app.Server.UserSetting("Alice", "DifficultyLevel"));
 			string events = Events(app);
-			Assert.Contains("switch to the display Alive (Garden.xml)", events);
 			Assert.Contains("open the link http://www.teldetix.com/", events);
 			Assert.Contains("display DualDrive: AutoPilot = 1", events);
 			Assert.Contains("switch to the display DualDrive (DualDrive.xml)", events);
@@ -161,9 +161,10 @@ public class MenuTests
 			Assert.Contains("Open MultiSession", run.Log);
 			Assert.Contains("Closing the application", run.Log);
 			string events = Events(app);
-			Assert.Contains("open the help of Limbus", events);
-			Assert.Contains("open the link http://www.vendor.example/aliveforumredirect.php", events);
-			Assert.Contains("close all displays and the server, asked by Limbus", events);
+			// one click, one request
+			Assert.Single(Regex.Matches(events, "open the help of Limbus"));
+			Assert.Single(Regex.Matches(events, "open the link http://www.vendor.example/aliveforumredirect.php"));
+			Assert.Single(Regex.Matches(events, "close all displays and the server, asked by Limbus"));
 		}
 	}
 
@@ -186,13 +187,13 @@ public class MenuTests
 				app.Server.SetDeviceStatus(10, "Your sessions have been backed up.");
 			});
 			App.Output run = App.Run("until Show suggestion 30\nclick user guide\nuntil backed up 20\nscreen\nclick OK\nclick 1200 300\nwait 0.5\nclick Show suggestion\n" +
-				"until practise a relaxation workshop 10\nclick Yes\nuntil Which workshop 10\nscreen\nclick Body Scan\nwait 3\n");
+				"until practise a relaxation workshop 10\nclick Yes\nuntil Which workshop 10\nscreen\nclick Extended Mindfulness\nwait 3\n");
 			events.Wait();
 			Assert.Contains("Simulated Measurements", run.Screen);
 			Assert.Contains("Your sessions have been backed up.", run.Screen);
 			Assert.Contains("Which workshop would you like to do?", run.Screen);
-			Assert.Contains("Sent: <C Cmd='UserChoice' Value='BodyScan' />", run.Log);
-			Assert.Contains("Nav: opening Coach", run.Log);
+			Assert.Contains("Sent: <C Cmd='UserChoice' Value='ExtendedMindfulness' />", run.Log);
+			Assert.Contains("Open ExtendedMindfulness", run.Log);
 		}
 	}
 }

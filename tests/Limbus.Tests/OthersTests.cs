@@ -67,8 +67,8 @@ public class OthersTests
 		Assert.InRange(hr, 50, 80);
 	}
 
-	// The tool scenes: a bundle's audio clip played, the breathing film strip's pace changed, a user added and set,
-	// a session recorded from the test harness (its own connection, kept by the single-level run mode).
+	// The tool scenes: a bundle's audio clip played, a user added and set; then, on connections of their own that the
+	// single-level run mode keeps, the breathing film strip shown with its pace changed, a session recorded from the test harness.
 	[Fact]
 	public void ToolScenesRunByName()
 	{
@@ -79,15 +79,16 @@ public class OthersTests
 			Assert.Contains("This bundle contains 236 assets.", run.Screen);
 			Assert.Contains("/ 15:00", run.Screen);
 
-			run = App.Run("wait 0.5\nclick Change Speed\nwait 0.5\nclick Change Speed\nwait 0.5\nquit\n", "--scene", "FilmStripTest");
-			Assert.Contains("frameRate to: 6.2", run.Log);	// 12 s a breath, 40% of it breathing in
-			Assert.Contains("frameRate to: 9.3", run.Log);	// then 8 s
-
 			run = App.Run("wait 3\nclick 500 360\ntype Ann\nclick Add\nwait 1\nclick Ann\nclick Set\nwait 2\nquit\n", "--scene", "UserSelect");
 			Assert.Equal("Ann", app.Server.CurrentUser);
 			Assert.Contains("Nav: opening Coach", run.Log);
 
 			app.Server.RunMode = 4;
+			run = App.Run("until images/BreathingDemo/breathe 10\nclick Change Speed\nwait 0.5\nclick Change Speed\nwait 0.5\nscreen\nquit\n", "--scene", "FilmStripTest");
+			Assert.Contains("Texture 0 10 252 200 images/BreathingDemo/breathe", run.Screen);
+			Assert.Contains("frameRate to: 6.2", run.Log);	// 12 s a breath, 40% of it breathing in
+			Assert.Contains("frameRate to: 9.3", run.Log);	// then 8 s
+
 			int sessions = app.Server.SessionFiles("Ann").Count;
 			run = App.Run("wait 2\nclick 500 360\ntype Bob\nclick Add\nwait 1\nclick Set\nwait 1\nclick Start\nwait 1.5\nclick Stop\nwait 1\nscreen\nquit\n", "--scene", "TestGuiScript");
 			Assert.Contains("Label 20 70 140 20 Connected", run.Screen);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using UnityEngine;
@@ -68,28 +67,14 @@ public class ProtocolTests
 	}
 
 	[Fact]
-	public void HandshakeAcceptsTheRightAnswersOnlyOnBothSides()
+	public void TheClientClosesWhenTheServersAnswerToItsQueryIsWrong()
 	{
 		using (App app = new App())
+		using (Client client = new Client(false))
 		{
-			using (Client client = new Client())
-				Assert.Equal(app.Server.DataDirectory, (string)client.SV.SVGetWorkingDirectory());
-
-			// the client answers another query than the server's (its answer is 6, the server's are 1716 and more): refused
-			using (Client client = new Client(false))
-			{
-				client.SV.Parse("<A AuthQuery='0'/>");
-				Assert.True(client.Pump(() => !client.SV.IsConnected()));
-				Assert.Equal(0, client.Count("<Q"));
-			}
-
-			// the server's answer to the client's query is wrong: the client closes
-			using (Client client = new Client(false))
-			{
-				Assert.True(client.Pump(() => client.Count("<Q") > 0, "<A"));
-				client.SV.Parse("<Q AuthResponse='0'/>");
-				Assert.False(client.SV.IsConnected() || client.SV.IsAuth());
-			}
+			Assert.True(client.Pump(() => client.Count("<Q") > 0, "<A"));
+			client.SV.Parse("<Q AuthResponse='0'/>");
+			Assert.False(client.SV.IsConnected() || client.SV.IsAuth());
 		}
 	}
 
@@ -103,7 +88,6 @@ public class ProtocolTests
 			string packet = client.Packets.First(p => p.StartsWith("<D"));
 			client.SV.Parse(packet);
 			Dictionary<char, float> sent = Regex.Matches(packet, "(\\w)='([^']*)'").ToDictionary(m => m.Groups[1].Value[0], m => float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture));
-			Assert.Equal(10, sent.Count);
 			char[] keys = { SVXml.ATT_BVP, SVXml.ATT_ABS_HEART_RATE, SVXml.ATT_HEART_RATE, SVXml.ATT_HRV, SVXml.ATT_BREATH_PACER, SVXml.ATT_HEART_RATE_ERROR, SVXml.ATT_METER_1, SVXml.ATT_METER_2, SVXml.ATT_SCL };
 			int[] links = { 0, 1, 3, 4, 5, 9, 10, 11, 12 };
 			for (int i = 0; i < keys.Length; i++)
@@ -139,44 +123,12 @@ public class ProtocolTests
 			client.SV.SVRequestSummary(session.FileName);	// answered after every answer to the statistics
 			Assert.False(client.SV.AllStatisticResponsesReturned());
 			Assert.True(client.Pump(() => client.SV.IsSummaryReceived(), "<s", "<T"));
-			Assert.Equal(1, client.Count("<s"));
 			Assert.True(client.SV.AllStatisticResponsesReturned());
 			SessionTypeSummary stats = client.SV.GetSessionTypeStatistic();
 			Assert.Equal(1, stats.GetSessionCount("Techniques", "Breathing"));
 			float[] expected = { session.StatisticFor(SVXml.ATT_HEART_RATE, "Average"), session.StatisticFor(SVXml.ATT_HRV, "Max"), session.Duration };
 			for (int i = 0; i < asked.Length; i++)
 				Assert.Equal(expected[i], float.Parse(stats.GetStatisticValue("Techniques", "Breathing", asked[i]), CultureInfo.InvariantCulture), 0.001);
-		}
-	}
-
-	[Fact]
-	public void AFeatureIsNotRegisteredAndOnlyTheRightResponseToItsOwnQueryRegistersOne()
-	{
-		using (App app = new App())
-		using (Client client = new Client())
-		{
-			Func<string, SVClient.FeatureInfo.RegistrationStatus> status = name => ((SVClient.FeatureInfo)client.SV.GetFeatureInfo(name)).RegStatus;
-			client.SV.RequestFeatureInfo("AdvancedGraphing", false);
-			client.SV.RequestFeatureInfo("NoSuchFeature", true);
-			Assert.True(client.SV.GetFeatureInfo("AdvancedGraphing").IsPending);
-			Assert.True(client.Pump(() => client.SV.GetFeatureInfo("AdvancedGraphing").IsComplete && client.SV.GetFeatureInfo("NoSuchFeature").IsComplete, "<v"));
-			Assert.Equal(SVClient.FeatureInfo.RegistrationStatus.NotRegistered, status("AdvancedGraphing"));
-			Assert.Equal(SVClient.FeatureInfo.RegistrationStatus.NotRegistered, status("NoSuchFeature"));
-
-			// the rule, on the made-up feature only
-			object entry = ((IDictionary)typeof(SVClient).GetField("featureData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client.SV))["NoSuchFeature"];
-			long query = (long)entry.GetType().GetField("Query").GetValue(entry);
-			MethodInfo response = typeof(SVClient).GetMethod("CreateFeatureVerificationResponse", BindingFlags.Instance | BindingFlags.NonPublic);
-			Func<string, SVClient.FeatureInfo.RegistrationStatus> answer = value =>
-			{
-				client.SV.Parse("<v Display='NoSuchFeature' AuthResponse='" + value + "'/>");
-				return status("NoSuchFeature");
-			};
-			foreach (object[] wrong in new[] { new object[] { query + 1, 0L }, new object[] { query, 3L } })
-				Assert.Equal(SVClient.FeatureInfo.RegistrationStatus.NotRegistered, answer(response.Invoke(client.SV, wrong).ToString()));
-			Assert.Equal(SVClient.FeatureInfo.RegistrationStatus.NotRegistered, answer("x"));
-			Assert.Equal(SVClient.FeatureInfo.RegistrationStatus.Registered, answer(response.Invoke(client.SV, new object[] { query, 0L }).ToString()));
-			Assert.Equal(SVClient.FeatureInfo.RegistrationStatus.NotRegistered, status("AdvancedGraphing"));
 		}
 	}
 

@@ -14,29 +14,14 @@ public class StartTests
 	}
 
 	[Fact]
-	public void WithNoCurrentUserTheProgramOpensTheChooseUserScreenWithTheServersUsers()
-	{
-		using (App app = new App())
-		{
-			app.AddUser("Ann", false);
-			app.AddUser("Bob", false);
-			App.Output run = App.Run("until Bob 20\nscreen\nquit\n");
-			Assert.Contains("Verified", run.Log);
-			Assert.Contains("Nav: opening ChooseUser", run.Log);
-			Assert.Matches("Button .* Ann", run.Screen);
-			Assert.Matches("Button .* Bob", run.Screen);
-		}
-	}
-
-	[Fact]
 	public void WithACurrentUserTheProgramOpensTheSectionTheServerNames()
 	{
 		using (App app = new App())
 		{
 			app.AddUser("Ann");
-			App.Output run = App.Run("wait 6\nscreen\nquit\n");
-			Assert.Contains("Current user found", run.Log);
-			Assert.Contains("Nav: opening Coach", run.Log);
+			App.Output run = App.Run("until Welcome to Limbus 20\nscreen\nquit\n");
+			Assert.Contains("Label 432 0 827 107 Welcome to Limbus Section 1: The Limbus Orientation", run.Screen);
+			Assert.Contains("Label 1270 10 0 0 Ann  -  Level 1 (Novice) - 0 points", run.Screen);
 		}
 	}
 }

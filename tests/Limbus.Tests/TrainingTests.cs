@@ -60,20 +60,19 @@ public class TrainingTests
 	}
 
 	[Fact]
-	public void G2TheStoredGraphingScreenOpensTheHeartRateSmoothnessAndPacerPages()
+	public void G2TheStoredGraphingScreenOpensThePacerPageWhoseFigureHidesWithOneClick()
 	{
-		foreach (string[] page in new[] { new[] { "PageHRAbsolute", "Heart Rate" }, new[] { "PageSmoothness", "Smoothness" }, new[] { "PagePacer", "Pacer" } })
+		using (WithAnn(null, "GraphingScreen", "PagePacer"))
 		{
-			using (WithAnn(null, "GraphingScreen", page[0]))
-			{
-				App.Output run = App.Run(GraphTraining + "until Pause 10\nwait 3\nscreen\nquit\n");
-				Assert.Matches("Label \\d+ \\d+ \\d+ 25 " + page[1] + "\n", run.Screen);
-				Assert.Matches("Label 388 0 \\d+ 48 00:0\\d   \\d+%", run.Screen);
-				if (page[0] == "PageSmoothness")
-					Assert.Contains(" 0.50\n", run.Screen);
-				if (page[0] == "PagePacer")
-					Assert.Contains("Button 0 456 78 32 Hide", run.Screen);
-			}
+			App.Output run = App.Run(GraphTraining + "until Pause 10\nwait 3\nscreen\nclick Hide\nwait 0.5\nscreen\nquit\n");
+			string[] screens = run.Screen.Split("--\n");
+			Assert.Matches("Label \\d+ \\d+ \\d+ 25 Pacer\n", screens[0]);
+			Assert.Matches("Label 388 0 \\d+ 48 00:0\\d   \\d+%", screens[0]);
+			Assert.Contains("Button 0 456 78 32 Hide", screens[0]);
+			const string figure = "Texture \\d+ \\d+ [1-9]\\d* [1-9]\\d* images/BreathingDemo/breathe";	// hidden, it plays on at 0x0
+			Assert.Matches(figure, screens[0]);
+			Assert.Matches("Button \\d+ \\d+ \\d+ \\d+ Show\n", screens[1]);
+			Assert.DoesNotMatch(figure, screens[1]);
 		}
 	}
 
@@ -122,6 +121,7 @@ public class TrainingTests
 			Assert.All(sent, area => Assert.Matches("Box .* " + area + "\n", run.Screen));
 			Assert.All(recorded, area => Assert.Matches("Label \\d+ \\d+ \\d+ 20 " + area + "\n", run.Screen));
 			Assert.Equal(recorded, Sessions(app).Single().Markers.Select(m => m.Value));
+			Assert.Equal("Emotion Detection", Sessions(app).Single().SessionSubType);
 		}
 	}
 

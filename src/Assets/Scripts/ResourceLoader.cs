@@ -219,7 +219,7 @@ public class ResourceLoader : MonoBehaviour
 				string path = Path.Combine(str, "Packages");
 				for (int i = 0; i < this.resourceBundlesNames.Length; i++)
 				{
-					this.resourceBundlesNames[i] = "file://" + Path.Combine(path, this.resourceBundlesNames[i]);
+					this.resourceBundlesNames[i] = "file://" + Path.Combine(path, Path.GetFileName(this.resourceBundlesNames[i]));
 				}
 				result = true;
 			}

@@ -92,7 +92,7 @@ public class GraphTrainingLayout : MonoBehaviour
 		if (section == Nav.Section.SCLSettings || SVClient.instance == null || !SVClient.instance.IsConnected() || SVClient.instance.mAdvancedGraphing)
 			return;
 		SessionCategories.Category.Item item = SVClient.instance.GetSessionCategories().GetGraphTrainings().GetItem("GraphTraining");
-		if (item.SessionType != string.Empty)
+		if (item.SessionType != string.Empty && section != Nav.Section.EmotionDetection)
 			SVClient.instance.SVSetSessionType(item.SessionType, item.SessionSubType);
 		else
 			SVClient.instance.SVSetSessionType(SVClient.SessionType.Alive, section == Nav.Section.EmotionDetection ? "Emotion Detection" : "Graph Training");

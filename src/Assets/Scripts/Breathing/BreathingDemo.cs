@@ -22,6 +22,8 @@ public class BreathingDemo
 
 	private FilmStripMultiple filmStrip = new FilmStripMultiple();
 	private bool isInit = false;
+	private bool loaded = false;	// the frames come from the resource bundle: they are loaded once it is there
+	private float secondsPerBreath = defaultSecondsPerBreath;
 	private bool backgroundRender = false;
 	private Rect animRect = new Rect(0, 0, 0, 0);
 
@@ -44,6 +46,12 @@ public class BreathingDemo
 		if (secondsPerBreath <= 0f)
 		{
 			secondsPerBreath = defaultSecondsPerBreath;
+		}
+		this.secondsPerBreath = secondsPerBreath;
+		loaded = ResourceLoader.Instance.IsLoaded();
+		if (!loaded)
+		{
+			return;
 		}
 		filmStrip.Init(2, true);
 		filmStrip.SetFilmStrip(0, frameFolder, frameBaseName, frameDigits, inFirstFrame, inLastFrame, frameRate, secondsPerBreath * inPercent);
@@ -77,6 +85,10 @@ public class BreathingDemo
 
 	public void Render()
 	{
+		if (!loaded && ResourceLoader.Instance.IsLoaded())
+		{
+			Init(secondsPerBreath);
+		}
 		filmStrip.Render();
 	}
 

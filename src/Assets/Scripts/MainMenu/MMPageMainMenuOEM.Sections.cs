@@ -54,6 +54,7 @@ public partial class MMPageMainMenuOEM
 			if (n == nBaseLineShiftingNumber || (i == techniques.GetItemCount() && n < nBaseLineShiftingNumber))
 			{
 				SetItem(SectionEnum.Techniques, n++, "Know Your Balance", true, string.Empty, 0f, 0);
+				section[(int)SectionEnum.Techniques].items[n - 1].complete = ActiveUser.instance.GetUserFlag("SequenceCompleted") > 0;
 			}
 			if (i < techniques.GetItemCount())
 			{

@@ -379,7 +379,7 @@ public class PagePsychTest : PageBase
 				newTest.data.Add(1);
 				break;
 			}
-			if (i%2 == 0) // Somatic questions.
+			if (i%2 == 1) // Somatic questions.
 			{
 				newTest.SOM += (int) newTest.data[i];
 			}

@@ -479,7 +479,7 @@ public class PlotGraph : MonoBehaviour
                                 }
                             }
 
-                            Calc.GraphAxis axisParams = Calc.GetGraphAxisParams(minValue, maxValue, 5, 0f);
+                            Calc.GraphAxis axisParams = Calc.GetGraphAxisParams(minValue, maxValue, 5);
                             minValue = axisParams.min;
                             maxValue = axisParams.max;
                             numLabelsAxisY = axisParams.numLabels;

@@ -52,10 +52,7 @@ public partial class PushButton : SVGUIElement
 
 	protected override void PassOnGUI()
 	{
-		if (UnityEngine.GUI.Button(this.bounds, this.title, this.style))
-		{
-			this.state = SVGUIElement.State.Active;
-		}
+		UnityEngine.GUI.Button(this.bounds, this.title, this.style);
 		UnityEngine.Texture texture = (this.state != SVGUIElement.State.Hover || !(this.currentIconHover != null)) ? this.currentIcon : this.currentIconHover;
 		if (texture != null)
 		{
