@@ -125,7 +125,7 @@ public class AdvancedPromptDialog : PromptDialog
 					lastSelection.Second = buttonsData[i].dropdownList.LastSelectedItemIndex;
 					buttonsData[i].dropdownList.Visible = false;
 				} else {
-					buttonsData[i].dropdownList.Visible = (state == SVGUIElement.State.Hover);
+					buttonsData[i].dropdownList.Visible = (state == SVGUIElement.State.Hover) || (state == SVGUIElement.State.Active);
 				}
 			}
 		}
