@@ -257,10 +257,10 @@ public class AudioOptionsDialog
 
         // fit both volume labels into half of the container width each
         labelStyle.font = originalLabelFont;
-        int leftLineCount = 0;
-        int rightLineCount = 0;
+        int leftFontSize = 0;
+        int rightFontSize = 0;
         Vector2 labelMaxSize = new Vector2((buttonContainer.Bounds.width - hMargin) / 2f, 0f);
-        Vector2 labelSize = Calc.CalcSize(labelStyle, leftLabelText, labelMaxSize, originalLabelFontSize, out leftLineCount);
+        Vector2 labelSize = Calc.CalcSize(labelStyle, leftLabelText, labelMaxSize, originalLabelFontSize, out leftFontSize);
         leftLabelRect.x = buttonContainer.Position.x;
         leftLabelRect.y = y;
         leftLabelRect.width = labelMaxSize.x;
@@ -271,16 +271,16 @@ public class AudioOptionsDialog
 
         Font leftLabelFont = labelStyle.font;
         labelStyle.font = originalLabelFont;
-        labelSize = Calc.CalcSize(labelStyle, rightLabelText, labelMaxSize, originalLabelFontSize, out rightLineCount);
+        labelSize = Calc.CalcSize(labelStyle, rightLabelText, labelMaxSize, originalLabelFontSize, out rightFontSize);
         rightLabelRect.height = labelSize.y;
 
-        if (rightLineCount > leftLineCount)
+        if (rightFontSize > leftFontSize)
         {
             labelStyle.font = leftLabelFont;
             labelSize = labelStyle.CalcSize(new GUIContent(rightLabelText));
             rightLabelRect.height = labelSize.y;
         }
-        else if (rightLineCount < leftLineCount)
+        else if (rightFontSize < leftFontSize)
         {
             labelSize = labelStyle.CalcSize(new GUIContent(leftLabelText));
             leftLabelRect.height = labelSize.y;
