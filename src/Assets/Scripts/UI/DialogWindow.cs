@@ -268,25 +268,25 @@ public class DialogWindow
         this.messageTextStyle.font = this.originalFont;
         this.messageTextStyle.alignment = TextAnchor.MiddleCenter;
         this.messageTextStyle.wordWrap = false;
-        Vector2 vector2_1 = this.messageTextStyle.CalcSize(new GUIContent(this.message));
-        float num1 = mainRect.width * this.maxWindowWidthPercent;
-        float num2 = num1 * this.messageWidthPercent;
-        float num3 = (double) this.buttonCount > 0.0 ? this.buttonsHeight + this.buttonMarginTop + this.buttonMarginBottom : this.buttonMarginBottom;
-        if ((double) vector2_1.x > (double) num2)
+        Vector2 messageSize = this.messageTextStyle.CalcSize(new GUIContent(this.message));
+        float maxWindowWidth = mainRect.width * this.maxWindowWidthPercent;
+        float maxMessageWidth = maxWindowWidth * this.messageWidthPercent;
+        float buttonAreaHeight = (double) this.buttonCount > 0.0 ? this.buttonsHeight + this.buttonMarginTop + this.buttonMarginBottom : this.buttonMarginBottom;
+        if ((double) messageSize.x > (double) maxMessageWidth)
         {
             this.messageTextStyle.alignment = TextAnchor.MiddleLeft;
             this.messageTextStyle.wordWrap = true;
-            float num4 = (mainRect.height - this.windowTitleHeight - num3) * this.messageHeightPercent;
-            vector2_1 = Calc.CalcSize(this.messageTextStyle, this.message, new Vector2(num2, num4), originalFontSize, out fontSize);
+            float maxMessageHeight = (mainRect.height - this.windowTitleHeight - buttonAreaHeight) * this.messageHeightPercent;
+            messageSize = Calc.CalcSize(this.messageTextStyle, this.message, new Vector2(maxMessageWidth, maxMessageHeight), originalFontSize, out fontSize);
         }
-        this.messageAreaRect.width = vector2_1.x / this.messageWidthPercent;
-        this.messageRect.width = vector2_1.x;
-        this.messageRect.height = vector2_1.y;
+        this.messageAreaRect.width = messageSize.x / this.messageWidthPercent;
+        this.messageRect.width = messageSize.x;
+        this.messageRect.height = messageSize.y;
         this.messageAreaRect.height = this.messageRect.height / this.messageHeightPercent;
         if ((double) this.messageAreaRect.height < (double) this.messageAreaRectMinHeight)
             this.messageAreaRect.height = this.messageAreaRectMinHeight;
-        if ((double) this.mainRect.height < (double) this.windowTitleHeight + (double) this.messageAreaRect.height + (double) num3)
-            this.messageAreaRect.height = this.mainRect.height - this.windowTitleHeight - num3;
+        if ((double) this.mainRect.height < (double) this.windowTitleHeight + (double) this.messageAreaRect.height + (double) buttonAreaHeight)
+            this.messageAreaRect.height = this.mainRect.height - this.windowTitleHeight - buttonAreaHeight;
         if (this.buttonCount > 0)
         {
             this.buttons = new RollButton[this.buttonCount];
@@ -299,9 +299,9 @@ public class DialogWindow
                 if (index != this.buttonCount - 1)
                     this.buttonSectionWidth += this.buttonSpacing;
             }
-            float y1 = this.buttonRects[0].height + this.buttonMarginTop + this.buttonMarginBottom;
+            float buttonRowHeight = this.buttonRects[0].height + this.buttonMarginTop + this.buttonMarginBottom;
             this.windowRect.width = (double) this.buttonSectionWidth > (double) this.messageAreaRect.width ? this.buttonSectionWidth : this.messageAreaRect.width;
-            this.windowRect.height = this.windowTitleHeight + this.messageAreaRect.height + y1;
+            this.windowRect.height = this.windowTitleHeight + this.messageAreaRect.height + buttonRowHeight;
             this.windowRect = Calc.AlignRectInRect(this.windowRect, this.mainRect, Calc.Align.CenterCenter, new Vector2(0.0f, 0.0f), false);
             this.windowRect.x = this.mainRect.x + (this.mainRect.width - this.windowRect.width) * this.offset.x;
             this.windowRect.y = this.mainRect.y + (this.mainRect.height - this.windowRect.height) * this.offset.y;
@@ -309,15 +309,15 @@ public class DialogWindow
             this.messageAreaRect.width = this.windowRect.width;
             this.messageAreaRect.y = this.windowTitleHeight;
             this.messageRect = Calc.AlignRectInRect(this.messageRect, this.messageAreaRect, Calc.Align.CenterCenter, new Vector2(0.0f, 0.0f), false);
-            float y2 = this.windowTitleHeight + this.messageAreaRect.height + this.buttonMarginTop;
-            float num5 = (this.windowRect.width - this.buttonSectionWidth) / 2f + this.edgeButtonLRMargin;
+            float buttonY = this.windowTitleHeight + this.messageAreaRect.height + this.buttonMarginTop;
+            float buttonX = (this.windowRect.width - this.buttonSectionWidth) / 2f + this.edgeButtonLRMargin;
             if (this.buttonArrangement == DialogWindow.ButtonArrangement.Center)
             {
                 for (int index = 0; index < this.buttonCount; ++index)
                 {
-                    this.buttonRects[index].x = num5;
-                    this.buttonRects[index].y = y2;
-                    num5 += this.buttonRects[index].width + this.buttonSpacing;
+                    this.buttonRects[index].x = buttonX;
+                    this.buttonRects[index].y = buttonY;
+                    buttonX += this.buttonRects[index].width + this.buttonSpacing;
                     this.buttons[index] = new RollButton(RollButton.Type.Default, this.buttonText[index]);
                     this.buttons[index].rect = this.buttonRects[index];
                     this.buttons[index].Build();
@@ -326,12 +326,12 @@ public class DialogWindow
             else
             {
                 this.buttonRects[0].x = this.messageAreaRect.x + edgeButtonLRMargin;
-                this.buttonRects[0].y = y2;
+                this.buttonRects[0].y = buttonY;
                 this.buttons[0] = new RollButton(RollButton.Type.Default, this.buttonText[0]);
                 this.buttons[0].rect = this.buttonRects[0];
                 this.buttons[0].Build();
                 this.buttonRects[1].x = this.messageAreaRect.x + this.messageAreaRect.width - this.buttonRects[1].width - edgeButtonLRMargin;
-                this.buttonRects[1].y = y2;
+                this.buttonRects[1].y = buttonY;
                 this.buttons[1] = new RollButton(RollButton.Type.Default, this.buttonText[1]);
                 this.buttons[1].rect = this.buttonRects[1];
                 this.buttons[1].Build();
@@ -371,8 +371,8 @@ public class DialogWindow
             guiStyle.font = this.messageTextStyle.font;
             for (int index = 0; index < this.buttonCount; ++index)
             {
-                Vector2 vector2 = guiStyle.CalcSize(new GUIContent(this.buttonText[index]));
-                this.buttonRects[index] = new Rect(0.0f, 0.0f, vector2.x + Caret.instance.GetTextLeft(vector2.x) + 24f, this.buttonsHeight);   // Extra text-width to allow for 2D font overhang
+                Vector2 textSize = guiStyle.CalcSize(new GUIContent(this.buttonText[index]));
+                this.buttonRects[index] = new Rect(0.0f, 0.0f, textSize.x + Caret.instance.GetTextLeft(textSize.x) + 24f, this.buttonsHeight);   // Extra text-width to allow for 2D font overhang
             }
         }
     }

@@ -102,12 +102,12 @@ public class PromptDialog
 		this.buttons[this.actualButtonCount] = new RollButton(RollButton.Type.Default, title);
 		this.buttonsIDs[this.actualButtonCount] = id;
 		this.buttons[this.actualButtonCount].Build();
-		float num = this.buttons[this.actualButtonCount].Style.CalcSize(new UnityEngine.GUIContent(title)).x;
-		float num2 = num + Caret.instance.GetTextLeft(num) + PromptDialog.buttonRightOffset;
-		if (num2 > this.buttonSize.x)
+		float textWidth = this.buttons[this.actualButtonCount].Style.CalcSize(new UnityEngine.GUIContent(title)).x;
+		float buttonWidth = textWidth + Caret.instance.GetTextLeft(textWidth) + PromptDialog.buttonRightOffset;
+		if (buttonWidth > this.buttonSize.x)
 		{
-			this.buttonSize.x = num2;
-			this.buttonSize.y = num2 / PromptDialog.buttonRatio;
+			this.buttonSize.x = buttonWidth;
+			this.buttonSize.y = buttonWidth / PromptDialog.buttonRatio;
 		}
 		this.actualButtonCount++;
 		this.needsLayout = true;
@@ -148,49 +148,49 @@ public class PromptDialog
 
 	protected virtual void Layout()
 	{
-		float num = PromptDialog.windowTitleHeight;
+		float y = PromptDialog.windowTitleHeight;
 		this.textRect.width = (float)UnityEngine.Screen.width * PromptDialog.textAreaPercentWidth;
-		UnityEngine.Vector2 vector = this.buttonSize;
+		UnityEngine.Vector2 actualButtonSize = this.buttonSize;
 		if (this.text != string.Empty)
 		{
-			int num2;
-			UnityEngine.Vector2 vector2 = Calc.CalcSize(this.text, this.textStyle, this.textRect.width, out num2);
-			if (num2 == 1)
+			int lineCount;
+			UnityEngine.Vector2 textSize = Calc.CalcSize(this.text, this.textStyle, this.textRect.width, out lineCount);
+			if (lineCount == 1)
 			{
-				this.textRect.width = vector2.x;
+				this.textRect.width = textSize.x;
 			}
-			if (this.textRect.width < vector.x)
+			if (this.textRect.width < actualButtonSize.x)
 			{
-				this.textRect.width = vector.x;
-				if (num2 > 1)
+				this.textRect.width = actualButtonSize.x;
+				if (lineCount > 1)
 				{
-					vector2 = Calc.CalcSize(this.text, this.textStyle, this.textRect.width, out num2);
+					textSize = Calc.CalcSize(this.text, this.textStyle, this.textRect.width, out lineCount);
 				}
 			}
-			else if (this.textRect.width > vector.x)
+			else if (this.textRect.width > actualButtonSize.x)
 			{
-				vector.x = this.textRect.width;
-				vector.y = vector.x / PromptDialog.buttonRatio;
+				actualButtonSize.x = this.textRect.width;
+				actualButtonSize.y = actualButtonSize.x / PromptDialog.buttonRatio;
 			}
-			num += PromptDialog.buttonVMargin;
+			y += PromptDialog.buttonVMargin;
 			this.textRect.x = PromptDialog.buttonHMargin;
-			this.textRect.y = num;
-			this.textRect.height = vector2.y;
-			num += vector2.y + PromptDialog.buttonVMargin;
+			this.textRect.y = y;
+			this.textRect.height = textSize.y;
+			y += textSize.y + PromptDialog.buttonVMargin;
 		}
-		num += PromptDialog.buttonVMargin;
+		y += PromptDialog.buttonVMargin;
 		for (int i = 0; i < this.actualButtonCount; i++)
 		{
 			this.buttons[i].rect.x = PromptDialog.buttonHMargin;
-			this.buttons[i].rect.y = num;
-			this.buttons[i].rect.width = vector.x;
-			this.buttons[i].rect.height = vector.y;
-			num += vector.y + PromptDialog.buttonVMargin;
+			this.buttons[i].rect.y = y;
+			this.buttons[i].rect.width = actualButtonSize.x;
+			this.buttons[i].rect.height = actualButtonSize.y;
+			y += actualButtonSize.y + PromptDialog.buttonVMargin;
 			this.buttons[i].Build();
 		}
-		num += PromptDialog.buttonVMargin;
-		this.windowRect.width = PromptDialog.buttonHMargin * 2f + vector.x;
-		this.windowRect.height = num;
+		y += PromptDialog.buttonVMargin;
+		this.windowRect.width = PromptDialog.buttonHMargin * 2f + actualButtonSize.x;
+		this.windowRect.height = y;
 		this.windowRect.x = ((float)UnityEngine.Screen.width - this.windowRect.width) / 2f;
 		this.windowRect.y = ((float)UnityEngine.Screen.height - this.windowRect.height) / 2f;
 		this.windowTexture = (UnityEngine.Texture2D)ResourceLoader.Instance.Get("gui/ModifiedSkin/window");

@@ -42,9 +42,9 @@ public partial class PushButton : SVGUIElement
 	{
 		UnityEngine.Font font = this.style.font;
 		int left = this.style.padding.left;
-		float num = 0f;
-		UnityEngine.Vector2 vector = new UnityEngine.Vector2(0f, 0f);
-		UnityEngine.Vector2 result = this.InternalGetSizeThatFits(size, out vector, out num);
+		float iconGap;
+		UnityEngine.Vector2 iconSize;
+		UnityEngine.Vector2 result = this.InternalGetSizeThatFits(size, out iconSize, out iconGap);
 		this.style.font = font;
 		this.style.padding.left = left;
 		return result;
@@ -104,19 +104,19 @@ public partial class PushButton : SVGUIElement
 		this.bounds = this.frame;
 		this.bounds.x = 0f;
 		this.bounds.y = 0f;
-		float num2;
-		UnityEngine.Vector2 vector;
-		UnityEngine.Vector2 vector2 = this.InternalGetSizeThatFits(new UnityEngine.Vector2(this.bounds.width, this.bounds.height), out vector, out num2);
-		this.iconRect.width = vector.x;
-		this.iconRect.height = vector.y;
-		this.bounds.width = vector2.x;
-		this.bounds.height = vector2.y;
+		float iconGap;
+		UnityEngine.Vector2 iconSize;
+		UnityEngine.Vector2 size = this.InternalGetSizeThatFits(new UnityEngine.Vector2(this.bounds.width, this.bounds.height), out iconSize, out iconGap);
+		this.iconRect.width = iconSize.x;
+		this.iconRect.height = iconSize.y;
+		this.bounds.width = size.x;
+		this.bounds.height = size.y;
 		this.iconRect.x = this.bounds.x;
 		this.style.padding.left = (int)this.iconRect.width;
-		if (num2 > 0f)
+		if (iconGap > 0f)
 		{
-			this.iconRect.x = this.iconRect.x + num2 / 3f;
-			this.style.padding.left += (int)(2f * num2 / 3f);
+			this.iconRect.x = this.iconRect.x + iconGap / 3f;
+			this.style.padding.left += (int)(2f * iconGap / 3f);
 		}
 		this.iconRect.y = this.bounds.y + this.bounds.height / 2f - this.iconRect.height / 2f;
 	}
