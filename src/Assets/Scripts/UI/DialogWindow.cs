@@ -186,7 +186,7 @@ public class DialogWindow
         }
         else
         {
-            Debug.Log((object)("Dialog text set " + _message));
+            Debug.Log("Dialog text set " + _message);
             this.mainRect = _mainRect;
             this.title = _title;
             this.message = _message;
@@ -251,7 +251,7 @@ public class DialogWindow
                     if (this.buttonText[index] == string.Empty)
                     {
                         this.isInit = false;
-                        Debug.Log((object)"Use DialogWindow.SetButtonsText(string,string,string) to define custom buttons");
+                        Debug.Log("Use DialogWindow.SetButtonsText(string,string,string) to define custom buttons");
                         return;
                     }
                 }
@@ -271,8 +271,8 @@ public class DialogWindow
         Vector2 messageSize = this.messageTextStyle.CalcSize(new GUIContent(this.message));
         float maxWindowWidth = mainRect.width * this.maxWindowWidthPercent;
         float maxMessageWidth = maxWindowWidth * this.messageWidthPercent;
-        float buttonAreaHeight = (double) this.buttonCount > 0.0 ? this.buttonsHeight + this.buttonMarginTop + this.buttonMarginBottom : this.buttonMarginBottom;
-        if ((double) messageSize.x > (double) maxMessageWidth)
+        float buttonAreaHeight = this.buttonCount > 0 ? this.buttonsHeight + this.buttonMarginTop + this.buttonMarginBottom : this.buttonMarginBottom;
+        if (messageSize.x > maxMessageWidth)
         {
             this.messageTextStyle.alignment = TextAnchor.MiddleLeft;
             this.messageTextStyle.wordWrap = true;
@@ -283,9 +283,9 @@ public class DialogWindow
         this.messageRect.width = messageSize.x;
         this.messageRect.height = messageSize.y;
         this.messageAreaRect.height = this.messageRect.height / this.messageHeightPercent;
-        if ((double) this.messageAreaRect.height < (double) this.messageAreaRectMinHeight)
+        if (this.messageAreaRect.height < this.messageAreaRectMinHeight)
             this.messageAreaRect.height = this.messageAreaRectMinHeight;
-        if ((double) this.mainRect.height < (double) this.windowTitleHeight + (double) this.messageAreaRect.height + (double) buttonAreaHeight)
+        if (this.mainRect.height < this.windowTitleHeight + this.messageAreaRect.height + buttonAreaHeight)
             this.messageAreaRect.height = this.mainRect.height - this.windowTitleHeight - buttonAreaHeight;
         if (this.buttonCount > 0)
         {
@@ -300,7 +300,7 @@ public class DialogWindow
                     this.buttonSectionWidth += this.buttonSpacing;
             }
             float buttonRowHeight = this.buttonRects[0].height + this.buttonMarginTop + this.buttonMarginBottom;
-            this.windowRect.width = (double) this.buttonSectionWidth > (double) this.messageAreaRect.width ? this.buttonSectionWidth : this.messageAreaRect.width;
+            this.windowRect.width = this.buttonSectionWidth > this.messageAreaRect.width ? this.buttonSectionWidth : this.messageAreaRect.width;
             this.windowRect.height = this.windowTitleHeight + this.messageAreaRect.height + buttonRowHeight;
             this.windowRect = Calc.AlignRectInRect(this.windowRect, this.mainRect, Calc.Align.CenterCenter, new Vector2(0.0f, 0.0f), false);
             this.windowRect.x = this.mainRect.x + (this.mainRect.width - this.windowRect.width) * this.offset.x;

@@ -53,7 +53,7 @@ public partial class PushButton : SVGUIElement
 	protected override void PassOnGUI()
 	{
 		UnityEngine.GUI.Button(this.bounds, this.title, this.style);
-		UnityEngine.Texture texture = (this.state != SVGUIElement.State.Hover || !(this.currentIconHover != null)) ? this.currentIcon : this.currentIconHover;
+		UnityEngine.Texture texture = (this.state != SVGUIElement.State.Hover || this.currentIconHover == null) ? this.currentIcon : this.currentIconHover;
 		if (texture != null)
 		{
 			UnityEngine.GUI.DrawTexture(this.iconRect, texture);
