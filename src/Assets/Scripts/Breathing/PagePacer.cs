@@ -156,14 +156,14 @@ public class PagePacer : PageBase
         {
             go = new GameObject("FFT Spectral Graph");
             go.AddComponent<Camera>();
-            Camera camera = (Camera)go.GetComponent<Camera>();
+            Camera camera = go.GetComponent<Camera>();
             if (camera != null)
             {
                 camera.clearFlags = CameraClearFlags.Nothing;
                 camera.cullingMask = 0;
             }
             go.AddComponent<HRSpectralGraph>();
-            FFTGraph = (HRSpectralGraph)go.GetComponent<HRSpectralGraph>();
+            FFTGraph = go.GetComponent<HRSpectralGraph>();
             FFTGraph.FixedBarCount = 20;
             FFTGraph.Run();
         }
@@ -269,7 +269,7 @@ public class PagePacer : PageBase
                     }
 
                     dlg.Build();
-                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + ((Rate)currentRate));
+                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + currentRate);
                 }
                 if (currentRate == Rate.Rate7)
                 {
@@ -300,7 +300,7 @@ public class PagePacer : PageBase
                     }
                     
                     dlg.Build();
-                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + ((Rate)currentRate));
+                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + currentRate);
                 }
                 if (currentRate == Rate.Rate6)
                 {
@@ -331,7 +331,7 @@ public class PagePacer : PageBase
                     }
                     
                     dlg.Build();
-                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + ((Rate)currentRate));
+                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + currentRate);
                 }
                 if (currentRate == Rate.Rate55)
                 {
@@ -360,7 +360,7 @@ public class PagePacer : PageBase
                         dlg.Init(mainContentRect, "Breath pacer", "Take a few breaths at your normal, comfortable, speed before pressing OK.  The pacer will now be set at " + ActiveUser.instance.GetBPMStringIfNeeded((float)12) + " " + ActiveUser.instance.GetSecondsPerBreathLabel() + " for " + recordTime.ToString() + " minutes.", true, DialogWindow.Type.OK);
                     }
                     dlg.Build();
-                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + ((Rate)currentRate));
+                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + currentRate);
                 }
                 if (currentRate == Rate.Rate5)
                 {
@@ -373,7 +373,7 @@ public class PagePacer : PageBase
                     }
                     textBoxText = "Breathe along with the animation or pacer bar set at " + ActiveUser.instance.GetBPMStringIfNeeded(currentBreathingTime) + " " + ActiveUser.instance.GetSecondsPerBreathLabel() + " for " + recordTime.ToString() + " minutes.";
                     
-                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + ((Rate)currentRate));
+                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + currentRate);
                 }else if(currentRate == Rate.Rate46)
                 {
                     if(isBreathsPerMinute)
@@ -385,7 +385,7 @@ public class PagePacer : PageBase
                     }
                     textBoxText = "Breathe along with the animation or pacer bar set at " + ActiveUser.instance.GetBPMStringIfNeeded(currentBreathingTime) + " " + ActiveUser.instance.GetSecondsPerBreathLabel() + " for " + recordTime.ToString() + " minutes.";
                     
-                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + ((Rate)currentRate));
+                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + currentRate);
                 }else if (currentRate == Rate.Rate43)
                 {
                     if(isBreathsPerMinute)
@@ -397,7 +397,7 @@ public class PagePacer : PageBase
                     }
                     textBoxText = "Breathe along with the animation or pacer bar set at " + ActiveUser.instance.GetBPMStringIfNeeded(currentBreathingTime) + " " + ActiveUser.instance.GetSecondsPerBreathLabel() + " for " + recordTime.ToString() + " minutes.";
                     
-                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + ((Rate)currentRate));
+                    Debug.Log("Pacer set at " + currentBreathingTime + " Rate: " + currentRate);
                 }else if (currentRate == Rate.Count)
                 {
                     dlg.Init(mainContentRect, "Breath pacer", "We have finished determining your optimal breathing speed.  Press 'OK' to see the results.", true, DialogWindow.Type.OK);
@@ -626,10 +626,10 @@ public class PagePacer : PageBase
             ActiveUser.instance.SetOptimalBreathTime(optimalSecondsPerBreath);
 
             bool isOptimal = Mathf.Approximately(optimalSecondsPerBreath, currentBreathingTime);
-            Debug.Log("checking optimal for rate: " + ((Rate)currentRate) + " is optimal: " + isOptimal);
+            Debug.Log("checking optimal for rate: " + currentRate + " is optimal: " + isOptimal);
             if (!isBreathsPerMinute && isOptimal && currentRate != Rate.Rate43)
             {
-                Debug.Log("is test over? " + ((Rate)currentRate));
+                Debug.Log("is test over? " + currentRate);
                 if (currentRate == Rate.Rate5)
                 {
                     dlg.Init(mainContentRect, "Breath pacer", ActiveUser.instance.GetBPMStringIfNeeded(currentBreathingTime) + " " + ActiveUser.instance.GetSecondsPerBreathLabel() + " is your optimal breathing speed so far, but may indicate a longer breath is even more optimal.  Would you like to continue and check even slower breathing?", true, DialogWindow.Type.YesNo);
@@ -655,7 +655,7 @@ public class PagePacer : PageBase
         {
             if (!testCompleted)
             {
-                GraphLayoutImpl.instance.SetSessionTimeRemain((float)timer.GetSecondsRemain());
+                GraphLayoutImpl.instance.SetSessionTimeRemain(timer.GetSecondsRemain());
                 if (timer.IsFinished())
                 {
                     Debug.Log("timer finished");
