@@ -381,7 +381,7 @@ public class PageBreathing : PageBase {
                     break;
 
                 case Section.PacedCheckLoopB:
-                    ActiveUser.instance.SetCoachPage(25);
+                    ActiveUser.instance.SetCoachPage((int)PageNav.Page.Pacer);
                     GraphLayoutImpl.instance.PageNav.Open(PageNav.Page.Pacer, PageNav.InitBy.Unknown);
                     guiNeedsLayout = false;
                     break;
@@ -427,7 +427,7 @@ public class PageBreathing : PageBase {
                     }
                     else
 					{
-                        ActiveUser.instance.SetCoachPage(23);
+                        ActiveUser.instance.SetCoachPage((int)PageNav.Page.SpoonBending);
                         GraphLayoutImpl.instance.PageNav.Open(PageNav.Page.SpoonBending, PageNav.InitBy.Unknown);
                     }
                     guiNeedsLayout = false;
