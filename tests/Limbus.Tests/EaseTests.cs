@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Xunit;
 
@@ -11,7 +12,7 @@ public class EaseTests
 	{
 		using (App app = new App())
 		{
-			app.AddUser("Ann");
+			SVServer.User user = app.AddUser("Ann");
 			App.Output run = App.Run(
 				"until video/Intro 30\nscreen\n" +
 				"until This heart rate number 15\nclick Next\nuntil variability graph 5\nclick Next\n" +
@@ -27,6 +28,8 @@ public class EaseTests
 			Assert.Contains("Open EndSequence", run.Log);
 			Assert.Equal(1, app.Server.UserFlag("Ann", "SequenceCompleted"));
 			Assert.Contains(app.Server.SessionFiles("Ann"), f => XElement.Load(f).ToString().Contains("SpoonBending"));
+			// the intro video lasts 3 s: its session ends with it, not when the spoon test starts
+			Assert.True(app.Server.Sessions.Of(user).Single(s => s.SessionSubType == "Intro").Duration < 5);
 			Assert.Contains("play video Techniques / Emotion Shift and Reset", File.ReadAllText(Path.Combine(app.Server.DataDirectory, "Events.log")));
 		}
 	}

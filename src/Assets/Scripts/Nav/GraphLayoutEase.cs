@@ -253,6 +253,11 @@ protected float timer;
 				{
 					Debug.Log("Video completed. Go to next coach step.");
 					bPlayStarted = false;
+					if(SVClient.instance != null && SVClient.instance.IsConnected() && ActiveUser.instance.IsSessionRecording())
+					{
+						SVClient.instance.SVSessionStop();
+						ActiveUser.instance.SetRecordingSession(false);
+					}
 					
 					int pageValue = ActiveUser.instance.GetCoachPage();
 					if(ActiveUser.instance != null)
