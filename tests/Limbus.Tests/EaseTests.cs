@@ -16,15 +16,18 @@ public class EaseTests
 			App.Output run = App.Run(
 				"until video/Intro 30\nscreen\n" +
 				"until This heart rate number 15\nclick Next\nuntil variability graph 5\nclick Next\n" +
-				"until slider shows 5\nclick Next\nuntil pacer can help 5\nclick Next\nuntil Next video 5\nclick Next video\n" +
+				"until slider shows 5\nclick Next\nuntil pacer can help 5\nclick Next\nuntil Next video 5\n" +
+				"click Prev\nuntil pacer can help 5\nscreen\nclick Next\nuntil Next video 5\nclick Next video\n" +
 				"until video/Video2 15\nuntil spoon will bend 15\nscreen\n" +
 				// the test takes 9 s; below 50% coherence it asks to try again, and No goes on to the last video
 				"wait 13\nclick No\nuntil Next Video 20\nscreen\nclick Next Video\nwait 0.5\nquit\n", "--product", "Ease");
 			string[] screens = run.Screen.Split("--\n");
 			Assert.Contains("video/Intro", screens[0]);
-			Assert.Contains("If you maintain breath coherence long enough the spoon will bend", screens[1]);
-			Assert.Contains("video/Video3", screens[2]);
-			Assert.Contains("Main Menu", screens[2]);
+			// back from the last page, Next leads to that page again, not to the next video
+			Assert.DoesNotContain("Next video", screens[1]);
+			Assert.Contains("If you maintain breath coherence long enough the spoon will bend", screens[2]);
+			Assert.Contains("video/Video3", screens[3]);
+			Assert.Contains("Main Menu", screens[3]);
 			Assert.Contains("Open EndSequence", run.Log);
 			Assert.Equal(1, app.Server.UserFlag("Ann", "SequenceCompleted"));
 			Assert.Contains(app.Server.SessionFiles("Ann"), f => XElement.Load(f).ToString().Contains("SpoonBending"));

@@ -93,6 +93,7 @@ public class EaseSequenceNav : MonoBehaviour
         nextPage = Page.Unknown;
         prevPage = Page.Unknown;
         nextButton.active = true;
+        nextButton.text = "Next";
         prevButton.active = true;
 		PlayPulseAudio(false);
 		StopAudioPlayer();
