@@ -170,7 +170,7 @@ public class EaseSequenceNav : MonoBehaviour
             
             case Page.EndSequence:
                 ActiveUser.instance.CoachPageType = ActiveUser.CoachPageTypeEnum.Video;
-				ActiveUser.instance.SetCoachPage(11);
+				ActiveUser.instance.SetCoachPage((int)CoachVideoPlaylist.Item.Video2);
 				Nav.instance.OpenSection(Nav.Section.Coach);
                 break;
 

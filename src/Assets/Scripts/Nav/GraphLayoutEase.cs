@@ -90,7 +90,7 @@ bSequenceCompleted = false;
 			break;
 		case ActiveUser.CoachPageTypeEnum.Coach:
 			Debug.Log("## get page nav");
-			if(pageAsInt == 23)
+			if(pageAsInt == (int)PageNav.Page.SpoonBending)
 			{
 				if(easeNav == null)
 				{
@@ -143,7 +143,7 @@ bSequenceCompleted = false;
 			Rect m = CalcNumbersRect();
 
 			// scale that will properly fit the texture while maintaining it's aspect ratio
-			float aspect = (float)((Texture)movieTexture).width / (float)((Texture)movieTexture).height;
+			float aspect = (float)movieTexture.width / (float)movieTexture.height;
 
 			float vidWidth = (Screen.height - m.height) * aspect; 
 
@@ -262,19 +262,19 @@ protected float timer;
 					int pageValue = ActiveUser.instance.GetCoachPage();
 					if(ActiveUser.instance != null)
 					{
-						if(pageValue == 10) // go to next sequence video
+						if(pageValue == (int)CoachVideoPlaylist.Item.Intro) // go to next sequence video
 						{
 							ActiveUser.instance.CoachPageType = ActiveUser.CoachPageTypeEnum.EaseCoach;
 							ActiveUser.instance.SetCoachPage((int)CoachPage.Coach);
 	Nav.instance.OpenSection(Nav.Section.Coach);
 						}
-						else if(pageValue == 11) // go to spoon bending video
+						else if(pageValue == (int)CoachVideoPlaylist.Item.Video2) // go to spoon bending video
 						{
 							ActiveUser.instance.CoachPageType = ActiveUser.CoachPageTypeEnum.Coach;
-							ActiveUser.instance.SetCoachPage(23);
+							ActiveUser.instance.SetCoachPage((int)PageNav.Page.SpoonBending);
 							Nav.instance.OpenSection(Nav.Section.Coach);
 						}
-						else if(pageValue == 12)
+						else if(pageValue == (int)CoachVideoPlaylist.Item.Video3)
 						{
 							int num = ActiveUser.instance.GetUserFlag("SequenceCompleted");
 							if(num < 0)
@@ -418,14 +418,14 @@ protected float timer;
 	public void SetEaseSequenceCompleted()
 	{
 		ActiveUser.instance.CoachPageType = ActiveUser.CoachPageTypeEnum.Video;
-		ActiveUser.instance.SetCoachPage(11);
+		ActiveUser.instance.SetCoachPage((int)CoachVideoPlaylist.Item.Video2);
 		Nav.instance.OpenSection(Nav.Section.Coach);
 	}
 
 	public void SetSpoonBendingCompleted()
 	{
 		ActiveUser.instance.CoachPageType = ActiveUser.CoachPageTypeEnum.Video;
-		ActiveUser.instance.SetCoachPage(12);
+		ActiveUser.instance.SetCoachPage((int)CoachVideoPlaylist.Item.Video3);
 		Nav.instance.OpenSection(Nav.Section.Coach);
 	}
 

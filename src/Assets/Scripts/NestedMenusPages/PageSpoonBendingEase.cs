@@ -93,13 +93,13 @@ public class PageSpoonBendingEase : PageBase
 
 		if (choice == DialogWindow.ButtonType.Yes) 
 		{
-			ActiveUser.instance.SetCoachPage(23);
+			ActiveUser.instance.SetCoachPage((int)PageNav.Page.SpoonBending);
 			ActiveUser.instance.CoachPageType = ActiveUser.CoachPageTypeEnum.Coach;
 			Nav.instance.OpenSection(Nav.Section.Coach);
 		}
 		else if (choice == DialogWindow.ButtonType.No)
 		{
-			ActiveUser.instance.SetCoachPage(12);
+			ActiveUser.instance.SetCoachPage((int)CoachVideoPlaylist.Item.Video3);
 			ActiveUser.instance.CoachPageType = ActiveUser.CoachPageTypeEnum.Video;
 			Nav.instance.OpenSection(Nav.Section.Coach);
 		}
@@ -168,7 +168,7 @@ public class PageSpoonBendingEase : PageBase
 		{
 			if(SVClient.instance != null && SVClient.instance.IsConnected() && SVClient.instance.IsSummaryReceived() == true)
 			{
-				float spoonSummaryScore = SessionTypeSummary.sessionSummary[12];
+				float spoonSummaryScore = SessionTypeSummary.sessionSummary[(int)SessionTypeSummary.Statistic.HRVAverage];
 				string dialogText;
 
 				if(spoonSummaryScore < .5f)
@@ -180,7 +180,7 @@ public class PageSpoonBendingEase : PageBase
 				}
 				else 
 				{
-					ActiveUser.instance.SetCoachPage(12);
+					ActiveUser.instance.SetCoachPage((int)CoachVideoPlaylist.Item.Video3);
 					ActiveUser.instance.CoachPageType = ActiveUser.CoachPageTypeEnum.Video;
 					Nav.instance.OpenSection(Nav.Section.Coach);
 				}

@@ -32,9 +32,9 @@ public class PageSpoonBending : PageSpoonBendingBase
         base.PassUpdate();
         if ((SVClient.instance != null) && (SVClient.instance.IsConnected()) && (SVClient.instance.IsSummaryReceived()))
         {
-            if (SessionTypeSummary.sessionSummary[12] >= 0.50f)
+            if (SessionTypeSummary.sessionSummary[(int)SessionTypeSummary.Statistic.HRVAverage] >= 0.50f)
             {
-                ActiveUser.instance.SetCoachPage(24);
+                ActiveUser.instance.SetCoachPage((int)PageNav.Page.BaselineAndPostMiniGame);
                 GraphLayoutImpl.instance.PageNav.Open(PageNav.Page.BaselineAndPostMiniGame,
                     PageNav.InitBy.Next);
                 base.OnTestComplete();
