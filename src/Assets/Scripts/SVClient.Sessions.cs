@@ -782,7 +782,7 @@ public partial class SVClient : MonoBehaviour
 
     public void SVDeleteSession(string userName, string filename)
     {
-		string str = string.Format("<{0} {1}='Session' {2}='Delete' {3}='{4}' {5}='{6}' />", SVXml.TYPE_CMD, SVXml.ATT_TYPE, SVXml.ATT_CMD, SVXml.ATT_USERNAME, userName, SVXml.ATT_FILENAME, filename);
+		string str = string.Format("<{0} {1}='Session' {2}='Delete' {3}='{4}' {5}='{6}' />", SVXml.TYPE_CMD, SVXml.ATT_TYPE, SVXml.ATT_CMD, SVXml.ATT_USERNAME, SecurityElement.Escape(userName), SVXml.ATT_FILENAME, filename);
 		this.Send(str, true);
     }
 
@@ -818,7 +818,7 @@ public partial class SVClient : MonoBehaviour
 
 		string str = string.Format("<{0} {1}='GetUserData' ", SVXml.TYPE_REQ, SVXml.ATT_REQ);
 		if (userName != string.Empty)
-			str += string.Format("{0}='{1}' ", SVXml.ATT_USERNAME, userName);
+			str += string.Format("{0}='{1}' ", SVXml.ATT_USERNAME, SecurityElement.Escape(userName));
 		str += "/>";
 
 		this.Send(str, true);
