@@ -94,6 +94,9 @@ public class ProtocolTests
 				Assert.Equal(keys[i] == SVXml.ATT_ABS_HEART_RATE ? 300f * sent[keys[i]] : sent[keys[i]], ServerData.linkProperty[links[i]]);
 			Assert.InRange(ServerData.linkProperty[1], 40f, 200f);
 			Assert.Equal(Math.Round(100 * sent[SVXml.ATT_SECONDS_PER_BREATH], 1), ServerData.linkProperty[6], 3);
+			// values of different widths: a short one after a longer one
+			client.SV.Parse("<D H='0.123456' V='0.5' Z='0.25' />");
+			Assert.Equal(new[] { 0.123456f, 0.5f, 0.25f }, new[] { ServerData.linkProperty[3], ServerData.linkProperty[4], ServerData.linkProperty[5] });
 		}
 	}
 

@@ -52,8 +52,8 @@ continue;
                 {
                     if (value[i] == '\'')
                     {
-                        //the whole string has been assembled
-                        key[j] = '\0';
+                        //the whole string has been assembled (clear the tail that a longer earlier value left)
+                        Array.Clear(key, j, key.Length - j);
                         j = 0;
 
                         //process valid Alive measurements
