@@ -62,7 +62,7 @@ public partial class SVClient : MonoBehaviour
 		}
 		catch (SocketException e)
 		{
-			if (e.ErrorCode.Equals(10060) || e.ErrorCode.Equals(10054))
+			if (e.SocketErrorCode == SocketError.TimedOut || e.SocketErrorCode == SocketError.ConnectionReset)
 			{
 				Debug.Log("Connection timed out (no heart beats have been received for the last period): " + e.Message + "  " + e.ErrorCode.ToString());
 				socketConnected = false;

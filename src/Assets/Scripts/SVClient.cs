@@ -190,7 +190,7 @@ public partial class SVClient : MonoBehaviour
             }
             catch (System.Net.Sockets.SocketException e)
             {
-                if (e.ErrorCode.Equals(10035))
+                if (e.SocketErrorCode == System.Net.Sockets.SocketError.WouldBlock)
                 {
                     socketConnected = true;
                     Debug.Log("Still Connected, but the Send would block");
@@ -249,7 +249,7 @@ public partial class SVClient : MonoBehaviour
             //these are the built players where the player will not return an error if it doesn't connect
             if(Application.platform == RuntimePlatform.WindowsWebPlayer || Application.platform == RuntimePlatform.OSXWebPlayer )
             {
-                if (e.ErrorCode.Equals(10061))
+                if (e.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionRefused)
                 {
                     socketConnected = true;
                     //no connection is waiting
@@ -391,7 +391,7 @@ public partial class SVClient : MonoBehaviour
         }
         catch(System.Net.Sockets.SocketException e)
         {
-            if(e.ErrorCode.Equals(10060) || e.ErrorCode.Equals(10054))
+            if(e.SocketErrorCode == System.Net.Sockets.SocketError.TimedOut || e.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionReset)
             {
                 //handle connection reset by cleaning up
                 Debug.Log("Connection timed out (no heart beats have been received for the last period): " + e.Message + "  " + e.ErrorCode.ToString());
