@@ -175,20 +175,12 @@ public class ResourceLoader : MonoBehaviour
 
 	private void OnGUI()
 	{
-		int count = this.list.Count;
-		int width = UnityEngine.Screen.width;
-		int height = UnityEngine.Screen.height;
 		if (this.nLoadBundleState != ResourceLoader.State.Empty && !this.IsLoaded())
 		{
 			Texture2D texture2D = new Texture2D(1, 1);
 			texture2D.SetPixel(0, 0, Color.white);
 			texture2D.Apply();
 			GUI.DrawTexture(new Rect(0f, 0f, (float)UnityEngine.Screen.width, (float)UnityEngine.Screen.height), texture2D);
-		}
-		float num = 0f;
-		if (count > 0)
-		{
-			num = (float)this.resources.Count / (float)count;
 		}
 	}
 

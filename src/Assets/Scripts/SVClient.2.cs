@@ -323,7 +323,7 @@ public partial class SVClient : MonoBehaviour
 
         if (m_Socket != null)
         {
-            value = (float)m_Socket.ReceiveTimeout / 1000f;
+            value = m_Socket.ReceiveTimeout / 1000f;
         }
 
         return value;
@@ -377,8 +377,7 @@ public partial class SVClient : MonoBehaviour
    {
     Util.Pair<int, RequestResult<string> > id_valuePair;
 
-    RequestResult<bool> result;
-      result = new RequestResult<bool>();
+    RequestResult<bool> result = new RequestResult<bool>();
 
     if (propertyDictionary.TryGetValue(property, out id_valuePair))
     {
@@ -437,9 +436,7 @@ public partial class SVClient : MonoBehaviour
    {
     var keys = activeDisplays.Keys;
     
-    RequestResult<bool> falseResult;
-    falseResult = new RequestResult<bool>();
-      falseResult = false;
+    RequestResult<bool> falseResult = false;
 
     for (int i = 0; i < keys.Count; ++i)
     {
@@ -448,9 +445,7 @@ public partial class SVClient : MonoBehaviour
 
     var nodeList = rootElement.ChildNodes;
     
-    RequestResult<bool> trueResult;
-     trueResult = new RequestResult<bool>();
-      trueResult = true;
+    RequestResult<bool> trueResult = true;
       
     foreach (XmlNode node in nodeList)
     {

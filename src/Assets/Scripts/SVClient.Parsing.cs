@@ -210,7 +210,7 @@ continue;
         //Parse measurements
         foreach (KeyValuePair<string, char> entry in measXMLAttrToID)
         {
-            var xmlAttributeAsString = ((char)entry.Value).ToString();
+            var xmlAttributeAsString = entry.Value.ToString();
             var attributeValueAsString = curElem.GetAttribute(xmlAttributeAsString);
             
             //Check if this element is included in the xml
@@ -232,9 +232,9 @@ continue;
                         //if there's an urgent event for this temporal datapacket, do the event
                         UrgentMeasurementEvent parserEvent;
 
-                        var timeString = curElem.GetAttribute((SVXml.ATT_TIME).ToString());
+                        var timeString = curElem.GetAttribute(SVXml.ATT_TIME.ToString());
                         curMeas.timeStamp = 0;
-                        var temporalKey = entry.Key.ToString();
+                        var temporalKey = entry.Key;
                         //If XML has a timestamp, convert it to float
                         if (timeString != string.Empty &&
                             Single.TryParse(timeString, out curMeas.timeStamp))
@@ -449,16 +449,12 @@ continue;
             if (rootElement.HasAttribute(SVXml.ATT_VALUE.ToString()))
             {
                 var val2 = rootElement.GetAttribute(SVXml.ATT_VALUE.ToString());
-                if (Single.TryParse(val2, out measurementValue))
-                {
-                }
+                Single.TryParse(val2, out measurementValue);
             }
             if (rootElement.HasAttribute(SVXml.ATT_TIME.ToString()))
             {
                 var val2 = rootElement.GetAttribute(SVXml.ATT_TIME.ToString());
-                if (Single.TryParse(val2, out epochTime))
-                {
-                }
+                Single.TryParse(val2, out epochTime);
             }
             if (HeartBeatEventHandler != null)
             {
@@ -701,7 +697,7 @@ continue;
                 if(rootElement.HasAttribute(SVXml.ATT_VALUE.ToString()))
                 {
                     var valueString = rootElement.GetAttribute(SVXml.ATT_VALUE.ToString());
-                    var value = (uint)0;
+                    uint value = 0;
                     if(UInt32.TryParse(valueString,out value))
                     {
                         processIDToAllowSetForegroundWindow = value;

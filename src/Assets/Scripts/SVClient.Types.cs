@@ -260,7 +260,7 @@ public partial class SVClient : MonoBehaviour
                         {
                             result = true;
                             int statistic = (int) typedResultSet.Statistic + 1;
-                            int statCnt = 6;
+                            int statCnt = (int)SubSessionReview.SubSession.Measurement.Statistic.Count;
                             typedResultSet.Statistic = (SubSessionReview.SubSession.Measurement.Statistic) statistic;
                             if (statistic >= statCnt)       // resetting the statistic and incrementing the measurementIndex
                             {
@@ -309,7 +309,7 @@ public partial class SVClient : MonoBehaviour
                             result = true;
                             SubSessionReview.SubSession subSession = base[typedResultSet.SubSessionIndex];
                             int statistic = (int) typedResultSet.Statistic + 1;
-                            int statCnt = 6;
+                            int statCnt = (int)SubSessionReview.SubSession.Measurement.Statistic.Count;
                             typedResultSet.Statistic = (SubSessionReview.SubSession.Measurement.Statistic) statistic;
                             if (statistic >= statCnt)       // resetting the statistic and incrementing the subsessionIndex
                             {
