@@ -12,11 +12,6 @@ using System.Xml;
 // feature verification, session categories, coach messages, sub-session reviews, SCL, audio.
 public partial class SVClient : MonoBehaviour
 {
-	public static class eSuggestionType
-	{
-		public const SuggestionType INFORMATION = SuggestionType.FYI;
-	}
-
 	#region Application and socket
 
 	void CloseApp()

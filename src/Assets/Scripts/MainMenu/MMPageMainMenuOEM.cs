@@ -503,7 +503,7 @@ public partial class MMPageMainMenuOEM : MMPageBase
 						{
 							suggestionReceived = true;
 							DialogWindow.Type suggestionType = DialogWindow.Type.YesNo;
-							if(SVClient.instance.GetSuggestionType() == SVClient.eSuggestionType.INFORMATION)
+							if(SVClient.instance.GetSuggestionType() == SVClient.SuggestionType.FYI)
 							{
 								suggestionType = DialogWindow.Type.OK;
 							}

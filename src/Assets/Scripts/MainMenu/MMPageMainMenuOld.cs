@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SVConstants;
 
 
 public class MMPageMainMenuOld : MMPageBase
@@ -808,7 +807,7 @@ public class MMPageMainMenuOld : MMPageBase
                     {
                         suggestionReceived = true;
                         DialogWindow.Type dialogWindowType = DialogWindow.Type.YesNo;
-                        if( SVClient.instance.GetSuggestionType() == SVConstants.SuggestionType.Coaching )
+                        if( SVClient.instance.GetSuggestionType() == SVClient.SuggestionType.FYI )
                             dialogWindowType = DialogWindow.Type.OK;
 
                         dialogSuggestion.Init( mainContentRect, "COACH SPOT CHECK"
