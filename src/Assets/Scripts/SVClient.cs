@@ -484,17 +484,17 @@ public partial class SVClient : MonoBehaviour
         }
         else if(mType == SVXml.TYPE_AUTH_REQ_CLIENT && authStage == 0)
         {
-            string requestValue = string.Empty;
-            string seedValue = string.Empty;
+            string seedString = string.Empty;
+            string seedID = string.Empty;
             
             if(m_RootElementIn.HasAttribute(SVXml.ATT_VALUE.ToString())) {
-                requestValue = m_RootElementIn.GetAttribute(SVXml.ATT_VALUE.ToString());
+                seedString = m_RootElementIn.GetAttribute(SVXml.ATT_VALUE.ToString());
             }
             if(m_RootElementIn.HasAttribute(SVXml.ATT_TEXT.ToString())) {
-                seedValue = m_RootElementIn.GetAttribute(SVXml.ATT_TEXT.ToString());
+                seedID = m_RootElementIn.GetAttribute(SVXml.ATT_TEXT.ToString());
             }
             
-            ParseAuthQuery(m_RootElementIn.GetAttribute(System.Convert.ToString(SVXml.ATT_AUTH_QUERY)), seedValue, requestValue);
+            ParseAuthQuery(m_RootElementIn.GetAttribute(System.Convert.ToString(SVXml.ATT_AUTH_QUERY)), seedID, seedString);
         }
         else if(mType == SVXml.TYPE_AUTH_RESP_SERVER && authStage == 1)
         {
