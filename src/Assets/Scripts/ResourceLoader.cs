@@ -139,7 +139,7 @@ public class ResourceLoader : MonoBehaviour
 				}
 				else if (this.bundleLoadAsset.State != AssetBundleManager.AssetBundleRequest.AssetBundleRequestState.Processing)
 				{
-					UnityEngine.Debug.LogError("AdobeBundleManager return code is " + this.bundleLoadAsset.State.ToString());
+					UnityEngine.Debug.LogError("AssetBundleManager return code is " + this.bundleLoadAsset.State.ToString());
 					flag = true;
 				}
 			}
