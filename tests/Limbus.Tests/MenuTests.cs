@@ -34,10 +34,14 @@ public class MenuTests
 		{
 			Ready(app, "Alice", false);
 			Ready(app, "Bob", false);
-			App.Output run = App.Run("until Bob 30\nclick Alice\nuntil Show suggestion 30\nscreen\n");
-			Assert.Equal("Alice", app.Server.CurrentUser);
+			app.AddUser("Cid", false);
+			App.Output run = App.Run("until Bob 30\nclick Alice\nuntil Show suggestion 30\nscreen\n" +
+				"click change user\nuntil Cid 10\nclick Cid\nuntil Welcome to Limbus 20\nwait 2\nquit\n");
 			Assert.Contains("Welcome back, Alice!", run.Screen);
 			Assert.Contains("Welcome! Your first session is waiting for you.", run.Screen);
+			// Cid is new to the coach: the server's section opens it once, and one baseline session is recorded
+			Assert.Equal("Cid", app.Server.CurrentUser);
+			Assert.Single(app.Server.SessionFiles("Cid"));
 		}
 	}
 

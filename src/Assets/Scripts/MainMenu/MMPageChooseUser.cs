@@ -420,8 +420,8 @@ public class MMPageChooseUser : MMPageBase
                     {
                         if (ProjectSettings.Instance.ProjectVersion != ProjectSettings.Version.Ease)
                         {
-                            Debug.Log("coach isn't completed: open Coach");
-                            Nav.instance.OpenSection(Nav.Section.Coach);
+                            // SVClient asks for the coach section once the user data is parsed; the server's answer opens the coach
+                            Debug.Log("coach isn't completed: the server's section opens Coach");
                         }
                         else
                         {
@@ -637,8 +637,8 @@ public class MMPageChooseUser : MMPageBase
                     {
                         if (ProjectSettings.Instance.ProjectVersion != ProjectSettings.Version.Ease)
                         {
-                            Debug.Log("coach isn't completed: open Coach");
-                            Nav.instance.OpenSection(Nav.Section.Coach);
+                            // SVClient asks for the coach section once the user data is parsed; the server's answer opens the coach
+                            Debug.Log("coach isn't completed: the server's section opens Coach");
                         }
                         else
                         {
