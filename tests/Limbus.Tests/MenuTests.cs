@@ -45,6 +45,15 @@ public class MenuTests
 		}
 	}
 
+	// Started by name with no server, the main menu scene draws its bars and lists test users
+	[Fact]
+	public void U1_WithNoServerTheMainMenuSceneListsTestUsers()
+	{
+		App.Output run = App.Run("until change user 10\nclick change user\nuntil Test 3 10\nscreen\nquit\n", "--scene", "MainMenu");
+		Assert.Contains("Button 1112 756 168 44 quit", run.Screen);
+		Assert.Contains("Test 3", run.Screen);
+	}
+
 	[Fact]
 	public void U2_AddingUsers_AnEmptyNameIsNotAddedAndTheEighthNeedsTheClinicalVersion()
 	{

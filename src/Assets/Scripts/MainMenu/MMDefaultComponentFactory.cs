@@ -331,7 +331,7 @@ public class MMDefaultComponentFactory : MMComponentFactory
 			buttons[(int)ButtonEnum.Purchase].Visible = false;
 			buttons[(int)ButtonEnum.AboutEase].Visible = false;
 
-            buttons[(int)ButtonEnum.Forum].Visible = (SVClient.instance.mEmotionDetection == false && ProjectSettings.Instance.ProjectVersion != ProjectSettings.Version.PPZ);
+            buttons[(int)ButtonEnum.Forum].Visible = ((SVClient.instance == null || SVClient.instance.mEmotionDetection == false) && ProjectSettings.Instance.ProjectVersion != ProjectSettings.Version.PPZ);
 			buttons[(int)ButtonEnum.InstallHL2].Visible = false;
 		}
 
