@@ -45,13 +45,14 @@ public class MenuTests
 		}
 	}
 
-	// Started by name with no server, the main menu scene draws its bars and lists test users
+	// Started by name with no server, the main menu scene draws its bars and lists test users; one opens the coach
 	[Fact]
-	public void U1_WithNoServerTheMainMenuSceneListsTestUsers()
+	public void U1_WithNoServerTheMainMenuSceneListsTestUsersThatOpenTheCoach()
 	{
-		App.Output run = App.Run("until change user 10\nclick change user\nuntil Test 3 10\nscreen\nquit\n", "--scene", "MainMenu");
+		App.Output run = App.Run("until change user 10\nclick change user\nuntil Test 3 10\nscreen\nclick Test 3\nuntil Welcome to Limbus 20\nquit\n", "--scene", "MainMenu");
 		Assert.Contains("Button 1112 756 168 44 quit", run.Screen);
 		Assert.Contains("Test 3", run.Screen);
+		Assert.Contains("Nav: opening Coach", run.Log);
 	}
 
 	[Fact]

@@ -868,11 +868,10 @@ public class MMPageChooseUser : MMPageBase
                 {
                     SVClient.instance.SVSetUser(name);
                     SVClient.instance.SVRequestUserData(name);
+                    SVClient.instance.coachEndReturned = false;
+                    SVClient.instance.coachPageReturned = false;
                 }
 
-                SVClient.instance.coachEndReturned = false;
-                SVClient.instance.coachPageReturned = false;
-                SVClient.instance.coachPageReturned = false;
                 userChoosed = true;
                 break;
             case Section.RemoveUser:
