@@ -184,7 +184,7 @@ public class MMDefaultComponentFactory : MMComponentFactory
 
                 case ButtonEnum.Help:
                     ActiveUser.instance.SetDirectedFromMMenu(true);
-                    ActiveUser.instance.SetCoachPage(10);
+                    ActiveUser.instance.SetCoachPage((int)PageNav.Page.IntroAverageHR);
                     Nav.instance.OpenSection(Nav.Section.Coach);
                     break;
 

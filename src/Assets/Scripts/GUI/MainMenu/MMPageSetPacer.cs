@@ -165,7 +165,7 @@ public class MMPageSetPacer : MMPageBase
 					break;
 
 			case PacerButtonEnum.OptimizeBreathPacer:
-					ActiveUser.instance.SetCoachPage(25);
+					ActiveUser.instance.SetCoachPage((int)PageNav.Page.Pacer);
 					ActiveUser.instance.SetDirectedFromMMenu(true);
 					Nav.instance.OpenSection(Nav.Section.Coach);
 					break;

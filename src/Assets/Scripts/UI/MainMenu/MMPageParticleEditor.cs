@@ -272,7 +272,7 @@ public class MMPageParticleEditor : MMPageBase
     /// </summary>
     public override void LayoutPage()
 	{
-		string userName	= ((ActiveUser) ActiveUser.instance).GetName();
+		string userName	= ActiveUser.instance.GetName();
 		string text		= "Choose a Particle Editor game from the thumbnails to the right.\n\nScroll down for more effects and clips.";
 		
 		MainMenuLayout.instance.SetLeftBarLabel(text);
