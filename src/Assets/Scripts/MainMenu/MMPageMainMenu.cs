@@ -1102,7 +1102,7 @@ public class MMPageMainMenu : MMPageBase {
 			if (feedbackChoice >= 0)
 			{
 				if (SVClient.instance != null && SVClient.instance.IsConnected()) {
-					FeedbackTypes.Feedback feedback = SVClient.instance.GetFeedbackTypes().Get(feedbackChoice);
+					FeedbackTypes.Feedback feedback = SVClient.instance.GetFeedbackTypes().Get(feedbackTypeOptions[feedbackChoice]);
 					string newFeedbackType = feedback.Type;
 					ActiveUser.instance.FeedbackType = newFeedbackType;
 					SVClient.instance.SVSetFeedbackType(newFeedbackType);
