@@ -238,12 +238,12 @@ public class MMPageMainMenu : MMPageBase {
 
 		int separatorGUIHeight = 6 + separatorTexture.height;
 
-        bool sthIsEvenSth = ((separatorTexture.height & 1) == 0);
-        bool hgIsEvenYeah = ((separatorGUIHeight & 1) == 0);
+        bool textureHeightIsEven = ((separatorTexture.height & 1) == 0);
+        bool guiHeightIsEven = ((separatorGUIHeight & 1) == 0);
 
         if (separatorTexture.height > 1)
         {
-            if ((sthIsEvenSth && !hgIsEvenYeah) || (!sthIsEvenSth && hgIsEvenYeah))
+            if ((textureHeightIsEven && !guiHeightIsEven) || (!textureHeightIsEven && guiHeightIsEven))
             {
                 separatorGUIHeight++;
             }
@@ -669,9 +669,9 @@ public class MMPageMainMenu : MMPageBase {
 	
 	private void CalculateItemHistoryRects(int sectionIndex, int itemIndex) {
 		section[sectionIndex].items[itemIndex].historyRect = new Rect( section[sectionIndex].items[itemIndex].rect.x + section[sectionIndex].items[itemIndex].rect.width - itemsHistoryBackgroundOffsetX, section[sectionIndex].items[itemIndex].rect.y - itemsHistoryBackgroundOffsetY, itemsHistoryBackgroundSize.x, itemsHistoryBackgroundSize.y );
-		float O = (section[sectionIndex].items[itemIndex].historyRect.x + section[sectionIndex].items[itemIndex].historyRect.width) - Screen.width;
-		if(O > 0.0f) {
-			section[sectionIndex].items[itemIndex].historyRect.x += -O;
+		float rightOverflow = (section[sectionIndex].items[itemIndex].historyRect.x + section[sectionIndex].items[itemIndex].historyRect.width) - Screen.width;
+		if(rightOverflow > 0.0f) {
+			section[sectionIndex].items[itemIndex].historyRect.x += -rightOverflow;
 		}
 		
 		section[sectionIndex].items[itemIndex].hrvText = string.Format( "{0} smoothness", section[sectionIndex].stats[itemIndex].avgHRVAverage );
@@ -1916,20 +1916,20 @@ public class MMPageMainMenu : MMPageBase {
 	                    }
 	
 	                    for (int i = 0; i < particleEditors.GetTotalItemCount(); i++) {
-					         SessionCategories.Category.Item pets = particleEditors.GetAnyItem(i);
+					         SessionCategories.Category.Item particleEditor = particleEditors.GetAnyItem(i);
 							
-							if(ProjectSettings.Instance.ProjectVersion != ProjectSettings.Version.PPZ || pets.IsActive) {
-						        if (!pets.IsSeparator && pets.Name == "ParticleEditor") {
+							if(ProjectSettings.Instance.ProjectVersion != ProjectSettings.Version.PPZ || particleEditor.IsActive) {
+						        if (!particleEditor.IsSeparator && particleEditor.Name == "ParticleEditor") {
 								
 									if(ProjectSettings.Instance.ProjectVersion != ProjectSettings.Version.PPZ) {
 									
-							            ge.Add(new StandaloneGame(SectionEnum.Alive, pets, "http://www.teldetix.com/ParticleEditorAlive",
+							            ge.Add(new StandaloneGame(SectionEnum.Alive, particleEditor, "http://www.teldetix.com/ParticleEditorAlive",
 							                                 "http://www.teldetix.com/trial.php&amp;P=C",
-									                         pets.IsActive ? GameEntry.DefaultFlags : GameEntry.Flags.HasUpperSeparator | GameEntry.Flags.HasLowerSeparator,
+									                         particleEditor.IsActive ? GameEntry.DefaultFlags : GameEntry.Flags.HasUpperSeparator | GameEntry.Flags.HasLowerSeparator,
 																MainMenuNav.MMPage.ParticleEditor));
                                 	} else {
 																	
-										ge.Add(new BundledGame(SectionEnum.Alive, pets, MainMenuNav.MMPage.ParticleEditor));
+										ge.Add(new BundledGame(SectionEnum.Alive, particleEditor, MainMenuNav.MMPage.ParticleEditor));
 									}
 						            break;
 						        }
