@@ -1854,7 +1854,7 @@ public class MMPageMainMenu : MMPageBase {
 					        SessionCategories.Category.Item gto = graphTrainings.GetAnyItem(i);
 
                             if (!gto.IsSeparator && (gto.Name == "GraphTraining")) {
-                                ge.Add(new Section(SectionEnum.Techniques, gto, Nav.Section.GraphTraining));
+                                ge.Add(new SectionGame(SectionEnum.Techniques, gto, Nav.Section.GraphTraining));
                                 break;
                             }
                         }
@@ -2245,14 +2245,14 @@ public class MMPageMainMenu : MMPageBase {
 	        }
 	    }
 
-		private class Section : GameEntry {
+		private class SectionGame : GameEntry {
 			private Nav.Section section;
-	        public Section(SectionEnum mainMenuSection, SessionCategories.Category.Item categoryItem, Flags flags, Nav.Section section) : base(mainMenuSection, categoryItem, flags) {
+	        public SectionGame(SectionEnum mainMenuSection, SessionCategories.Category.Item categoryItem, Flags flags, Nav.Section section) : base(mainMenuSection, categoryItem, flags) {
 				this.section = section;
 				registrationStatus = new SVClient.FeatureInfo(SVClient.FeatureInfo.RegistrationStatus.Registered);
 			}
 			
-			public Section(SectionEnum mainMenuSection, SessionCategories.Category.Item categoryItem, Nav.Section section) : base(mainMenuSection, categoryItem) {
+			public SectionGame(SectionEnum mainMenuSection, SessionCategories.Category.Item categoryItem, Nav.Section section) : base(mainMenuSection, categoryItem) {
 				this.section = section;
 				registrationStatus = new SVClient.FeatureInfo(SVClient.FeatureInfo.RegistrationStatus.Registered);
 			}
