@@ -270,19 +270,19 @@ public class MMPageMainMenuOld : MMPageBase
         separatorTexture.SetPixel(separatorTexture.width-1, 1, colorPixel);
 
         separatorTexture.Apply();
-        int separatorDimensionsEven = minSeparatorHeight + separatorTexture.height;
+        int separatorGUIHeight = minSeparatorHeight + separatorTexture.height;
         bool textureHeightEven = ((separatorTexture.height & 1) == 0);
-        bool dimensionEven = ((separatorDimensionsEven & 1) == 0);
+        bool dimensionEven = ((separatorGUIHeight & 1) == 0);
         if (separatorTexture.height > 1)
         {
             if (textureHeightEven && !dimensionEven ||
                 !textureHeightEven && dimensionEven)
             {
-                ++separatorDimensionsEven;
+                ++separatorGUIHeight;
             }
         }
-        separatorVOffset = separatorDimensionsEven/2 - separatorTexture.height/2;
-        separatorHeight = separatorDimensionsEven;
+        separatorVOffset = separatorGUIHeight/2 - separatorTexture.height/2;
+        separatorHeight = separatorGUIHeight;
 
         CreateFeedbackButton();
         CreateDifficultyLevelsButton();
