@@ -157,11 +157,20 @@ public class ReviewTests
 		// A category review keeps the summaries already known in that category, by their index within it.
 		SessionReview.EndReview();
 		SessionReview.BeginReview("Workshops", -1);
+		// answers of the "All" view still on their way: other categories, each first in its own
+		SessionReview.AddSummary(Summary(4, "2024-05-05 10:00:00", "Environments", "Meadow", 0.5f));
+		SessionReview.AddSummary(Summary(5, "2024-05-06 10:00:00", "Games", "DualDriveManual", 0.5f));
 		stats.Clear();
 		stats.SetSessionCount(stats.AddSessionCategory("Workshops", "", ""), 1);
 		Assert.True(SessionReview.IsReadyForUse());
 		Assert.Equal("Workshops", SessionReview.GetCurrentCategoryDisplayName());
 		Assert.Equal("s0.xml", SessionReview.GetSummaryFromCurrentSet(0).FileName);
+		SessionReview.EndReview();
+		SessionReview.BeginReview("All", -1);
+		stats.Clear();
+		stats.SetSessionCount(stats.AddSessionCategory("", "", ""), 6);
+		Assert.True(SessionReview.IsReadyForUse());
+		Assert.Equal("s4.xml", SessionReview.GetSummaryFromCurrentSet(4).FileName);
 		SessionReview.EndReview();
 		SessionReview.Clear();
 	}

@@ -1099,6 +1099,7 @@ public static class SessionReview
                     }
 
                     bool sessionCategoryExists = category != string.Empty && subCategory != string.Empty;
+                    bool inCurrentCategory = sessionCategoryExists && category == currentCategory && (currentCategoryItem == string.Empty || subCategory == currentCategoryItem);
 
                     //resize summary array if needed in order to handle a growing set of summaries
                     {
@@ -1116,7 +1117,7 @@ public static class SessionReview
                     //place it in an index relative to its category
                     MutableSummary summary = null;
                     int realIndex = sessionIndex;
-                    if (currentCategory != "All" && sessionCategoryExists)
+                    if (currentCategory != "All" && inCurrentCategory)
                     {
                         if (currentCategoryItem != string.Empty)
                         {
@@ -1256,7 +1257,7 @@ public static class SessionReview
 
                     allSummariesArray[sessionIndex] = summary;
 
-                    if (state == State.Ready && OnSummaryBecomeAvailable != null && (sessionCategoryExists || currentCategory == "All"))
+                    if (state == State.Ready && OnSummaryBecomeAvailable != null && (inCurrentCategory || currentCategory == "All"))
                     {
                         OnSummaryBecomeAvailable(realIndex, summary);
                     }
