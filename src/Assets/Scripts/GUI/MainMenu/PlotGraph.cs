@@ -1246,7 +1246,7 @@ public class PlotGraph : MonoBehaviour
             {
                 for (int j = 0; j < width; j++)
                 {
-                    if (x + j < 0 || x >= canvas.width)
+                    if (x + j < 0 || x + j >= canvas.width)
                     {
                         continue;
                     }
