@@ -465,7 +465,7 @@ public class MMPageDetailedSingleSession : MMPageBase
                                     CellGridView.Column subSessionStartTimeColumn = CreateSubSessionStatsColumn(subSessionStatTables[i], "Start Time", true, false);
                                     CellGridView.Column subSessionLengthColumn = CreateSubSessionStatsColumn(subSessionStatTables[i], "Length", true, false);
 
-                                    const int statisticsTypeCount = 6;
+                                    const int statisticsTypeCount = (int)SubSessionReview.SubSession.Measurement.Statistic.Count;
                                     CellGridView.Column[] measurementTypeColumns = new CellGridView.Column[statisticsTypeCount];
 
                                     for (int j = 0; j < statisticsTypeCount; j++)

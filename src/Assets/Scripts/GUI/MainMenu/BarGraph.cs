@@ -186,7 +186,7 @@ public class BarGraph : MonoBehaviour
 			int fontSizeTemp = axisLabelFontSize;
 			for (int i = 0 ; i < numLabelAxisX ; i++)
 			{
-				Vector2 size2 = Calc.CalcSize(axisLabelStyle,labelAxisX[i],size1, axisLabelFontSize,out axisLabelFontSize);
+				Calc.CalcSize(axisLabelStyle,labelAxisX[i],size1, axisLabelFontSize,out axisLabelFontSize);
 				labelAxisXRect[i].width = tempWidth;
 				labelAxisXRect[i].height = graphableHeight;
 			}
@@ -227,8 +227,7 @@ public class BarGraph : MonoBehaviour
 			float tempY = guiLineGraphRectBR.y + axisLabelMargin.x;
 			for (int i = 0 ; i < numLabelAxisX ; i++)
 			{
-				float labelWidth = 0f;
-				labelAxisXRect[i].x = guiLineGraphRect.x + ((float)i/(float)(numLabelAxisX)) * guiLineGraphRect.width - labelWidth;
+				labelAxisXRect[i].x = guiLineGraphRect.x + ((float)i/(float)(numLabelAxisX)) * guiLineGraphRect.width;
 				labelAxisXRect[i].y = tempY;
 			}
 			float rectableLabelWidth1 = labelAxisXRect[numLabelAxisX - 1].x + labelAxisXRect[numLabelAxisX - 1].width;

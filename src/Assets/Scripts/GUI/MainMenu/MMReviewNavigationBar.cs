@@ -49,8 +49,7 @@ public class MMReviewNavigationBar : MMHorizontalNavBar
 
 	protected static string[] GetButtonTitles()
 	{
-		string[] titles = buttonTitles;
-        titles = new string[buttonTitles.Length + dummyButtonCount];
+		string[] titles = new string[buttonTitles.Length + dummyButtonCount];
 		
 		for (int i = 0; i < titles.Length; ++i) {
 			if (i < dummyButtonCount) {
@@ -84,7 +83,7 @@ public class MMReviewNavigationBar : MMHorizontalNavBar
 	protected override void PassOnGUI() 
 	{
 
-		PushButton b = buttons[5];
+		PushButton b = buttons[dummyButtonCount];
 		if (b.Visible != ScreenCapture.IsSupported) {
 			b.Visible = ScreenCapture.IsSupported;
 			needsLayout = true;

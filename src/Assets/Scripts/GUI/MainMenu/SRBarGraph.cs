@@ -515,7 +515,7 @@ public class SRBarGraph : MonoBehaviour
 			float height = 0f;
 			if (typeAxisX == AxisXLabelType.Manual && numLabelsAxisX > 0)
 			{
-				numGridLinesX = numLabelsAxisX - 0;
+				numGridLinesX = numLabelsAxisX;
 
 				axisLabelStyleX.font = (Font)Resources.Load("Fonts/DIN 14");
 				float maxHeight = axisLabelStyleX.CalcSize(new GUIContent("Aypqj")).y;
@@ -662,8 +662,8 @@ public class SRBarGraph : MonoBehaviour
 				
 				for (int y = 0; y < canvas.height; y++)
 				{
-					canvas.SetPixel((int)x, y, gridColor);
-                    canvas.SetPixel((int)x, y, gridColor);
+					canvas.SetPixel(x, y, gridColor);
+                    canvas.SetPixel(x, y, gridColor);
                 }
 			}
 		}
