@@ -146,7 +146,7 @@ public class BarGraph : MonoBehaviour
 		axisLabelStyle.font = axisLabelFont;
 		axisLabelFontSize = axisLabelOriginalFontSize;
 
-		float graphableHeight = axisLabelStyle.CalcSize(new GUIContent("Aypqj")).y;
+		float labelHeight = axisLabelStyle.CalcSize(new GUIContent("Aypqj")).y;
 		
 		lineGraphRect = graphRect;
 		
@@ -160,39 +160,39 @@ public class BarGraph : MonoBehaviour
 		if (showAxisYLabels && numLabelAxisY > 0)
 		{
 			//Y axis
-			float width = 0f;
-			float width1 = 0f;
+			float labelWidth = 0f;
+			float maxLabelWidth = 0f;
 			for (int i = 0 ; i < numLabelAxisY ; i++)
 			{
-				width = axisLabelStyle.CalcSize(new GUIContent(labelAxisY[i])).x;
-				labelAxisYRect[i].width = width;
-				labelAxisYRect[i].height = graphableHeight;
-				if (width > width1)
+				labelWidth = axisLabelStyle.CalcSize(new GUIContent(labelAxisY[i])).x;
+				labelAxisYRect[i].width = labelWidth;
+				labelAxisYRect[i].height = labelHeight;
+				if (labelWidth > maxLabelWidth)
 				{
-					width1 = width;
+					maxLabelWidth = labelWidth;
 				}
 			}
-			float yShear = width1 + (axisLabelMargin.y * 2f);
-			lineGraphRect.width -= yShear;
-			lineGraphRect.x += yShear;
-			titleRect.x = yShear;
+			float labelColumnWidth = maxLabelWidth + (axisLabelMargin.y * 2f);
+			lineGraphRect.width -= labelColumnWidth;
+			lineGraphRect.x += labelColumnWidth;
+			titleRect.x = labelColumnWidth;
 		}
 		
 		if (showAxisXLabels && numLabelAxisX > 0)
 		{
 			//X axis
 			float tempWidth = lineGraphRect.width / numLabelAxisX;
-			Vector2 size1 = new Vector2(tempWidth,graphableHeight);
+			Vector2 labelArea = new Vector2(tempWidth,labelHeight);
 			int fontSizeTemp = axisLabelFontSize;
 			for (int i = 0 ; i < numLabelAxisX ; i++)
 			{
-				Calc.CalcSize(axisLabelStyle,labelAxisX[i],size1, axisLabelFontSize,out axisLabelFontSize);
+				Calc.CalcSize(axisLabelStyle,labelAxisX[i],labelArea, axisLabelFontSize,out axisLabelFontSize);
 				labelAxisXRect[i].width = tempWidth;
-				labelAxisXRect[i].height = graphableHeight;
+				labelAxisXRect[i].height = labelHeight;
 			}
 			if (fontSizeTemp != axisLabelFontSize)
 			{
-				graphableHeight = axisLabelStyle.CalcSize(new GUIContent("Aypqj")).y;
+				labelHeight = axisLabelStyle.CalcSize(new GUIContent("Aypqj")).y;
 			}
 		}
 		if (showLegend)
@@ -212,9 +212,9 @@ public class BarGraph : MonoBehaviour
 		
 		if (showAxisXLabels && numLabelAxisX > 0)
 		{
-			float xShear = graphableHeight + (axisLabelMargin.x * 2f);
-			lineGraphRect.height -= xShear;
-			lineGraphRect.y += xShear;
+			float labelRowHeight = labelHeight + (axisLabelMargin.x * 2f);
+			lineGraphRect.height -= labelRowHeight;
+			lineGraphRect.y += labelRowHeight;
 		}
 		
 		lineGraphRectBR = new Vector2(lineGraphRect.x + lineGraphRect.width,lineGraphRect.y + lineGraphRect.height);
@@ -230,12 +230,12 @@ public class BarGraph : MonoBehaviour
 				labelAxisXRect[i].x = guiLineGraphRect.x + ((float)i/(float)(numLabelAxisX)) * guiLineGraphRect.width;
 				labelAxisXRect[i].y = tempY;
 			}
-			float rectableLabelWidth1 = labelAxisXRect[numLabelAxisX - 1].x + labelAxisXRect[numLabelAxisX - 1].width;
+			float lastLabelRight = labelAxisXRect[numLabelAxisX - 1].x + labelAxisXRect[numLabelAxisX - 1].width;
 			
-			float overflow1 = rectableLabelWidth1 - lineGraphRectBR.x;
-			if (overflow1 > 0f)
+			float overflow = lastLabelRight - lineGraphRectBR.x;
+			if (overflow > 0f)
 			{
-				labelAxisXRect[numLabelAxisX - 1].x -= overflow1;
+				labelAxisXRect[numLabelAxisX - 1].x -= overflow;
 			}
 		
 			
