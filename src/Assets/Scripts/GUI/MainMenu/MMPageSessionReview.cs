@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// MainMenu page for the multi-session review.
+/// MainMenu page for the review of one session.
 /// </summary>
 public class MMPageSessionReview : MMPageBase
 {
@@ -23,7 +23,7 @@ public class MMPageSessionReview : MMPageBase
 
 	private Rect graphBGRect = new Rect(0, 0, 0, 0);
 
-	private string multiSessionTitle = "Session Review";
+	private string sessionReviewTitle = "Session Review";
 	private string sessionNameTitle = string.Empty;
 	
 	private string titleText;
@@ -247,7 +247,7 @@ public class MMPageSessionReview : MMPageBase
                 reviewRect.height = reviewBGRect.height - (reviewBGRectOffset*2.2f);
 
                 // header
-                titleText = multiSessionTitle;
+                titleText = sessionReviewTitle;
 
                 if (sessionNameTitle != string.Empty)
                     titleText = titleText + ": " + sessionNameTitle;
@@ -444,7 +444,7 @@ public class MMPageSessionReview : MMPageBase
     }
 
 	/// <summary>
-	/// Draws the multisession review page
+	/// Draws the session review page
 	/// </summary>
 	public override void PassOnGUIPage() 
 	{
@@ -487,9 +487,9 @@ public class MMPageSessionReview : MMPageBase
                 }
                 
                 // history popup
-                bool wasButtonClicked = historySection.button.Over();
+                bool overHistoryButton = historySection.button.Over();
 
-                if (wasButtonClicked)
+                if (overHistoryButton)
                     historySection.popUp.Visible = true;
 
                 SVGUIElement.State popUpState = historySection.popUp.OnGUI();
@@ -497,7 +497,7 @@ public class MMPageSessionReview : MMPageBase
                     historySection.popUp.Visible = false;
                     SectionButtonClicked(historySection.popUp.LastSelectedItemIndex);
                 } else {
-                    if (!wasButtonClicked)
+                    if (!overHistoryButton)
                         historySection.popUp.Visible = popUpState == SVGUIElement.State.Hover || popUpState == SVGUIElement.State.Active;
                 }
 
