@@ -539,43 +539,43 @@ public class MMPageDetailedSingleSession : MMPageBase
 		Destroy (go);
     }
 
-    private string SecondsToLongTimeString(string seconds)
+    private string SecondsToLongTimeString(string secondsText)
     {
-        float timeTotal = float.Parse(seconds);
-        int timds = 0;
-        int timdm = 0;
-        int timdh = 0;
+        float timeTotal = float.Parse(secondsText);
+        int seconds = 0;
+        int minutes = 0;
+        int hours = 0;
         string measuredTotal = String.Empty;
 
         if (timeTotal >= 3600)
         {
-            timdh = (int)(timeTotal / 3600);
-            timeTotal -= timdh * 3600;
+            hours = (int)(timeTotal / 3600);
+            timeTotal -= hours * 3600;
         }
         if (timeTotal >= 60)
         {
-            timdm = (int)(timeTotal / 60);
-            timeTotal -= timdm * 60;
+            minutes = (int)(timeTotal / 60);
+            timeTotal -= minutes * 60;
         }
 
         if (timeTotal < 60)
         {
-            timds = Mathf.RoundToInt(timeTotal);
+            seconds = Mathf.RoundToInt(timeTotal);
         }
 
-        if (timdh > 0)
+        if (hours > 0)
         {
-            measuredTotal = (timdh > 1) ? String.Format("{0} hours ", timdh) : String.Format("{0} hour ", timdh);
+            measuredTotal = (hours > 1) ? String.Format("{0} hours ", hours) : String.Format("{0} hour ", hours);
         }
 
-        if (timdm > 0 || timdh > 0)
+        if (minutes > 0 || hours > 0)
         {
-            measuredTotal += (timdm != 1) ? String.Format("{0} minutes ", timdm) : String.Format("{0} minute ", timdm);
+            measuredTotal += (minutes != 1) ? String.Format("{0} minutes ", minutes) : String.Format("{0} minute ", minutes);
         }
 
-        if (timds > 0 || timdm > 0 || timdh > 0)
+        if (seconds > 0 || minutes > 0 || hours > 0)
         {
-            measuredTotal += (timds != 1) ? String.Format("{0} seconds", timds) : String.Format("{0} second", timds);
+            measuredTotal += (seconds != 1) ? String.Format("{0} seconds", seconds) : String.Format("{0} second", seconds);
         }
 
         return measuredTotal;
