@@ -143,6 +143,21 @@ public class TrainingTests
 		}
 	}
 
+	// A comment that comes while the y axis moves (the graph ranging itself to new data) before the graph is drawn
+	// again is still laid out on the graph.
+	[Fact]
+	public void ACommentStaysWhenTheYAxisMovesBeforeTheGraphIsDrawn()
+	{
+		LineGraphTraining graph = new GameObject("Graph").AddComponent<LineGraphTraining>();
+		MethodInfo layout = typeof(LineGraphTraining).GetMethod("ProcessLayoutFlags", BindingFlags.NonPublic | BindingFlags.Instance);
+		graph.Layout(new Rect(0f, 0f, 800f, 300f));
+		layout.Invoke(graph, null);
+		graph.AddComment("Breathe out slowly", -1f);
+		graph.AxisMax = new Vector2(graph.AxisMax.x, 2f);
+		layout.Invoke(graph, null);
+		Assert.Equal(new[] { "Breathe out slowly" }, typeof(LineGraphTraining).GetField("displayedCommentsStrings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(graph));
+	}
+
 	[Fact]
 	public void ScoreColourGoesFromRedToGreenThroughTheSmoothnessStops()
 	{

@@ -1080,7 +1080,7 @@ public class LineGraphTraining : GraphBase {
       LayoutFlags oldLayoutFlags = layoutFlags;
       layoutFlags |= LayoutFlags.All;
       if ((oldLayoutFlags != (oldLayoutFlags | LayoutFlags.AllComments)) && !xChanged) {
-        ClearLayoutFlag(LayoutFlags.AllComments);
+        ClearLayoutFlag(LayoutFlags.AllComments & ~oldLayoutFlags);
       }
       base.AxisMin = value;
       for (int i = 0; i < graphLines.Count; i++) {
@@ -1103,7 +1103,7 @@ public class LineGraphTraining : GraphBase {
       LayoutFlags oldLayoutFlags = layoutFlags;
       layoutFlags |= LayoutFlags.All;
       if ((oldLayoutFlags != (oldLayoutFlags | LayoutFlags.AllComments)) && !xChanged) {
-        ClearLayoutFlag(LayoutFlags.AllComments);
+        ClearLayoutFlag(LayoutFlags.AllComments & ~oldLayoutFlags);
       }
       base.AxisMax = value;
       for (int i = 0; i < graphLines.Count; i++) {
