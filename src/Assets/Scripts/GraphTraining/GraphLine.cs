@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class GraphLine : GraphLineBase {
-    protected struct DataSampleComparer : IComparer<GraphLine.DataSample> {
-        int IComparer<GraphLine.DataSample>.Compare(GraphLine.DataSample x, GraphLine.DataSample y) {
+    protected struct DataSampleComparer : IComparer<DataSample> {
+        int IComparer<DataSample>.Compare(DataSample x, DataSample y) {
             float difference = x.originalValue.x - y.originalValue.x;
-            return ((difference > (float)0) ? 1 : ((difference < (float)0) ? -1 : 0));
+            return difference > 0f ? 1 : difference < 0f ? -1 : 0;
         }
     }
 
@@ -73,7 +73,7 @@ public class GraphLine : GraphLineBase {
     public void AddPoint(Vector2 vec, Color clr) {
         DataSample dataSample = new DataSample(vec);
         dataSample.color = clr;
-        if (false == dataPointsSorted && data.Count > 0 && dataSample.originalValue.x < data[data.Count - 1].originalValue.x) {
+        if (!dataPointsSorted && data.Count > 0 && dataSample.originalValue.x < data[data.Count - 1].originalValue.x) {
             int insertIndex = FindDataSampleIndex(dataSample.originalValue.x);
             if (insertIndex < 1) {
                 insertIndex = 0;
@@ -146,9 +146,9 @@ public class GraphLine : GraphLineBase {
                     Vector2 segmentStart = new Vector2(transformedData[i].x, Screen.height - transformedData[i].y);
                     Vector2 segmentEnd = new Vector2(transformedData[i + 1].x, Screen.height - transformedData[i + 1].y);
                     float angle = 0f;
-                    if (transformedData[i + 1].x - transformedData[i].x > (float)0) {
+                    if (transformedData[i + 1].x - transformedData[i].x > 0f) {
                         angle = Mathf.Atan((segmentEnd.y - segmentStart.y) / (transformedData[i + 1].x - transformedData[i].x));
-                        angle *= 57.29578f;
+                        angle *= Mathf.Rad2Deg;
                     }
                     GUIUtility.RotateAroundPivot(angle, segmentStart);
                     GUI.Box(position, string.Empty, thickLineStyle);
@@ -180,8 +180,8 @@ public class GraphLine : GraphLineBase {
                 float thickness = lineWidth;
                 bool forceCap = true;
                 for (int i = 0; i < activeTransformedPointsCount - 1; i++) {
-                    Vector3 from = (Vector3)transformedData[i];
-                    Vector3 to = (Vector3)transformedData[i + 1];
+                    Vector3 from = transformedData[i];
+                    Vector3 to = transformedData[i + 1];
                     if (to.y < 0f) {
                         i++;
                         forceCap = true;
@@ -223,8 +223,8 @@ public class GraphLine : GraphLineBase {
             } else {
                 GL.Begin(GL.LINES);
                 for (int j = 0; j < activeTransformedPointsCount - 1; j++) {
-                    Vector3 lineFrom = (Vector3)transformedData[j];
-                    Vector3 lineTo = (Vector3)transformedData[j + 1];
+                    Vector3 lineFrom = transformedData[j];
+                    Vector3 lineTo = transformedData[j + 1];
                     Color segmentColor = activeSegmentsColors[j];
                     GL.Color((!enabled) ? (disabledLineTintColor * segmentColor) : segmentColor);
                     if (lineTo.y < 0f) {
@@ -354,10 +354,10 @@ public class GraphLine : GraphLineBase {
     }
 
     protected void TransformDataPoint(ref Vector2 vec) {
-        if (false == preRangedY) {
+        if (!preRangedY) {
             vec.y = (vec.y - axisMin.y) / (axisMax.y - axisMin.y);
         }
-        if (false == preRangedX) {
+        if (!preRangedX) {
             vec.x = (vec.x - xAxisOffset - axisMin.x) / (axisMax.x - axisMin.x);
         }
         if (vec.y >= 0f && vec.y <= 1f && vec.x >= 0f && vec.x <= 1f) {
@@ -418,10 +418,10 @@ public class GraphLine : GraphLineBase {
     }
 
     protected void GetRanged(ref Vector2 vec) {
-        if (false == preRangedY) {
+        if (!preRangedY) {
             vec.y = (vec.y - axisMin.y) / (axisMax.y - axisMin.y);
         }
-        if (false == preRangedX) {
+        if (!preRangedX) {
             vec.x = (vec.x - xAxisOffset - axisMin.x) / (axisMax.x - axisMin.x);
         }
         vec.x = Mathf.Clamp01(vec.x);
@@ -531,7 +531,7 @@ public class GraphLine : GraphLineBase {
 
     protected void GenerateGUILineTexture() {
         int textureWidth = 16 + lineWidth;
-        if (null == thickLineStyle.normal.background) {
+        if (thickLineStyle.normal.background == null) {
             thickLineStyle.normal.background = new Texture2D(textureWidth, lineWidth, TextureFormat.ARGB32, false);
         } else if (thickLineStyle.normal.background.height != lineWidth) {
             thickLineStyle.normal.background.Resize(textureWidth, lineWidth, TextureFormat.ARGB32, false);
@@ -539,7 +539,6 @@ public class GraphLine : GraphLineBase {
         Color[] pixels = new Color[thickLineStyle.normal.background.width * thickLineStyle.normal.background.height];
         int halfWidth = lineWidth / 2;
         for (int i = 0; i < pixels.Length; i++) {
-            pixels[i] = Color.white;
             int column = i % textureWidth;
             if (column >= halfWidth && column <= textureWidth - halfWidth) {
                 pixels[i] = Color.white;
@@ -622,53 +621,53 @@ public class GraphLine : GraphLineBase {
 
     protected void CalcClippedThickSegment(ref Vector3 pointFrom, out Vector3 pointFrom2, ref Vector3 pointTo, out Vector3 pointTo2, float thickness) {
         Calc.CalcThickSegment(ref pointFrom, out pointFrom2, ref pointTo, out pointTo2, thickness);
-        if (pointFrom.x < (float)drawingRect.x) {
-            pointFrom.x = (float)drawingRect.x;
+        if (pointFrom.x < drawingRect.x) {
+            pointFrom.x = drawingRect.x;
         }
-        if (pointFrom.y < (float)drawingRect.y) {
-            pointFrom.y = (float)drawingRect.y;
+        if (pointFrom.y < drawingRect.y) {
+            pointFrom.y = drawingRect.y;
         }
-        if (pointFrom.x > (float)(drawingRect.x + drawingRect.width)) {
-            pointFrom.x = (float)(drawingRect.x + drawingRect.width);
+        if (pointFrom.x > drawingRect.x + drawingRect.width) {
+            pointFrom.x = drawingRect.x + drawingRect.width;
         }
-        if (pointFrom.y > (float)(drawingRect.y + drawingRect.height)) {
-            pointFrom.y = (float)(drawingRect.y + drawingRect.height);
+        if (pointFrom.y > drawingRect.y + drawingRect.height) {
+            pointFrom.y = drawingRect.y + drawingRect.height;
         }
-        if (pointFrom2.x < (float)drawingRect.x) {
-            pointFrom2.x = (float)drawingRect.x;
+        if (pointFrom2.x < drawingRect.x) {
+            pointFrom2.x = drawingRect.x;
         }
-        if (pointFrom2.y < (float)drawingRect.y) {
-            pointFrom2.y = (float)drawingRect.y;
+        if (pointFrom2.y < drawingRect.y) {
+            pointFrom2.y = drawingRect.y;
         }
-        if (pointFrom2.x > (float)(drawingRect.x + drawingRect.width)) {
-            pointFrom2.x = (float)(drawingRect.x + drawingRect.width);
+        if (pointFrom2.x > drawingRect.x + drawingRect.width) {
+            pointFrom2.x = drawingRect.x + drawingRect.width;
         }
-        if (pointFrom2.y > (float)(drawingRect.y + drawingRect.height)) {
-            pointFrom2.y = (float)(drawingRect.y + drawingRect.height);
+        if (pointFrom2.y > drawingRect.y + drawingRect.height) {
+            pointFrom2.y = drawingRect.y + drawingRect.height;
         }
-        if (pointTo.x < (float)drawingRect.x) {
-            pointTo.x = (float)drawingRect.x;
+        if (pointTo.x < drawingRect.x) {
+            pointTo.x = drawingRect.x;
         }
-        if (pointTo.y < (float)drawingRect.y) {
-            pointTo.y = (float)drawingRect.y;
+        if (pointTo.y < drawingRect.y) {
+            pointTo.y = drawingRect.y;
         }
-        if (pointTo.x > (float)(drawingRect.x + drawingRect.width)) {
-            pointTo.x = (float)(drawingRect.x + drawingRect.width);
+        if (pointTo.x > drawingRect.x + drawingRect.width) {
+            pointTo.x = drawingRect.x + drawingRect.width;
         }
-        if (pointTo.y > (float)(drawingRect.y + drawingRect.height)) {
-            pointTo.y = (float)(drawingRect.y + drawingRect.height);
+        if (pointTo.y > drawingRect.y + drawingRect.height) {
+            pointTo.y = drawingRect.y + drawingRect.height;
         }
-        if (pointTo2.x < (float)drawingRect.x) {
-            pointTo2.x = (float)drawingRect.x;
+        if (pointTo2.x < drawingRect.x) {
+            pointTo2.x = drawingRect.x;
         }
-        if (pointTo2.y < (float)drawingRect.y) {
-            pointTo2.y = (float)drawingRect.y;
+        if (pointTo2.y < drawingRect.y) {
+            pointTo2.y = drawingRect.y;
         }
-        if (pointTo2.x > (float)(drawingRect.x + drawingRect.width)) {
-            pointTo2.x = (float)(drawingRect.x + drawingRect.width);
+        if (pointTo2.x > drawingRect.x + drawingRect.width) {
+            pointTo2.x = drawingRect.x + drawingRect.width;
         }
-        if (pointTo2.y > (float)(drawingRect.y + drawingRect.height)) {
-            pointTo2.y = (float)(drawingRect.y + drawingRect.height);
+        if (pointTo2.y > drawingRect.y + drawingRect.height) {
+            pointTo2.y = drawingRect.y + drawingRect.height;
         }
     }
 
@@ -716,7 +715,7 @@ public class GraphLine : GraphLineBase {
             legendRect.y = drawingGUIRect.height / 2f - legendRect.height / 2f;
             if (activeTransformedPointsCount > 0 && transformedData != null) {
                 Vector2 anchor = transformedData[0];
-                anchor.y = (float)Screen.height - (drawingRect.y + anchor.y) - drawingGUIRect.y;
+                anchor.y = Screen.height - (drawingRect.y + anchor.y) - drawingGUIRect.y;
                 bool placeRight = true;
                 if (anchor.x - legendRect.width >= 0f) {
                     placeRight = false;
