@@ -627,7 +627,6 @@ public class LineGraphTraining : GraphBase {
   }
   #endregion
 
-  int dbgCounter = 0;
   protected override void OnGraphUpdate() {
     base.OnGraphUpdate();
 

@@ -745,7 +745,7 @@ public class SpectralGraph : GraphBase
 
 	protected bool IsCalcFlagSet(CalcFlags flag)
 	{
-		return ((calcFlags & flag) == flag) ? true : false;
+		return (calcFlags & flag) == flag;
 	}
 
 	protected void ClearCalcFlag(CalcFlags flag)
@@ -755,7 +755,7 @@ public class SpectralGraph : GraphBase
 
 	protected bool IsLayoutFlagSet(LayoutFlags flag)
 	{
-		return ((layoutFlags & flag) == flag) ? true : false;
+		return (layoutFlags & flag) == flag;
 	}
 
 	protected void ClearLayoutFlag(LayoutFlags flag)
