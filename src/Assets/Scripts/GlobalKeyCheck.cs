@@ -159,6 +159,7 @@ public class GlobalKeyCheck {
 			}
 		}
 		if(result.First >= 0 && result.First != 3 && result.First != 4 && result.First != 5) { //close if pressed
+			dlg.Close();
 			dlg = null;
 			visible = false;
 		}
