@@ -202,20 +202,20 @@ public class DisplayCell
             {
                 if (this.fixedFractionDigitCount == 0)
                 {
-                    int num;
+                    int wholeValue;
                     if (value >= 0f)
                     {
-                        num = Mathf.FloorToInt(value);
+                        wholeValue = Mathf.FloorToInt(value);
                     }
                     else
                     {
-                        num = Mathf.CeilToInt(value);
+                        wholeValue = Mathf.CeilToInt(value);
                     }
-                    string text = num.ToString();
+                    string text = wholeValue.ToString();
                     if (this.value != text)
                     {
                         this.value = text;
-                        this.numericValue = (float)num;
+                        this.numericValue = (float)wholeValue;
                         this.needsLayout = true;
                     }
                 }
@@ -280,35 +280,35 @@ public class DisplayCell
         if (this.editableStyle == null)
         {
             this.editableStyle = new GUIStyle[2];
-            GUIStyle gUIStyle = new GUIStyle(GUI.skin.textField);
-            gUIStyle.alignment = TextAnchor.MiddleRight;
-            gUIStyle.clipping = TextClipping.Clip;
-            gUIStyle.font = this.originalValueFont;
-            this.editableStyle[0] = gUIStyle;
-            GUIStyle gUIStyle2 = new GUIStyle(gUIStyle);
-            gUIStyle2.normal.background = (Texture2D)ResourceLoader.Instance.Get("gui/GraphTraining/textfield");
-            gUIStyle2.focused.background = gUIStyle2.normal.background;
-            gUIStyle2.active.background = gUIStyle2.normal.background;
-            gUIStyle2.onActive.background = gUIStyle2.normal.background;
-            gUIStyle2.onFocused.background = gUIStyle2.normal.background;
-            gUIStyle2.onHover.background = gUIStyle2.normal.background;
-            gUIStyle2.hover.background = gUIStyle2.normal.background;
-            gUIStyle2.normal.textColor = Color.black;
-            gUIStyle2.hover.textColor = gUIStyle2.normal.textColor;
-            gUIStyle2.onHover.textColor = gUIStyle2.normal.textColor;
-            gUIStyle2.onFocused.textColor = gUIStyle2.normal.textColor;
-            gUIStyle2.onActive.textColor = gUIStyle2.normal.textColor;
-            gUIStyle2.active.textColor = gUIStyle2.normal.textColor;
-            gUIStyle2.focused.textColor = gUIStyle2.normal.textColor;
-            gUIStyle2.border.left = 20;
-            gUIStyle2.border.top = 10;
-            gUIStyle2.border.right = 20;
-            gUIStyle2.border.bottom = 10;
-            gUIStyle2.padding.left = gUIStyle2.border.left;
-            gUIStyle2.padding.top = gUIStyle2.border.top;
-            gUIStyle2.padding.right = gUIStyle2.border.right;
-            gUIStyle2.padding.bottom = gUIStyle2.border.bottom;
-            this.editableStyle[1] = gUIStyle2;
+            GUIStyle defaultStyle = new GUIStyle(GUI.skin.textField);
+            defaultStyle.alignment = TextAnchor.MiddleRight;
+            defaultStyle.clipping = TextClipping.Clip;
+            defaultStyle.font = this.originalValueFont;
+            this.editableStyle[0] = defaultStyle;
+            GUIStyle customStyle = new GUIStyle(defaultStyle);
+            customStyle.normal.background = (Texture2D)ResourceLoader.Instance.Get("gui/GraphTraining/textfield");
+            customStyle.focused.background = customStyle.normal.background;
+            customStyle.active.background = customStyle.normal.background;
+            customStyle.onActive.background = customStyle.normal.background;
+            customStyle.onFocused.background = customStyle.normal.background;
+            customStyle.onHover.background = customStyle.normal.background;
+            customStyle.hover.background = customStyle.normal.background;
+            customStyle.normal.textColor = Color.black;
+            customStyle.hover.textColor = customStyle.normal.textColor;
+            customStyle.onHover.textColor = customStyle.normal.textColor;
+            customStyle.onFocused.textColor = customStyle.normal.textColor;
+            customStyle.onActive.textColor = customStyle.normal.textColor;
+            customStyle.active.textColor = customStyle.normal.textColor;
+            customStyle.focused.textColor = customStyle.normal.textColor;
+            customStyle.border.left = 20;
+            customStyle.border.top = 10;
+            customStyle.border.right = 20;
+            customStyle.border.bottom = 10;
+            customStyle.padding.left = customStyle.border.left;
+            customStyle.padding.top = customStyle.border.top;
+            customStyle.padding.right = customStyle.border.right;
+            customStyle.padding.bottom = customStyle.border.bottom;
+            this.editableStyle[1] = customStyle;
         }
         if (this.checkUsedStyle)
         {
@@ -335,58 +335,58 @@ public class DisplayCell
         }
         if (this.IsFlagSet(DisplayCell.Flags.Editable))
         {
-            bool flag = Event.current.isKey && Event.current.type == EventType.KeyDown;
+            bool keyDown = Event.current.isKey && Event.current.type == EventType.KeyDown;
             string text = GUI.TextField(this.valueRect, this.value, this.usedStyle);
-            if (flag && Event.current.type == EventType.Used)
+            if (keyDown && Event.current.type == EventType.Used)
             {
                 actionResult |= DisplayCell.ActionResult.ValueChanged;
                 if (this.IsFlagSet(DisplayCell.Flags.NumericOnly))
                 {
-                    bool flag2 = false;
-                    bool flag3 = false;
+                    bool rejected = false;
+                    bool reformatted = false;
                     if (string.IsNullOrEmpty(text))
                     {
                         this.value = text;
                     }
                     else if (this.fixedFractionDigitCount < 0)
                     {
-                        flag2 = !float.TryParse(text, out this.numericValue);
-                        if (!flag2)
+                        rejected = !float.TryParse(text, out this.numericValue);
+                        if (!rejected)
                         {
                             this.value = text;
                         }
                     }
                     else if (this.fixedFractionDigitCount == 0)
                     {
-                        flag2 = !float.TryParse(text, out this.numericValue);
-                        if (!flag2)
+                        rejected = !float.TryParse(text, out this.numericValue);
+                        if (!rejected)
                         {
-                            int num;
+                            int wholeValue;
                             if (this.numericValue >= 0f)
                             {
-                                num = Mathf.FloorToInt(this.numericValue);
+                                wholeValue = Mathf.FloorToInt(this.numericValue);
                             }
                             else
                             {
-                                num = Mathf.CeilToInt(this.numericValue);
+                                wholeValue = Mathf.CeilToInt(this.numericValue);
                             }
-                            this.value = num.ToString();
-                            this.numericValue = (float)num;
-                            flag3 = true;
+                            this.value = wholeValue.ToString();
+                            this.numericValue = (float)wholeValue;
+                            reformatted = true;
                         }
                     }
                     else if (this.fixedFractionDigitCount > 0)
                     {
-                        flag2 = !float.TryParse(text, out this.numericValue);
-                        if (!flag2)
+                        rejected = !float.TryParse(text, out this.numericValue);
+                        if (!rejected)
                         {
                             this.value = this.numericValue.ToString("F" + this.fixedFractionDigitCount);
-                            flag3 = true;
+                            reformatted = true;
                         }
                     }
-                    if (flag2 || flag3)
+                    if (rejected || reformatted)
                     {
-                        if (flag2)
+                        if (rejected)
                         {
                             DisplayCell.ClearActionFlag(ref actionResult, DisplayCell.ActionResult.ValueChanged);
                         }
@@ -421,97 +421,97 @@ public class DisplayCell
 
     protected void LayoutCell()
     {
-        float num = this.rect.height - DisplayCell.verticalPaddingPercent * this.rect.height * 2f;
-        float num2 = this.rect.width - DisplayCell.horizontalPaddingPercent * this.rect.width * 2f;
-        Rect rect = new Rect(this.rect.x + DisplayCell.horizontalPaddingPercent * this.rect.width, this.rect.y + DisplayCell.verticalPaddingPercent * this.rect.height, num2, num);
-        float num3 = DisplayCell.valueHeightPercent;
-        float num4 = DisplayCell.labelHeightPercent;
-        float num5 = DisplayCell.buttonHeightPercent;
-        int num6 = 0;
+        float contentHeight = this.rect.height - DisplayCell.verticalPaddingPercent * this.rect.height * 2f;
+        float contentWidth = this.rect.width - DisplayCell.horizontalPaddingPercent * this.rect.width * 2f;
+        Rect contentRect = new Rect(this.rect.x + DisplayCell.horizontalPaddingPercent * this.rect.width, this.rect.y + DisplayCell.verticalPaddingPercent * this.rect.height, contentWidth, contentHeight);
+        float valuePercent = DisplayCell.valueHeightPercent;
+        float labelPercent = DisplayCell.labelHeightPercent;
+        float buttonPercent = DisplayCell.buttonHeightPercent;
+        int partCount = 0;
         if (this.buttonTitle != string.Empty || this.IsFlagSet(DisplayCell.Flags.ReserveSpaceForButton))
         {
-            num6++;
+            partCount++;
         }
         else
         {
-            float num7 = num4 / num3;
-            num3 = 1f / (1f + num7);
-            num4 = 1f - num3;
-            num5 = 0f;
+            float ratio = labelPercent / valuePercent;
+            valuePercent = 1f / (1f + ratio);
+            labelPercent = 1f - valuePercent;
+            buttonPercent = 0f;
         }
         if (this.labelText != string.Empty || this.IsFlagSet(DisplayCell.Flags.ReserveSpaceForLabel))
         {
-            num6++;
+            partCount++;
         }
         else
         {
-            float num7 = num5 / num3;
-            num3 = 1f / (1f + num7);
-            num5 = 1f - num3;
-            num4 = 0f;
+            float ratio = buttonPercent / valuePercent;
+            valuePercent = 1f / (1f + ratio);
+            buttonPercent = 1f - valuePercent;
+            labelPercent = 0f;
         }
         if (this.value != string.Empty || this.IsFlagSet(DisplayCell.Flags.ReserveSpaceForValue) || this.IsFlagSet(DisplayCell.Flags.Editable))
         {
-            num6++;
+            partCount++;
         }
         else
         {
-            if (num4 > 0f && num5 > 0f)
+            if (labelPercent > 0f && buttonPercent > 0f)
             {
-                float num7 = num5 / num4;
-                num4 = 1f / (1f + num7);
-                num5 = 1f - num4;
-                num3 = 0f;
+                float ratio = buttonPercent / labelPercent;
+                labelPercent = 1f / (1f + ratio);
+                buttonPercent = 1f - labelPercent;
+                valuePercent = 0f;
             }
             else
             {
-                if (num4 > 0f)
+                if (labelPercent > 0f)
                 {
-                    num4 = 1f;
+                    labelPercent = 1f;
                 }
                 else
                 {
-                    if (num5 > 0f)
+                    if (buttonPercent > 0f)
                     {
-                        num5 = 1f;
+                        buttonPercent = 1f;
                     }
                 }
             }
         }
-        if (num6 > 1)
+        if (partCount > 1)
         {
-            num -= (float)(num6 - 1) * DisplayCell.spacing;
+            contentHeight -= (float)(partCount - 1) * DisplayCell.spacing;
         }
         if (this.buttonTitle != string.Empty)
         {
-            this.buttonRect.height = num * num5;
-            this.buttonRect.width = num2;
+            this.buttonRect.height = contentHeight * buttonPercent;
+            this.buttonRect.width = contentWidth;
             this.buttonStyle.font = this.originalButtonFont;
             Vector2 maxSize = new Vector2(this.buttonRect.width, this.buttonRect.height / 2f);
-            Vector2 vector = Calc.CalcSize(this.buttonStyle, this.buttonTitle, maxSize, this.originalButtonFontSize, out this.buttonFontSize);
-            this.buttonRect.height = Mathf.Max(vector.y, Mathf.Min(this.buttonRect.height, vector.y * 2f));
-            this.buttonRect.width = Mathf.Max(vector.x, Mathf.Min(this.buttonRect.width, vector.x + vector.y));
-            this.buttonRect.x = rect.x + rect.width - this.buttonRect.width;
-            this.buttonRect.y = rect.y + rect.height - this.buttonRect.height;
+            Vector2 buttonSize = Calc.CalcSize(this.buttonStyle, this.buttonTitle, maxSize, this.originalButtonFontSize, out this.buttonFontSize);
+            this.buttonRect.height = Mathf.Max(buttonSize.y, Mathf.Min(this.buttonRect.height, buttonSize.y * 2f));
+            this.buttonRect.width = Mathf.Max(buttonSize.x, Mathf.Min(this.buttonRect.width, buttonSize.x + buttonSize.y));
+            this.buttonRect.x = contentRect.x + contentRect.width - this.buttonRect.width;
+            this.buttonRect.y = contentRect.y + contentRect.height - this.buttonRect.height;
         }
         if (this.value != string.Empty || this.IsFlagSet(DisplayCell.Flags.Editable))
         {
-            this.valueRect.height = num * num3;
-            this.valueRect.width = num2;
+            this.valueRect.height = contentHeight * valuePercent;
+            this.valueRect.width = contentWidth;
             this.usedStyle.font = this.originalValueFont;
-            Vector2 vector2 = Calc.CalcSize(this.usedStyle, this.value, new Vector2(this.IsFlagSet(DisplayCell.Flags.Editable) ? float.MaxValue : this.valueRect.width, this.valueRect.height), this.originalValueFontSize, out this.valueFontSize);
-            this.valueRect.x = rect.x;
-            this.valueRect.y = rect.y;
-            this.valueRect.height = vector2.y;
-            rect.y += this.valueRect.height + DisplayCell.spacing;
+            Vector2 valueSize = Calc.CalcSize(this.usedStyle, this.value, new Vector2(this.IsFlagSet(DisplayCell.Flags.Editable) ? float.MaxValue : this.valueRect.width, this.valueRect.height), this.originalValueFontSize, out this.valueFontSize);
+            this.valueRect.x = contentRect.x;
+            this.valueRect.y = contentRect.y;
+            this.valueRect.height = valueSize.y;
+            contentRect.y += this.valueRect.height + DisplayCell.spacing;
         }
         if (this.labelText != string.Empty)
         {
-            this.labelRect.height = num * num4;
-            this.labelRect.width = num2;
+            this.labelRect.height = contentHeight * labelPercent;
+            this.labelRect.width = contentWidth;
             this.labelStyle.font = this.originalLabelFont;
-            Vector2 vector3 = Calc.CalcSize(this.labelStyle, this.labelText, new Vector2(this.labelRect.width, this.labelRect.height), this.originalLabelFontSize, out this.labelFontSize);
-            if (vector3.x > this.labelRect.width)
+            Vector2 labelSize = Calc.CalcSize(this.labelStyle, this.labelText, new Vector2(this.labelRect.width, this.labelRect.height), this.originalLabelFontSize, out this.labelFontSize);
+            if (labelSize.x > this.labelRect.width)
             {
                 this.labelStyle.alignment = TextAnchor.UpperLeft;
             }
@@ -519,10 +519,10 @@ public class DisplayCell
             {
                 this.labelStyle.alignment = TextAnchor.UpperRight;
             }
-            this.labelRect.x = rect.x;
-            this.labelRect.y = rect.y;
-            this.labelRect.height = vector3.y;
-            rect.y += this.labelRect.height + DisplayCell.spacing;
+            this.labelRect.x = contentRect.x;
+            this.labelRect.y = contentRect.y;
+            this.labelRect.height = labelSize.y;
+            contentRect.y += this.labelRect.height + DisplayCell.spacing;
         }
     }
 
