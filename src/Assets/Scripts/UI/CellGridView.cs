@@ -623,7 +623,7 @@ public class CellGridView
 		cellTable.Add(newCellRow);
 		needsLayout = true;
 
-		return newColumn as Column;
+		return newColumn;
 	}
 
 	public Row AddRow(string defaultValue)
@@ -646,7 +646,7 @@ public class CellGridView
 		newRow.Height = tallestCellY;
 		rows.Add(newRow);
 		
-		return newRow as Row;
+		return newRow;
 	}
 
 	/// <summary>

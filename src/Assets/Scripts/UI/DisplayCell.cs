@@ -215,7 +215,7 @@ public class DisplayCell
                     if (this.value != text)
                     {
                         this.value = text;
-                        this.numericValue = (float)wholeValue;
+                        this.numericValue = wholeValue;
                         this.needsLayout = true;
                     }
                 }
@@ -371,7 +371,7 @@ public class DisplayCell
                                 wholeValue = Mathf.CeilToInt(this.numericValue);
                             }
                             this.value = wholeValue.ToString();
-                            this.numericValue = (float)wholeValue;
+                            this.numericValue = wholeValue;
                             reformatted = true;
                         }
                     }
@@ -480,7 +480,7 @@ public class DisplayCell
         }
         if (partCount > 1)
         {
-            contentHeight -= (float)(partCount - 1) * DisplayCell.spacing;
+            contentHeight -= (partCount - 1) * DisplayCell.spacing;
         }
         if (this.buttonTitle != string.Empty)
         {
