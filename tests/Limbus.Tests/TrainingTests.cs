@@ -64,7 +64,8 @@ public class TrainingTests
 	{
 		using (WithAnn(null, "GraphingScreen", "PagePacer"))
 		{
-			App.Output run = App.Run(GraphTraining + "until Pause 10\nwait 3\nscreen\nclick Hide\nwait 0.5\nscreen\nquit\n");
+			App.Output run = App.Run(GraphTraining + "until Pause 10\nwait 3\nscreen\nclick Hide\nwait 0.5\nscreen\n" +
+				"click Pause\nwait 2\nclick Resume\nwait 1\nscreen\nclick Reset\nwait 1\nscreen\nquit\n");
 			string[] screens = run.Screen.Split("--\n");
 			Assert.Matches("Label \\d+ \\d+ \\d+ 25 Pacer\n", screens[0]);
 			Assert.Matches("Label 388 0 \\d+ 48 00:0\\d   \\d+%", screens[0]);
@@ -73,6 +74,9 @@ public class TrainingTests
 			Assert.Matches(figure, screens[0]);
 			Assert.Matches("Button \\d+ \\d+ \\d+ \\d+ Show\n", screens[1]);
 			Assert.DoesNotMatch(figure, screens[1]);
+			// Reset starts the graph over: the pause marker goes with the rest of its data
+			Assert.Matches("Label \\d+ \\d+ \\d+ \\d+ Paused \\d+s\n", screens[2]);
+			Assert.DoesNotContain("Paused", screens[3]);
 		}
 	}
 

@@ -63,7 +63,9 @@ public class GraphTrainingPageHRAbsolute : GraphTrainingPageBase {
 	}
 	
 	public override void Reset() {
-		
+		if (Stop()) {
+			Start();
+		}
 	}
 	
 	public override bool Pause() {

@@ -131,7 +131,9 @@ public class GraphTrainingPagePacer : GraphTrainingPageBase {
 	}
 	
 	public override void Reset() {
-		
+		if (Stop()) {
+			Start();
+		}
 	}
 	
 	public override bool Pause() {

@@ -68,6 +68,10 @@ public class GraphTrainingPageSmoothness : GraphTrainingPageBase
   // Reset the training
   public override void Reset()
   {
+    if (Stop())
+    {
+      Start();
+    }
   }
   
   // Called when the user wants to pause
