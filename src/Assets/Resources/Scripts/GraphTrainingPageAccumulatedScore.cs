@@ -261,7 +261,10 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 				float dt = ( accumulatedScoreGraph.AxisMax.y - accumulatedScoreGraph.AxisMin.y ) / 300 * Time.deltaTime;
 				dt *= (hrSmooth-0.5f)*2;
 				
-				accumulatedScore += dt;
+				if( this.isRunning && !this.isPaused )
+				{
+					accumulatedScore += dt;
+				}
 				if ( accumulatedScore < 0 ) {
 					accumulatedScore = 0;
 				}

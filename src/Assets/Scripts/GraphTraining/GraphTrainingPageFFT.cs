@@ -324,7 +324,9 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase {
 				float adding = ((accumulatedScoreGraph.AxisMax.y - accumulatedScoreGraph.AxisMin.y)/300.0f)*Time.deltaTime;
 				adding *= (smoothness-0.5f)*2.0f;
 				
-				accumulatedScore += adding;
+				if (isRunning && !isPaused) {
+					accumulatedScore += adding;
+				}
 				
 				if (accumulatedScore < 0.0f) {
 					accumulatedScore = 0.0f;
