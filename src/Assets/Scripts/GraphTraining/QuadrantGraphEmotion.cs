@@ -138,7 +138,7 @@ public class QuadrantGraphEmotion : QuadrantGraph
                         SetAreaAmountActive(quadrantIndexMostActive, 1.0f);
                     }
                 }
-                if (dataMeasurements.ContainsKey(Measurement.ID_VALENCE) && dataMeasurements.ContainsKey(Measurement.ID_AROUSAL))
+                if (dataMeasurements.ContainsKey(Measurement.ID_VALENCEADJUSTED) && dataMeasurements.ContainsKey(Measurement.ID_AROUSAL))
                 {
                     float x = dataMeasurements[Measurement.ID_VALENCEADJUSTED].val;
                     float y = dataMeasurements[Measurement.ID_AROUSAL].val;
