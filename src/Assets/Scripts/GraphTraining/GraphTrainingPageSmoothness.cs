@@ -10,12 +10,12 @@ public class GraphTrainingPageSmoothness : GraphTrainingPageBase
   base("HRV")
   {
     // Create a gameobject that will have the "LineGraph Component" applied to it
-    GameObject mhrGraph = new GameObject("Main HR Line Graph");
+    GameObject graphObject = new GameObject("Main HR Line Graph");
     GameObject graphsParent = GameObject.Find("/GUI Layout/Line Graphs");
-    mhrGraph.transform.parent = graphsParent.transform;
-    CreateCameraForTheGraph(mhrGraph);
-    mhrGraph.AddComponent("SmoothnessGraph");
-    mainGraph = (SmoothnessGraph)mhrGraph.GetComponent("SmoothnessGraph");
+    graphObject.transform.parent = graphsParent.transform;
+    CreateCameraForTheGraph(graphObject);
+    graphObject.AddComponent("SmoothnessGraph");
+    mainGraph = (SmoothnessGraph)graphObject.GetComponent("SmoothnessGraph");
     mainGraph.LabelText = ProjectSettings.Instance.SmoothnessWordCapital;
     mainGraph.DrawBorder = false;
     mainGraph.ShowYAxisLabelsOnTheRight = true;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class PacerGraph : AdvancedLineGraph
 {
-    protected int heartRateGraphLineIndex = -1;
+    protected int pacerGraphLineIndex = -1;
 
     public PacerGraph() : base()
     {
@@ -20,32 +20,32 @@ public class PacerGraph : AdvancedLineGraph
         AxisLabelInterval = new UnityEngine.Vector2(5.0f, 0.25f);
         AxisLabelPrecision = new Vector2(2, 1); // how many numbers after decimal place are NOT rounded off on the x-axis and y-axis 
 
-        LineGraphTraining.CustomGraphLine hrGraphLine = (LineGraphTraining.CustomGraphLine)LineGraphTraining.CreateLine("BREATHPACER");
-        hrGraphLine.PreRangedY = false;
-        hrGraphLine.LineWidth = 3;
-        hrGraphLine.DisabledLineTintColor = DisabledGUITintColor;
-        hrGraphLine.LineColor = new Color(0.553f, 0.843f, 0.961f); //same as rest of paced breathing UI
+        LineGraphTraining.CustomGraphLine pacerGraphLine = (LineGraphTraining.CustomGraphLine)LineGraphTraining.CreateLine("BREATHPACER");
+        pacerGraphLine.PreRangedY = false;
+        pacerGraphLine.LineWidth = 3;
+        pacerGraphLine.DisabledLineTintColor = DisabledGUITintColor;
+        pacerGraphLine.LineColor = new Color(0.553f, 0.843f, 0.961f); //same as rest of paced breathing UI
         ShowAxisLabelsY = false; //this can be changed to true for testing         
-        Color legendColor = hrGraphLine.LineColor;
+        Color legendColor = pacerGraphLine.LineColor;
         legendColor.a = 0.5f; // default to half opacity (all HR graphs seem to use this),
-        hrGraphLine.LegendColor = legendColor;
+        pacerGraphLine.LegendColor = legendColor;
         inactiveControlBkColor = new Color(1f, 1f, 1f, 0.3f);
 
-        AddLine(hrGraphLine);
-        heartRateGraphLineIndex = hrGraphLine.Index;
+        AddLine(pacerGraphLine);
+        pacerGraphLineIndex = pacerGraphLine.Index;
 
         this.autoAdjustsYAxisRange = true;
 
     }
 
-    public GraphLineBase HeartRateGraphLine
+    public GraphLineBase PacerGraphLine
     {
         get
         {
             GraphLineBase result = null;
-            if (heartRateGraphLineIndex >= 0)
+            if (pacerGraphLineIndex >= 0)
             {
-                result = graphLines[heartRateGraphLineIndex];
+                result = graphLines[pacerGraphLineIndex];
             }
             return result;
         }

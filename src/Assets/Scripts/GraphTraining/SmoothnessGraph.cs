@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class SmoothnessGraph : AdvancedLineGraph
 {
-    protected int heartRateGraphLineIndex = -1;
+    protected int smoothnessGraphLineIndex = -1;
 
     public SmoothnessGraph() : base()
     {
@@ -17,7 +17,7 @@ public class SmoothnessGraph : AdvancedLineGraph
     {
         Color result = segColor;
 
-        if (graphLine.Index == heartRateGraphLineIndex)
+        if (graphLine.Index == smoothnessGraphLineIndex)
         {
             // Check the data source being used first
             bool hasSVClient = (SVClient.instance != null && SVClient.instance.IsConnected());
@@ -49,29 +49,29 @@ public class SmoothnessGraph : AdvancedLineGraph
         AxisLabelInterval = new Vector2(15f, 0.25f);
         AxisLabelPrecision = new Vector2(2, 2); // how many numbers after decimal place are NOT rounded off on the x-axis and y-axis 
 
-        LineGraphTraining.CustomGraphLine hrGraphLine = (LineGraphTraining.CustomGraphLine)LineGraphTraining.CreateLine("WDHRVLFP");
-        hrGraphLine.PreRangedY = false;
-        hrGraphLine.LineWidth = 3;
-        hrGraphLine.DisabledLineTintColor = DisabledGUITintColor;
-        Color legendColor = hrGraphLine.LineColor;
+        LineGraphTraining.CustomGraphLine smoothnessGraphLine = (LineGraphTraining.CustomGraphLine)LineGraphTraining.CreateLine("WDHRVLFP");
+        smoothnessGraphLine.PreRangedY = false;
+        smoothnessGraphLine.LineWidth = 3;
+        smoothnessGraphLine.DisabledLineTintColor = DisabledGUITintColor;
+        Color legendColor = smoothnessGraphLine.LineColor;
         legendColor.a = 0.5f; // default to half opacity (all HR graphs seem to use this),
-        hrGraphLine.LegendColor = legendColor;
-        AddLine(hrGraphLine);
-        heartRateGraphLineIndex = hrGraphLine.Index;
+        smoothnessGraphLine.LegendColor = legendColor;
+        AddLine(smoothnessGraphLine);
+        smoothnessGraphLineIndex = smoothnessGraphLine.Index;
 
         this.autoAdjustsYAxisRange = true;
 
 
     }
 
-    public GraphLineBase HeartRateGraphLine
+    public GraphLineBase SmoothnessGraphLine
     {
         get
         {
             GraphLineBase result = null;
-            if (heartRateGraphLineIndex >= 0)
+            if (smoothnessGraphLineIndex >= 0)
             {
-                result = graphLines[heartRateGraphLineIndex];
+                result = graphLines[smoothnessGraphLineIndex];
             }
             return result;
         }
