@@ -297,18 +297,18 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 					if( hrSmooth > 0.5f )
 					{
 						totalTimeAbove50Percent += Time.deltaTime;
-						if( currentTimePeriodAbout50Percent == 0 )
+						if( currentTimePeriodAbove50Percent == 0 )
 							highSmoothnessTimePeriodCount++;
-						currentTimePeriodAbout50Percent += Time.deltaTime;
+						currentTimePeriodAbove50Percent += Time.deltaTime;
 						
-						if( currentTimePeriodAbout50Percent > lastTimePeriodAbout50Percent )
+						if( currentTimePeriodAbove50Percent > longestTimePeriodAbove50Percent )
 						{
-							lastTimePeriodAbout50Percent = currentTimePeriodAbout50Percent;
+							longestTimePeriodAbove50Percent = currentTimePeriodAbove50Percent;
 						}
 					}
 					else
 					{
-						currentTimePeriodAbout50Percent = 0;							
+						currentTimePeriodAbove50Percent = 0;							
 					}
 					GetTimeZoneNumbers();
 				}
@@ -345,8 +345,8 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 		highSmoothnessTime = 0;
 		accumulatedScore = 0;
 		
-		currentTimePeriodAbout50Percent = 0;
-		lastTimePeriodAbout50Percent = 0;
+		currentTimePeriodAbove50Percent = 0;
+		longestTimePeriodAbove50Percent = 0;
 		totalTimeAbove50Percent = 0;
 		highSmoothnessTimePeriodCount = 0;
 		
@@ -428,7 +428,7 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 	
 	protected void GetTimeZoneNumbers()
 	{
-		timeZoneFirstNumber = Mathf.FloorToInt( lastTimePeriodAbout50Percent ).ToString();
+		timeZoneFirstNumber = Mathf.FloorToInt( longestTimePeriodAbove50Percent ).ToString();
 		timeZoneSecondNumber = Mathf.FloorToInt( totalTimeAbove50Percent ).ToString();
 		timeZoneThirdNumber = ( 0 < highSmoothnessTimePeriodCount ) ? Mathf.FloorToInt( totalTimeAbove50Percent / (float)highSmoothnessTimePeriodCount ).ToString() : "0";
 	}
@@ -485,8 +485,8 @@ public class GraphTrainingPageAccumulatedScore : GraphTrainingPageBase
 	protected float totalTime;
 	protected float totalTimeAbove50Percent;
 	
-	protected float currentTimePeriodAbout50Percent;
-	protected float lastTimePeriodAbout50Percent;
+	protected float currentTimePeriodAbove50Percent;
+	protected float longestTimePeriodAbove50Percent;
 	protected int highSmoothnessTimePeriodCount;
 	
 	protected float lowSmoothnessTime;

@@ -39,8 +39,8 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase {
 	protected float totalTime = 0.0f;
 
 	protected float totalTimeAbove50Percent = 0.0f;
-	protected float currentTimePeriodAbout50Percent = 0.0f;
-	protected float lastTimePeriodAbout50Percent = 0.0f;
+	protected float currentTimePeriodAbove50Percent = 0.0f;
+	protected float longestTimePeriodAbove50Percent = 0.0f;
 
 	protected float lowSmoothnessTime = 0.0f;
 	protected float middleSmoothnessTime = 0.0f;
@@ -355,13 +355,13 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase {
 					
 					if (smoothness > 0.5f) {
 						totalTimeAbove50Percent += Time.deltaTime;
-						currentTimePeriodAbout50Percent += Time.deltaTime;
-						if (currentTimePeriodAbout50Percent > lastTimePeriodAbout50Percent) {
-							lastTimePeriodAbout50Percent = currentTimePeriodAbout50Percent;
+						currentTimePeriodAbove50Percent += Time.deltaTime;
+						if (currentTimePeriodAbove50Percent > longestTimePeriodAbove50Percent) {
+							longestTimePeriodAbove50Percent = currentTimePeriodAbove50Percent;
 						}
 					}
 					else {
-						currentTimePeriodAbout50Percent = 0.0f;
+						currentTimePeriodAbove50Percent = 0.0f;
 					}
 					
 					GetTimeZoneNumbers();
@@ -409,8 +409,8 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase {
 		middleSmoothnessTime = 0.0f;
 		highSmoothnessTime = 0.0f;
 		accumulatedScore = 0.0f;
-		currentTimePeriodAbout50Percent = 0.0f;
-		lastTimePeriodAbout50Percent = 0.0f;
+		currentTimePeriodAbove50Percent = 0.0f;
+		longestTimePeriodAbove50Percent = 0.0f;
 		totalTimeAbove50Percent = 0.0f;
 		LFHFRatio = "0.00";
 		
@@ -482,7 +482,7 @@ public class GraphTrainingPageFFT : GraphTrainingPageBase {
 	}
 	
 	protected void GetTimeZoneNumbers() {		
-		timeZoneFirstNumber = Mathf.FloorToInt(lastTimePeriodAbout50Percent).ToString(); 
+		timeZoneFirstNumber = Mathf.FloorToInt(longestTimePeriodAbove50Percent).ToString(); 
 		timeZoneSecondNumber = Mathf.FloorToInt(totalTimeAbove50Percent).ToString();		
 	}
 	
