@@ -262,7 +262,7 @@ public class GraphTrainingPageEmotionQuadrants : GraphTrainingPageBase
       Measurement measurement;
       if(measurements.TryGetValue(measurementID, out measurement)) 
       {
-          val = (float)measurement.val;
+          val = measurement.val;
       }
     }
     return val;

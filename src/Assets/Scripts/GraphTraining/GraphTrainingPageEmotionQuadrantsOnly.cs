@@ -168,7 +168,7 @@ public class GraphTrainingPageEmotionQuadrantsOnly : GraphTrainingPageBase
       Measurement measurement;
       if(measurements.TryGetValue(measurementID, out measurement)) 
       {
-          val = (float)measurement.val;
+          val = measurement.val;
       }
     }
     return val;

@@ -158,12 +158,12 @@ public class GraphTrainingPageEmotionQuadrantsWithHistory : GraphTrainingPageBas
 
         // Layout the left line graph
         Rect graphRect = bounds;
-        graphRect.width = (float)(graphRect.width/2.0);
+        graphRect.width /= 2f;
         lineGraphs[0].Layout(graphRect);
         lineGraphs[0].ToggleAutorangeButtonPercentHeight = 0.0f;
 
 
-        graphRect.x += (float)(graphRect.width);
+        graphRect.x += graphRect.width;
         quadrantGraph.Layout(Calc.RectToGUI(graphRect));
     }
 

@@ -103,7 +103,7 @@ public class QuadrantGraph
 
     public void Layout(Rect theRect)
     {
-        bounds = Calc.SizeRectInRect(theRect, (float)0.95, (float)0.95, Calc.Align.CenterCenter, new Vector2(0, 0), 0, true);
+        bounds = Calc.SizeRectInRect(theRect, 0.95f, 0.95f, Calc.Align.CenterCenter, new Vector2(0, 0), 0, true);
         guiNeedsRefresh = true;
     }
 
@@ -250,7 +250,7 @@ public class QuadrantGraph
         toggleStyleX.font = (Font)Resources.Load("Fonts/" + "DIN " + toggleFontSize.ToString());
         toggleStyleY.font = (Font)Resources.Load("Fonts/" + "DIN " + toggleFontSize.ToString());
         toggleStyleVolatile.font = (Font)Resources.Load("Fonts/" + "DIN " + toggleFontSize.ToString());
-        graphRect = Calc.SizeRectInRect(bounds, (float)0.9, (float)0.9, Calc.Align.CenterCenter, new Vector2(0, 0), 0, true);
+        graphRect = Calc.SizeRectInRect(bounds, 0.9f, 0.9f, Calc.Align.CenterCenter, new Vector2(0, 0), 0, true);
         float toggleWidth = toggleStyleX.CalcSize(new GUIContent("V")).x;
         float toggleHeight = 14;
         xToggleRect = new Rect(graphRect.x - 8 - (toggleWidth * 0.8f), graphRect.y + (graphRect.height / 2) - toggleHeight, toggleWidth, toggleHeight);
