@@ -63,7 +63,7 @@ public class MenuTests
 			foreach (string name in new[] { "Ann", "Ben", "Cid", "Dee", "Eve" })
 				Ready(app, name, false);
 			App.Output run = App.Run("until new user 30\nclick new user\nuntil type new user 10\nclick ok\nuntil delete user 10\n" +
-				"click new user\nuntil type new user 10\ntype Fay\nclick ok\nuntil Fay 10\nclick new user\nuntil type new user 10\ntype Gus\nclick ok\nuntil Gus 10\n" +
+				"click new user\nuntil type new user 10\ntype Fay\nclick ok\nwait 2\nclick new user\nuntil type new user 10\ntype Gus\nclick ok\nwait 2\n" +
 				"click new user\nwait 1\nscreen\n");
 			Assert.Equal(new List<string> { "Ann", "Ben", "Cid", "Dee", "Eve", "Fay", "Gus" }, app.Server.Users.Names);
 			Assert.Contains("Clinical Version Required", run.Screen);

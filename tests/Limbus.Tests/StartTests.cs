@@ -18,17 +18,10 @@ public class StartTests
 	{
 		using (App app = new App())
 		{
-			app.AddUser("Ann");
-			App.Output run = App.Run("until Welcome to Limbus 20\nscreen\nquit\n");
-			Assert.Contains("Label 432 0 827 107 Welcome to Limbus Section 1: The Limbus Orientation", run.Screen);
-			Assert.Contains("Label 1270 10 0 0 Ann  -  Level 1 (Novice) - 0 points", run.Screen);
-		}
-		using (App app = new App())
-		{
 			app.AddUser("Ann O'Neil");
 			App.Output run = App.Run("until Welcome to Limbus 20\nscreen\nquit\n");
-			Assert.Contains("Welcome to Limbus Section 1: The Limbus Orientation", run.Screen);
-			Assert.Contains("Ann O'Neil  -  Level 1 (Novice) - 0 points", run.Screen);
+			Assert.Contains("Label 432 0 827 107 Welcome to Limbus Section 1: The Limbus Orientation", run.Screen);
+			Assert.Contains("Label 1270 10 0 0 Ann O'Neil  -  Level 1 (Novice) - 0 points", run.Screen);
 		}
 	}
 }
