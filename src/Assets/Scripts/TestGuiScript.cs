@@ -47,15 +47,14 @@ public class TestGuiScript : MonoBehaviour
 			svClient.ParseMultipleNullTerminated(recvStr);
 		}
 	}
+	// Stopping needs no Thread.Abort (which .NET does not support): the receive loop ends once the connection is
+	// freed, which the callers do next.
 	void ReceiveData(bool recv)
 	{
 		if(recv == true && rcvDataThread.IsAlive == false)
 		{
 			rcvDataThread = new Thread(ReceiveDataRoutine);
 			rcvDataThread.Start();
-		}else if(rcvDataThread != null && rcvDataThread.IsAlive == true)
-		{
-			rcvDataThread.Abort();
 		}
 	}
 	void Update()
