@@ -207,6 +207,7 @@ public class TestGuiScript : MonoBehaviour
 			// delete selected user
 			svClient.SVRemoveUser((string)userList[userNum]);
 			svClient.SVGetUserList();
+			userNum = 0;	// the removed user's index may lie past the end of the new list
 		}
 		if(GUI.Button(new Rect(130, 220, 60, 20), "Set"))
 		{
