@@ -29,9 +29,9 @@ public class ObjectThrower : MonoBehaviour {
 		float hr = ServerData.GetRangedProp(ServerData.LinkProperty.HEART_RATE);
 		float hrv = ServerData.GetRangedProp(ServerData.LinkProperty.HRV);
 		
-		float hrHigh = 0.8f;
-		float hrLow = 0.2f;
-		breath = (breath - hrLow)/( hrHigh-hrLow);
+		float breathHigh = 0.8f;
+		float breathLow = 0.2f;
+		breath = (breath - breathLow)/( breathHigh-breathLow);
 		breath = Mathf.Clamp01(breath);
 		
 		if( MiniGameCamera.cameraOrientation == 0) {

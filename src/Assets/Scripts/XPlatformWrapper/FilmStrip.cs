@@ -29,7 +29,7 @@ public class FilmStrip
 
 		int numberFramesToPlay = endFrame - startFrame + 1;
 		float playbackNumSeconds = numberFramesToPlay / frameRate;
-		float durationToUse = 1.0f;
+		float frameStep = 1.0f;
 		if( duration > playbackNumSeconds )
 		{
 			//texture folder doesn't have enough frames for that many frames per second.
@@ -41,11 +41,11 @@ public class FilmStrip
 		else if( duration < playbackNumSeconds )
 		{
 			//texture folder has too many frames for the duration.  adjust by skipping frames
-			durationToUse = playbackNumSeconds / duration;
+			frameStep = playbackNumSeconds / duration;
 		}
 
 		numFrames = 0;
-		for( float i=startFrame; i<=endFrame; i += durationToUse )
+		for( float i=startFrame; i<=endFrame; i += frameStep )
 		{
 			numFrames++;
 		}
@@ -63,7 +63,7 @@ public class FilmStrip
 		formatString += "}";
 
 		int frameToLoadInt;
-		for( float i=startFrame; i<=endFrame; i += durationToUse )
+		for( float i=startFrame; i<=endFrame; i += frameStep )
 		{
 			frameToLoadInt = Mathf.FloorToInt( i + 0.5f );
 			fullImageFileNameToLoad = fullImageFileNameBase + string.Format(formatString, frameToLoadInt);
