@@ -36,7 +36,6 @@ public class MiniGameCamera : MonoBehaviour {
 			UpdateCamera();
 		}
 		
-		bool curShowPacerValue = MiniGamePoints.showPacer;
 		if( MiniGamePoints.showPacer == true)
 		{
 			if(GUI.Button(new Rect(Screen.width-110, 60, 100, 20), "Hide Pacer")) {

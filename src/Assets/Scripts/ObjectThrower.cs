@@ -48,7 +48,7 @@ public class ObjectThrower : MonoBehaviour {
 			startYPos = startYLevel + ( breathSecs * CoinPickupScript.GetMoveSpeed() * 2 );
 		}
 		
-		Object coin = Instantiate(objectThrow, new Vector3(this.transform.position.x + (breath*5),
+		Instantiate(objectThrow, new Vector3(this.transform.position.x + (breath*5),
 		                                             startYPos,
 		                                             this.transform.position.z), 
 		                    this.transform.rotation);
