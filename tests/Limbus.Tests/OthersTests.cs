@@ -69,7 +69,7 @@ public class OthersTests
 
 	// The tool scenes: a bundle's audio clip played, a user added and set; then, on connections of their own that the
 	// single-level run mode keeps, the breathing film strip shown with its pace changed, a session recorded from the test harness
-	// (for the user it selects once the last user of its list, selected, is removed).
+	// (for the user it selects once the last user of its list, selected, is removed), the last session and the next deleted.
 	[Fact]
 	public void ToolScenesRunByName()
 	{
@@ -91,11 +91,12 @@ public class OthersTests
 			Assert.Contains("frameRate to: 9.3", run.Log);	// then 8 s
 
 			int sessions = app.Server.SessionFiles("Ann").Count;
-			run = App.Run("wait 2\nclick 500 360\ntype Bob\nclick Add\nwait 1\nclick Bob\nclick Remove\nwait 1\nclick Set\nwait 1\nclick Start\nwait 1.5\nclick Stop\nwait 1\nscreen\nclick Disconnect\nwait 1\nscreen\nquit\n", "--scene", "TestGuiScript");
+			run = App.Run("wait 2\nclick 500 360\ntype Bob\nclick Add\nwait 1\nclick Bob\nclick Remove\nwait 1\nclick Set\nwait 1\nclick Start\nwait 1.5\nclick Stop\nwait 1\nscreen\nclick 500 " + (165 + 20 * sessions) +
+				"\nclick Delete\nwait 1\nclick Delete\nwait 1\nclick Disconnect\nwait 1\nscreen\nquit\n", "--scene", "TestGuiScript");
 			Assert.Contains("Label 20 70 140 20 Connected", run.Screen);
 			Assert.Contains("Box 440 100 210 280 Sessions", run.Screen);
 			Assert.Single(run.Screen.Split("--\n", System.StringSplitOptions.RemoveEmptyEntries));	// Disconnect ends the app
-			Assert.Equal(sessions + 1, app.Server.SessionFiles("Ann").Count);
+			Assert.Equal(sessions - 1, app.Server.SessionFiles("Ann").Count);	// one recorded, then the last and the first deleted
 		}
 	}
 

@@ -256,6 +256,7 @@ public class TestGuiScript : MonoBehaviour
 		{
 			// delete selected session
 			svClient.SVDeleteSession(loggedUser, (string)sessionList[sessionNum]);
+			sessionNum = 0;	// the deleted session's index may lie past the end of the new list
 		}
 		GUI.enabled = true;		
 		if(started == true)
