@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
 
-// The coach (issue 9): orientation, questionnaire, education pages, results, server-directed coaching, single-level
+// The coach: orientation, questionnaire, education pages, results, server-directed coaching, single-level
 // mode, the left buttons and pacer, the clinician's panel and screenshots behind the licence check, status alerts.
 [Collection("server")]
 public class CoachTests

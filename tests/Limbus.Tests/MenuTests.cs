@@ -1,4 +1,4 @@
-// The main menu's jobs (issue 7), run from the start against the server stand-in: users (U1-U4), the dashboard
+// The main menu's jobs, run from the start against the server stand-in: users (U1-U4), the dashboard
 // (M1), the breath pacer (M2), the thumbnail pages (M6), the nav bars (M7) and the server's messages (M8).
 using System;
 using System.Collections.Generic;
